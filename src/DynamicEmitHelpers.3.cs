@@ -1,0 +1,579 @@
+using System;
+using System.Reflection;
+using System.Security;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using App.Licensing;
+#nullable disable warnings
+namespace DynamicIL {
+    internal partial class DynamicEmitHelpers {
+        private partial class Int64Value : ConstantNode {
+            /// <summary>
+            /// Arithmetic right shift: the sign bit is copied in, so -8 &gt;&gt; 1 gives -4. A
+            /// wrapper operand is resolved first. Only the low 6 bits of the count are used, so a
+            /// count of 65 shifts by 1.
+            /// </summary>
+            public override ArgumentValue Normalize(ArgumentValue a) {
+                if (a.IsWrapper()) {
+                    a = a.Resolve();
+                }
+                // A 64-bit operand supplies its own low 32 bits as the shift count.
+                if (a.IsParameter()) {
+                    return new Int64Value(Data.LongValue >> ((Int64Value)a).Data.IntValue);
+                }
+                // Any other constant operand supplies the count through its 32-bit view.
+                if (a.IsLocal()) {
+                    return new Int64Value(Data.LongValue >> ((ConstantNode)a).GetNativeValue().Bits.IntValue);
+                }
+                // Any other operand kind is treated as a malformed evaluation stack.
+                throw new InvalidStackStateException();
+            }
+            /// <summary>
+            /// Logical right shift of the same bits read as unsigned: zeros are shifted in, so
+            /// 0xFFFFFFFFFFFFFFF8 &gt;&gt; 1 gives 0x7FFFFFFFFFFFFFFC. The operand rules match
+            /// Normalize.
+            /// </summary>
+            public override ArgumentValue Simplify(ArgumentValue a) {
+                if (a.IsWrapper()) {
+                    a = a.Resolve();
+                }
+                if (a.IsParameter()) {
+                    return new Int64Value(Data.ULongValue >> ((Int64Value)a).Data.IntValue);
+                }
+                if (a.IsLocal()) {
+                    return new Int64Value(Data.ULongValue >> ((ConstantNode)a).GetNativeValue().Bits.IntValue);
+                }
+                throw new InvalidStackStateException();
+            }
+            /// <summary>
+            /// The same 64 bits print signed only when Kind2 is Int64. Otherwise -1 prints as
+            /// 18446744073709551615.
+            /// </summary>
+            public override string ToString() {
+                if (Kind2 == ElementKind.Int64) {
+                    return Data.LongValue.ToString();
+                }
+                return Data.ULongValue.ToString();
+            }
+            /// <summary>
+            /// A constant is already in resolved form, so callers can call Resolve on any value
+            /// without a type check.
+            /// </summary>
+            internal override ArgumentValue Resolve() {
+                return this;
+            }
+            internal override bool IsComposite() {
+                return true;
+            }
+            /// <summary>
+            /// Null and wrapper operands decide equality themselves, with this value passed in.
+            /// Otherwise the two values match only when the resolved operand is also a 64-bit value
+            /// with the same 64 bits.
+            /// </summary>
+            internal override bool Matches(ArgumentValue a) {
+                if (a.IsNull()) {
+                    return ((ObjectArgument)a).Matches(this);
+                }
+                if (a.IsWrapper()) {
+                    return ((DeferredNode)a).Matches(this);
+                }
+                ArgumentValue b = a.Resolve();
+                if (!b.IsParameter()) {
+                    return false;
+                }
+                return Data.LongValue == ((Int64Value)b).Data.LongValue;
+            }
+            /// <summary>
+            /// Gives a ConstantNode directly, or from a wrapper's resolved value. Returns null when
+            /// neither is a ConstantNode.
+            /// </summary>
+            private static ConstantNode AsPointerNode(ArgumentValue a) {
+                ConstantNode b = a as ConstantNode;
+                if (b == null && a.IsWrapper()) {
+                    b = a.Resolve() as ConstantNode;
+                }
+                return b;
+            }
+            /// <summary>
+            /// A null operand is never compatible, and a wrapper operand decides for itself. For
+            /// two 64-bit values the result is true exactly when their unsigned bits differ.
+            /// </summary>
+            internal override bool IsCompatibleWith(ArgumentValue a) {
+                if (a.IsNull()) {
+                    return false;
+                }
+                if (a.IsWrapper()) {
+                    return ((DeferredNode)a).IsCompatibleWith(this);
+                }
+                ArgumentValue b = a.Resolve();
+                if (!b.IsParameter()) {
+                    return false;
+                }
+                return !(Data.ULongValue == ((Int64Value)b).Data.ULongValue);
+            }
+            /// <summary>
+            /// The signed and unsigned comparison pairs differ only in how the bits are read. For
+            /// -1 against 1, the signed form says less and the unsigned form says greater. Every
+            /// comparison throws unless the resolved operand is a 64-bit value.
+            /// </summary>
+            public override bool IsGreaterOrEqual(ArgumentValue a) {
+                if (a.IsWrapper()) {
+                    a = a.Resolve();
+                }
+                if (a.IsParameter()) {
+                    return Data.LongValue >= ((Int64Value)a).Data.LongValue;
+                }
+                throw new InvalidStackStateException();
+            }
+            public override bool IsGreaterOrEqualUnsigned(ArgumentValue a) {
+                if (a.IsWrapper()) {
+                    a = a.Resolve();
+                }
+                if (a.IsParameter()) {
+                    return Data.ULongValue >= ((Int64Value)a).Data.ULongValue;
+                }
+                throw new InvalidStackStateException();
+            }
+            public override bool IsGreaterThan(ArgumentValue a) {
+                if (a.IsWrapper()) {
+                    a = a.Resolve();
+                }
+                if (a.IsParameter()) {
+                    return Data.LongValue > ((Int64Value)a).Data.LongValue;
+                }
+                throw new InvalidStackStateException();
+            }
+            public override bool IsGreaterThanUnsigned(ArgumentValue a) {
+                if (a.IsWrapper()) {
+                    a = a.Resolve();
+                }
+                if (a.IsParameter()) {
+                    return Data.ULongValue > ((Int64Value)a).Data.ULongValue;
+                }
+                throw new InvalidStackStateException();
+            }
+            public override bool IsLessOrEqual(ArgumentValue a) {
+                if (a.IsWrapper()) {
+                    a = a.Resolve();
+                }
+                if (a.IsParameter()) {
+                    return Data.LongValue <= ((Int64Value)a).Data.LongValue;
+                }
+                throw new InvalidStackStateException();
+            }
+            public override bool IsLessOrEqualUnsigned(ArgumentValue a) {
+                if (a.IsWrapper()) {
+                    a = a.Resolve();
+                }
+                if (a.IsParameter()) {
+                    return Data.ULongValue <= ((Int64Value)a).Data.ULongValue;
+                }
+                throw new InvalidStackStateException();
+            }
+            public override bool IsLessThan(ArgumentValue a) {
+                if (a.IsWrapper()) {
+                    a = a.Resolve();
+                }
+                if (a.IsParameter()) {
+                    return Data.LongValue < ((Int64Value)a).Data.LongValue;
+                }
+                throw new InvalidStackStateException();
+            }
+            public override bool IsLessThanUnsigned(ArgumentValue a) {
+                if (a.IsWrapper()) {
+                    a = a.Resolve();
+                }
+                if (a.IsParameter()) {
+                    return Data.ULongValue < ((Int64Value)a).Data.ULongValue;
+                }
+                throw new InvalidStackStateException();
+            }
+        }
+        private partial class NativeIntNode : ConstantNode {
+            public ConstantNode Inner;
+            public ElementKind Mode;
+            /// <summary>
+            /// Assigning from another reference rebinds this node to the same Inner instance and
+            /// Mode. It does not write through memory. Any other value is stored at the address
+            /// this node holds.
+            /// </summary>
+            internal void Assign(ArgumentValue a) {
+                if (a.IsReference()) {
+                    Inner = ((NativeIntNode)a).Inner;
+                    Mode = ((NativeIntNode)a).Mode;
+                    return;
+                }
+                WriteValue(a);
+            }
+            /// <summary>
+            /// Treats the held integer as an address and stores the value there. The store width
+            /// follows the runtime type of the value, not Mode.
+            /// </summary>
+            internal override unsafe void WriteValue(ArgumentValue a) {
+                IntPtr b, c;
+                // Storing one reference into another writes the source's address into the target's
+                // slot, 8 bytes on 64-bit and 4 bytes on 32-bit.
+                if (a.IsReference()) {
+                    if (IntPtr.Size == 8) {
+                        nint x = new IntPtr(((Int64Value)Inner).Data.LongValue);
+                        b = new IntPtr(((Int64Value)((NativeIntNode)a).Inner).Data.LongValue);
+                        *(long*)(void*)(nint)x = b.ToInt64();
+                        return;
+                    }
+                    nint y = new IntPtr(((Int32Value)Inner).Bits.IntValue);
+                    c = new IntPtr(((Int32Value)((NativeIntNode)a).Inner).Bits.IntValue);
+                    *(int*)(void*)(nint)y = c.ToInt32();
+                    return;
+                }
+                // A value that reads back as null leaves memory unchanged.
+                object o = a.ReadValue(null);
+                if (o == null) {
+                    return;
+                }
+                nint s;
+                if (IntPtr.Size == 8) {
+                    s = new IntPtr(((Int64Value)Inner).Data.LongValue);
+                } else {
+                    s = new IntPtr(((Int32Value)Inner).Bits.IntValue);
+                }
+                Type t = o.GetType();
+                // Strings are skipped without writing anything.
+                if (t == typeof(string)) {
+                    return;
+                }
+                if (t == typeof(byte)) {
+                    *(byte*)(void*)(nint)s = (byte)o;
+                    return;
+                }
+                if (t == typeof(sbyte)) {
+                    *(sbyte*)(void*)(nint)s = (sbyte)o;
+                    return;
+                }
+                if (t == typeof(short)) {
+                    *(short*)(void*)(nint)s = (short)o;
+                    return;
+                }
+                if (t == typeof(ushort)) {
+                    *(ushort*)(void*)(nint)s = (ushort)o;
+                    return;
+                }
+                if (t == typeof(int)) {
+                    *(int*)(void*)(nint)s = (int)o;
+                    return;
+                }
+                // Unsigned values are stored through the signed type of the same width. The bit
+                // pattern is unchanged, so 0xFFFFFFFFu lands as four 0xFF bytes.
+                if (t == typeof(uint)) {
+                    *(int*)(void*)(nint)s = (int)(uint)o;
+                    return;
+                }
+                if (t == typeof(long)) {
+                    *(long*)(void*)(nint)s = (long)o;
+                    return;
+                }
+                if (t == typeof(ulong)) {
+                    *(long*)(void*)(nint)s = (long)(ulong)o;
+                    return;
+                }
+                if (t == typeof(float)) {
+                    *(float*)(void*)(nint)s = (float)o;
+                    return;
+                }
+                if (t == typeof(double)) {
+                    *(double*)(void*)(nint)s = (double)o;
+                    return;
+                }
+                if (t == typeof(bool)) {
+                    *(bool*)(void*)(nint)s = (bool)o;
+                    return;
+                }
+                if (t == typeof(nint)) {
+                    *(nint*)(void*)(nint)s = (nint)o;
+                    return;
+                }
+                if (t == typeof(nuint)) {
+                    *(nint*)(void*)(nint)s = (nint)(nuint)o;
+                    return;
+                }
+                if (t == typeof(char)) {
+                    *(char*)(void*)(nint)s = (char)o;
+                    return;
+                }
+                // Types not listed here are rejected.
+                throw new InvalidStackStateException();
+            }
+            internal override void CopyFrom(ArgumentValue a) {
+                WriteValue(a);
+            }
+            /// <summary>
+            /// Each constructor builds Inner at the width of the running process. On 32-bit only
+            /// the low 32 bits are kept.
+            /// </summary>
+            public NativeIntNode(IntPtr a) {
+                TrialGuard.CheckTrialExpiry();
+                Kind = ValueKind.NativeInt;
+                if (IntPtr.Size == 8) {
+                    Inner = new Int64Value(a.ToInt64());
+                    Mode = ElementKind.NativeInt;
+                    return;
+                }
+                Inner = new Int32Value(a.ToInt32());
+                Mode = ElementKind.NativeInt;
+            }
+            public NativeIntNode(System.UIntPtr a) {
+                TrialGuard.CheckTrialExpiry();
+                Kind = ValueKind.NativeInt;
+                if (IntPtr.Size == 8) {
+                    Inner = new Int64Value(a.ToUInt64());
+                    Mode = ElementKind.NativeInt;
+                    return;
+                }
+                Inner = new Int32Value(a.ToUInt32());
+                Mode = ElementKind.NativeInt;
+            }
+            public NativeIntNode() {
+                TrialGuard.CheckTrialExpiry();
+                Kind = ValueKind.NativeInt;
+                if (IntPtr.Size == 8) {
+                    Inner = new Int64Value(0L);
+                    Mode = ElementKind.NativeInt;
+                    return;
+                }
+                Inner = new Int32Value(0);
+                Mode = ElementKind.NativeInt;
+            }
+            public override ConstantNode Clone() {
+                return new NativeIntNode {
+                    Inner = Inner.Clone(),
+                    Mode = Mode
+                };
+            }
+            /// <summary>
+            /// On 32-bit, (int)a drops the high half, so 0x100000005 becomes 5.
+            /// </summary>
+            public NativeIntNode(long a) {
+                TrialGuard.CheckTrialExpiry();
+                Kind = ValueKind.NativeInt;
+                if (IntPtr.Size == 8) {
+                    Inner = new Int64Value(a);
+                    Mode = ElementKind.NativeInt;
+                    return;
+                }
+                Inner = new Int32Value((int)a);
+                Mode = ElementKind.NativeInt;
+            }
+            /// <summary>
+            /// Same as the one-argument form, but the caller picks Mode.
+            /// </summary>
+            public NativeIntNode(long a, ElementKind b) {
+                TrialGuard.CheckTrialExpiry();
+                Kind = ValueKind.NativeInt;
+                if (IntPtr.Size == 8) {
+                    Inner = new Int64Value(a);
+                    Mode = b;
+                    return;
+                }
+                Inner = new Int32Value((int)a);
+                Mode = b;
+            }
+            /// <summary>
+            /// The unsigned forms set Kind to NativeUInt. On 32-bit, (uint)a keeps the low 32 bits
+            /// before they are stored as an Int32Value.
+            /// </summary>
+            public NativeIntNode(ulong a) {
+                TrialGuard.CheckTrialExpiry();
+                Kind = ValueKind.NativeUInt;
+                if (IntPtr.Size == 8) {
+                    Inner = new Int64Value(a);
+                    Mode = ElementKind.NativeUInt;
+                    return;
+                }
+                Inner = new Int32Value((uint)a);
+                Mode = ElementKind.NativeUInt;
+            }
+            public NativeIntNode(ulong a, ElementKind b) {
+                TrialGuard.CheckTrialExpiry();
+                Kind = ValueKind.NativeUInt;
+                if (IntPtr.Size == 8) {
+                    Inner = new Int64Value(a);
+                    Mode = b;
+                    return;
+                }
+                Inner = new Int32Value((uint)a);
+                Mode = b;
+            }
+            /// <summary>
+            /// Zero is tested on Inner, so it covers every bit of the native width.
+            /// </summary>
+            public override bool IsZero() {
+                return Inner.IsZero();
+            }
+            public override bool IsNonZero() {
+                return !IsZero();
+            }
+            /// <summary>
+            /// Having a value means holding a non-zero address.
+            /// </summary>
+            internal override bool HasValue() {
+                return IsNonZero();
+            }
+            internal override bool IsIndirect() {
+                return true;
+            }
+            /// <summary>
+            /// Both native kinds return this node unchanged. Pointer returns an independent copy.
+            /// Every other width is taken from Inner's matching accessor. Unlisted kinds throw.
+            /// </summary>
+            public override ArgumentValue ConvertTo(ElementKind a) {
+                switch (a) {
+                case ElementKind.NativeInt:
+                    return this;
+                case ElementKind.NativeUInt:
+                    return this;
+                case ElementKind.Char:
+                    return GetLowValue();
+                case ElementKind.Int8:
+                    return GetHighValue();
+                case ElementKind.UInt8:
+                    return GetLowBits();
+                case ElementKind.Int16:
+                    return GetHighBits();
+                case ElementKind.UInt16:
+                    return GetMidBits();
+                case ElementKind.Int32:
+                    return GetNativeValue();
+                case ElementKind.UInt32:
+                    return GetNativeHigh();
+                case ElementKind.Int64:
+                    return GetWideValue();
+                case ElementKind.UInt64:
+                    return GetWideHigh();
+                case ElementKind.Pointer:
+                    return Clone();
+                default:
+                    throw new Exception(ArgumentError.UnsupportedConversion.ToString());
+                }
+            }
+            /// <summary>
+            /// Builds the IntPtr from whichever width Inner holds.
+            /// </summary>
+            internal nint ToIntPtr() {
+                if (IntPtr.Size == 8) {
+                    return new IntPtr(((Int64Value)Inner).Data.LongValue);
+                }
+                return new IntPtr(((Int32Value)Inner).Bits.IntValue);
+            }
+            /// <summary>
+            /// A by-ref parameter type is unwrapped to its element type first.
+            /// </summary>
+            internal override object ReadValue(System.Type a) {
+                if (a != null && a.IsByRef) {
+                    a = a.GetElementType();
+                }
+                // IntPtr and UIntPtr requests override Mode. The same bits come back signed or
+                // unsigned as requested.
+                if (a == typeof(nint)) {
+                    if (IntPtr.Size == 8) {
+                        return new IntPtr(((Int64Value)Inner).Data.LongValue);
+                    }
+                    return new IntPtr(((Int32Value)Inner).Bits.IntValue);
+                }
+                if (a == typeof(nuint)) {
+                    if (IntPtr.Size == 8) {
+                        return new System.UIntPtr(((Int64Value)Inner).Data.ULongValue);
+                    }
+                    return new System.UIntPtr(((Int32Value)Inner).Bits.UIntValue);
+                }
+                // With no type, or object, Mode picks the result type. NativeInt gives IntPtr and
+                // anything else gives UIntPtr.
+                if (a == null || a == typeof(object)) {
+                    if (IntPtr.Size == 8) {
+                        if (Mode == ElementKind.NativeInt) {
+                            return new IntPtr(((Int64Value)Inner).Data.LongValue);
+                        }
+                        return new System.UIntPtr(((Int64Value)Inner).Data.ULongValue);
+                    }
+                    if (Mode == ElementKind.NativeInt) {
+                        return new IntPtr(((Int32Value)Inner).Bits.IntValue);
+                    }
+                    return new System.UIntPtr(((Int32Value)Inner).Bits.UIntValue);
+                }
+                // Only native-integer and untyped reads are supported here.
+                throw new InvalidStackStateException();
+            }
+            /// <summary>
+            /// The width accessors all delegate to Inner, so results follow the width chosen at
+            /// construction.
+            /// </summary>
+            public override Int32Value GetLowValue() {
+                return Inner.GetLowValue();
+            }
+            public override Int32Value GetHighValue() {
+                return Inner.GetHighValue();
+            }
+            public override Int32Value GetLowBits() {
+                return Inner.GetLowBits();
+            }
+            public override Int32Value GetHighBits() {
+                return Inner.GetHighBits();
+            }
+            public override Int32Value GetMidBits() {
+                return Inner.GetMidBits();
+            }
+            public override Int32Value GetNativeValue() {
+                return Inner.GetNativeValue();
+            }
+            public override Int32Value GetNativeHigh() {
+                return Inner.GetNativeHigh();
+            }
+            public override Int64Value GetWideValue() {
+                return Inner.GetWideValue();
+            }
+            public override Int64Value GetWideHigh() {
+                return Inner.GetWideHigh();
+            }
+            /// <summary>
+            /// These aliases route to the accessor named in each body.
+            /// </summary>
+            public override Int32Value GetSignedValue() {
+                return GetHighValue();
+            }
+            public override Int32Value GetUnsignedValue() {
+                return GetHighBits();
+            }
+            public override Int32Value GetSignedHigh() {
+                return GetNativeValue();
+            }
+            public override Int64Value GetWideAlt() {
+                return GetWideValue();
+            }
+            public override Int32Value GetAltLow() {
+                return GetLowBits();
+            }
+            public override Int32Value GetAltHigh() {
+                return GetMidBits();
+            }
+            public override Int32Value GetAltNative() {
+                return GetNativeHigh();
+            }
+            public override Int64Value GetAltWide() {
+                return GetWideHigh();
+            }
+            public override Int32Value GetAltUnsigned() {
+                return Inner.GetAltUnsigned();
+            }
+            public override Int32Value GetAltCount() {
+                return Inner.GetAltCount();
+            }
+            public override Int32Value GetCount() {
+                return Inner.GetCount();
+            }
+            public override Int32Value GetOffset() {
+                return Inner.GetOffset();
+            }
+            public override Int32Value GetLength() {
+                return Inner.GetLength();
+            }
+        }
+    }
+}

@@ -1,0 +1,397 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+namespace DynamicIL
+{
+    partial class DynamicEmitHelpers
+    {
+        /// <summary>
+        /// Holds the writeback clauses for one method and serves as a dictionary key, so Equals and
+        /// GetHashCode read the same fields in the same order.
+        /// </summary>
+        class ByRefArgumentSet
+        {
+            List<ByRefWriteback> clauses;
+            MethodBase method;
+            public ByRefArgumentSet(MethodBase method, List<ByRefWriteback> writebacks)
+            {
+                App.Licensing.TrialGuard.CheckTrialExpiry();
+                clauses = new List<ByRefWriteback>();
+                // Keeps the caller's list itself, not a copy, so changing that list later changes
+                // this key's equality and hash. A null list is stored as is and fails on the first
+                // Count or foreach.
+                clauses = writebacks;
+                this.method = method;
+            }
+            public ByRefArgumentSet(MethodBase method, ByRefWriteback[] writebacks)
+            {
+                App.Licensing.TrialGuard.CheckTrialExpiry();
+                clauses = new List<ByRefWriteback>();
+                // AddRange copies the array, so later changes to the array do not affect this set.
+                // A null array throws here.
+                clauses.AddRange(writebacks);
+                this.method = method;
+            }
+            public override bool Equals(Object obj)
+            {
+                ByRefArgumentSet other = obj as ByRefArgumentSet;
+                if (other == null)
+                {
+                    return false;
+                }
+                // Methods are compared by reference.
+                if (method != other.method)
+                {
+                    return false;
+                }
+                if (clauses.Count != other.clauses.Count)
+                {
+                    return false;
+                }
+                // Clauses are compared by position, so the same writebacks in a different order
+                // are not equal.
+                for (int index = 0; index < clauses.Count; index++)
+                {
+                    if (clauses[index].Field != other.clauses[index].Field)
+                    {
+                        return false;
+                    }
+                    if (clauses[index].Offset != other.clauses[index].Offset)
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            }
+            public override int GetHashCode()
+            {
+                int hash = method.GetHashCode();
+                foreach (ByRefWriteback writeback in clauses)
+                {
+                    // Example: a Field hash of 5 with Offset 3 gives 8. Sums wrap in the default
+                    // unchecked context rather than throw.
+                    int value = writeback.Field.GetHashCode() + writeback.Offset;
+                    // Example: hash 5 and value 3 give (5 ^ 3) + 3 = 6 + 3 = 9.
+                    hash = (hash ^ value) + value;
+                }
+                return hash;
+            }
+            public ByRefWriteback FindByOffset(int offset)
+            {
+                // With duplicate offsets the first clause in list order wins. Returns null when
+                // none matches.
+                foreach (ByRefWriteback writeback in clauses)
+                {
+                    if (writeback.Offset == offset)
+                    {
+                        return writeback;
+                    }
+                }
+                return null;
+            }
+            public bool ContainsOffset(int offset)
+            {
+                foreach (ByRefWriteback writeback in clauses)
+                {
+                    if (writeback.Offset == offset)
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+        }
+        internal partial class Interpreter
+        {
+            internal CachedCall Body;
+            internal ArgumentValue[] ChildNodes;
+            internal ArgumentValue[] ExtraNodes;
+            internal EvalStack Context;
+            internal ArgumentValue CurrentFrame;
+            internal Exception PendingException;
+            internal List<IntPtr> AllocatedPointers;
+            int position;
+            int savedPosition;
+            int CurrentIndex;
+            object currentTarget;
+            bool reExecuteRequested;
+            bool stopRequested;
+            bool breakRequested;
+            bool handlerAccepted;
+            static Dictionary<Type, int> typeIndexCache;
+            static object MethodLock;
+            static Dictionary<object, ArgumentValue> NodeCache;
+            static object NodeCacheLock;
+            static Dictionary<MethodBase, InvokeDelegate> DelegateByMethod;
+            static Dictionary<MethodBase, InvokeDelegate> ProxyByMethod;
+            static object ProxyLock;
+            static Dictionary<ByRefArgumentSet, InvokeDelegate> DelegateBySignature;
+            static Dictionary<ByRefArgumentSet, InvokeDelegate> ProxyBySignature;
+            static object SignatureLock;
+            static Dictionary<ByRefArgumentSet, InvokeDelegate> CompiledBySignature;
+            static object CompileLock;
+            static Dictionary<Type, BoxingDelegate> IdentityCastCache;
+            static object BoxingLock;
+            static InitBlockAction initBlockAction;
+            static CopyBlockAction copyBlockAction;
+
+            internal void ResumeExecution()
+            {
+                bool faulted = false;
+                Execute(ref faulted);
+            }
+            /// <summary>
+            /// Each pointer is freed inside its own try, so one failed free does not stop the
+            /// others. The list is then set to null, so a second Release frees nothing twice.
+            /// </summary>
+            internal void Release()
+            {
+                Context.Clear();
+                ExtraNodes = null;
+                if (AllocatedPointers != null)
+                {
+                    foreach (IntPtr pointer in AllocatedPointers)
+                    {
+                        try
+                        {
+                            Marshal.FreeHGlobal(pointer);
+                        }
+                        catch { }
+                    }
+                    AllocatedPointers.Clear();
+                    AllocatedPointers = null;
+                }
+            }
+            internal void Execute(ref bool faulted)
+            {
+                while (true)
+                {
+                    // A position of -2 or lower ends the run, and the stack is cleared after the
+                    // loop.
+                    if (position <= -2)
+                    {
+                        break;
+                    }
+                    if (reExecuteRequested)
+                    {
+                        reExecuteRequested = false;
+                        // RunFinallyHandlers moves position and savedPosition to each region it
+                        // runs, so both are restored afterwards and the loop resumes where it
+                        // stopped.
+                        int previousSaved = savedPosition;
+                        int previousPosition = position;
+                        RunFinallyHandlers(savedPosition, position);
+                        position = previousPosition;
+                        savedPosition = previousSaved;
+                    }
+                    if (breakRequested)
+                    {
+                        breakRequested = false;
+                        return;
+                    }
+                    if (stopRequested)
+                    {
+                        stopRequested = false;
+                        return;
+                    }
+                    // savedPosition keeps the start of the current instruction, so a fault is
+                    // located there even if ExecuteInstruction moved position.
+                    savedPosition = position;
+                    ExecutionFrame frame = Body.Stack[position];
+                    currentTarget = frame.Detail;
+                    try
+                    {
+                        ExecuteInstruction(frame);
+                    }
+                    catch (Exception exception)
+                    {
+                        // Reflection wraps errors raised by invoked members, so the inner
+                        // exception is unwrapped. Clause types are then matched against the real
+                        // error.
+                        if (exception is TargetInvocationException)
+                        {
+                            TargetInvocationException invocation = (TargetInvocationException)exception;
+                            if (invocation.InnerException != null)
+                            {
+                                exception = invocation.InnerException;
+                            }
+                        }
+                        PendingException = exception;
+                        faulted = true;
+                        // The evaluation stack is emptied before any handler runs, and the
+                        // exception is then pushed as that handler's only entry.
+                        Context.Clear();
+                        int faultingPosition = savedPosition;
+                        ExceptionHandlerInfo catchHandler = FindCatchHandler(faultingPosition, exception);
+                        List<ExceptionHandlerInfo> enclosing = FindEnclosingClauses(faultingPosition, false);
+                        List<ExceptionHandlerInfo> candidates = new List<ExceptionHandlerInfo>();
+                        if (catchHandler != null)
+                        {
+                            candidates.Add(catchHandler);
+                        }
+                        if (enclosing != null && enclosing.Count > 0)
+                        {
+                            candidates.AddRange(enclosing);
+                        }
+                        // Sorting ascending by HandlerLength puts entries with 0, such as the
+                        // match from FindCatchHandler, ahead of those that must run to decide.
+                        candidates.Sort(delegate (ExceptionHandlerInfo x, ExceptionHandlerInfo y)
+                        {
+                            return x.Clause.HandlerLength - y.Clause.HandlerLength;
+                        });
+                        ExceptionHandlerInfo selected = null;
+                        foreach (ExceptionHandlerInfo candidate in candidates)
+                        {
+                            // An entry with HandlerLength 0 is taken without running code. The
+                            // others run from HandlerOffset, and they are accepted only if that
+                            // run sets handlerAccepted.
+                            if (candidate.Clause.HandlerLength == 0)
+                            {
+                                selected = candidate;
+                                break;
+                            }
+                            Context.Push(new ObjectArgument(exception));
+                            savedPosition = candidate.Clause.HandlerOffset;
+                            position = savedPosition;
+                            ResumeExecution();
+                            if (handlerAccepted)
+                            {
+                                // Reset here so the next fault starts with the flag cleared.
+                                handlerAccepted = false;
+                                selected = candidate;
+                                break;
+                            }
+                        }
+                        if (selected == null)
+                        {
+                            // No entry took the exception, so it leaves Execute for the caller.
+                            throw exception;
+                        }
+                        CurrentIndex = selected.Clause.TryOffset;
+                        RunFaultOrFinallyHandlers(faultingPosition, selected.Clause.TryOffset);
+                        // Execution resumes only while CurrentIndex is still non-negative after
+                        // those regions ran. It is set to -1 before resuming, so the resume is not
+                        // repeated.
+                        if (CurrentIndex >= 0)
+                        {
+                            Context.Push(new ObjectArgument(exception));
+                            savedPosition = CurrentIndex;
+                            position = savedPosition;
+                            CurrentIndex = -1;
+                            ResumeExecution();
+                        }
+                        return;
+                    }
+                    position++;
+                }
+                Context.Clear();
+            }
+            internal void RunFaultOrFinallyHandlers(int from, int to)
+            {
+                if (Body.Regions != null)
+                {
+                    foreach (ExceptionHandlerInfo handler in Body.Regions)
+                    {
+                        // Only regions whose HandlerLength is 2 or 4 run here. RunFinallyHandlers
+                        // runs only those with 2.
+                        if (handler.Clause.HandlerLength == 4 || handler.Clause.HandlerLength == 2)
+                        {
+                            if (handler.Clause.TryOffset >= from && handler.Clause.TryLength <= to)
+                            {
+                                savedPosition = handler.Clause.TryOffset;
+                                position = savedPosition;
+                                bool faulted = false;
+                                Execute(ref faulted);
+                                // A fault raised inside a region's own run stops the remaining
+                                // regions.
+                                if (faulted)
+                                {
+                                    return;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            internal void RunFinallyHandlers(int from, int to)
+            {
+                if (Body.Regions != null)
+                {
+                    foreach (ExceptionHandlerInfo handler in Body.Regions)
+                    {
+                        if (handler.Clause.HandlerLength == 2 && handler.Clause.TryOffset >= from && handler.Clause.TryLength <= to)
+                        {
+                            savedPosition = handler.Clause.TryOffset;
+                            position = savedPosition;
+                            bool faulted = false;
+                            Execute(ref faulted);
+                            if (faulted)
+                            {
+                                return;
+                            }
+                        }
+                    }
+                }
+            }
+            internal ExceptionHandlerInfo FindCatchHandler(int offset, Exception exception)
+            {
+                ExceptionHandlerInfo best = null;
+                if (Body.Regions != null)
+                {
+                    foreach (ExceptionHandlerInfo handler in Body.Regions)
+                    {
+                        if (handler.Clause != null && handler.Clause.HandlerLength == 0)
+                        {
+                            // A clause matches only by the exact runtime type, the same FullName,
+                            // or a CatchType of object or Exception. Other base types do not
+                            // match, and a null CatchType never matches.
+                            if (handler.Clause.CatchType == exception.GetType()
+                                || handler.Clause.CatchType != null && (handler.Clause.CatchType.FullName == exception.GetType().FullName
+                                || handler.Clause.CatchType.FullName == typeof(object).FullName
+                                || handler.Clause.CatchType.FullName == typeof(Exception).FullName))
+                            {
+                                // The range check includes both StartOffset and EndOffset.
+                                if (offset >= handler.StartOffset && offset <= handler.EndOffset)
+                                {
+                                    if (best == null)
+                                    {
+                                        best = handler;
+                                    }
+                                    else if (handler.Clause.TryOffset < best.Clause.TryOffset)
+                                    {
+                                        best = handler;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                return best;
+            }
+            internal List<ExceptionHandlerInfo> FindEnclosingClauses(int offset, bool option)
+            {
+                if (Body.Regions == null)
+                {
+                    return null;
+                }
+                List<ExceptionHandlerInfo> found = new List<ExceptionHandlerInfo>();
+                foreach (ExceptionHandlerInfo handler in Body.Regions)
+                {
+                    // Only regions with an odd HandlerLength are collected. An empty result is
+                    // returned as null, not as an empty list.
+                    if ((handler.Clause.HandlerLength & 1) == 1 && offset >= handler.StartOffset && offset <= handler.EndOffset)
+                    {
+                        found.Add(handler);
+                    }
+                }
+                if (found.Count == 0)
+                {
+                    return null;
+                }
+                return found;
+            }
+        }
+    }
+}

@@ -1,0 +1,613 @@
+using System;
+
+namespace DynamicIL
+{
+	internal partial class DynamicEmitHelpers
+	{
+		private partial class Int32Value : ConstantNode
+		{
+			/// <summary>
+			/// Strips by-ref first, then Nullable, so a ref int? target is handled as int. With no
+			/// target, or object, the boxed type follows Kind. Any other type that is not listed
+			/// and not an enum throws InvalidStackStateException.
+			/// </summary>
+			internal override object ReadValue(Type a)
+			{
+				if (a != null && a.IsByRef)
+				{
+					a = a.GetElementType();
+				}
+				if (a != null && Nullable.GetUnderlyingType(a) != null)
+				{
+					a = Nullable.GetUnderlyingType(a);
+				}
+				if (a == null || a == typeof(object))
+				{
+					switch (Kind)
+					{
+					case ElementKind.Int32:
+						return Bits.IntValue;
+					case ElementKind.UInt32:
+						return Bits.UIntValue;
+					case ElementKind.Boolean:
+						return IsNonZero();
+					case ElementKind.SByte:
+						return Bits.SByteValue;
+					case ElementKind.Int16:
+						return Bits.ShortValue;
+					case ElementKind.Byte:
+						return Bits.ByteValue;
+					case ElementKind.UInt16:
+						return Bits.UShortValue;
+					case ElementKind.Char:
+						return (char)Bits.IntValue;
+					case ElementKind.Int64:
+						return (long)Bits.IntValue;
+					case ElementKind.UInt64:
+						// Zero-extends from the unsigned view. Bits of -1 give 4294967295, not
+						// ulong.MaxValue. The Int64 case above sign-extends instead, so -1 stays
+						// -1.
+						return (ulong)Bits.UIntValue;
+					default:
+						return Bits.IntValue;
+					}
+				}
+				if (a == typeof(int))
+				{
+					return Bits.IntValue;
+				}
+				if (a == typeof(uint))
+				{
+					return Bits.UIntValue;
+				}
+				if (a == typeof(short))
+				{
+					return Bits.ShortValue;
+				}
+				if (a == typeof(ushort))
+				{
+					return Bits.UShortValue;
+				}
+				if (a == typeof(byte))
+				{
+					return Bits.ByteValue;
+				}
+				if (a == typeof(sbyte))
+				{
+					return Bits.SByteValue;
+				}
+				// Any non-zero bits count as true. For example, 2 gives true.
+				if (a == typeof(bool))
+				{
+					return !IsZero();
+				}
+				if (a == typeof(long))
+				{
+					return (long)Bits.IntValue;
+				}
+				if (a == typeof(ulong))
+				{
+					return (ulong)Bits.UIntValue;
+				}
+				if (a == typeof(char))
+				{
+					return (char)Bits.IntValue;
+				}
+				if (a == typeof(IntPtr))
+				{
+					return new IntPtr(Bits.IntValue);
+				}
+				if (a == typeof(UIntPtr))
+				{
+					return new UIntPtr(Bits.UIntValue);
+				}
+				// Enum types never equal the primitive types above, so they reach this check. The
+				// value takes the enum's underlying width.
+				if (a.IsEnum)
+				{
+					return ConvertToEnum(a);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			/// <summary>
+			/// Enum.ToObject gets a value of the underlying type's width. A char-backed enum has no
+			/// matching Enum.ToObject overload, so its 16 bits go in as ushort.
+			/// </summary>
+			internal object ConvertToEnum(Type a)
+			{
+				Type underlyingType = Enum.GetUnderlyingType(a);
+				if (underlyingType == typeof(int))
+				{
+					return Enum.ToObject(a, Bits.IntValue);
+				}
+				if (underlyingType == typeof(uint))
+				{
+					return Enum.ToObject(a, Bits.UIntValue);
+				}
+				if (underlyingType == typeof(short))
+				{
+					return Enum.ToObject(a, Bits.ShortValue);
+				}
+				if (underlyingType == typeof(ushort))
+				{
+					return Enum.ToObject(a, Bits.UShortValue);
+				}
+				if (underlyingType == typeof(byte))
+				{
+					return Enum.ToObject(a, Bits.ByteValue);
+				}
+				if (underlyingType == typeof(sbyte))
+				{
+					return Enum.ToObject(a, Bits.SByteValue);
+				}
+				if (underlyingType == typeof(long))
+				{
+					return Enum.ToObject(a, (long)Bits.IntValue);
+				}
+				if (underlyingType == typeof(ulong))
+				{
+					return Enum.ToObject(a, (ulong)Bits.UIntValue);
+				}
+				if (underlyingType == typeof(char))
+				{
+					return Enum.ToObject(a, (ushort)Bits.IntValue);
+				}
+				// Any other underlying type, such as bool, falls back to the int bits.
+				return Enum.ToObject(a, Bits.IntValue);
+			}
+
+			public override Int32Value GetLowValue()
+			{
+				// Normalises to 0 or 1, so 2 and -5 both become 1.
+				return new Int32Value(IsZero() ? 0 : 1);
+			}
+
+			internal override bool HasValue()
+			{
+				return IsNonZero();
+			}
+
+			public override Int32Value GetHighValue()
+			{
+				return new Int32Value((int)Bits.SByteValue, ElementKind.SByte);
+			}
+
+			public Int32Value CharValue()
+			{
+				return new Int32Value(Bits.IntValue, ElementKind.Char);
+			}
+
+			public override Int32Value GetLowBits()
+			{
+				return new Int32Value((uint)Bits.ByteValue, ElementKind.Byte);
+			}
+
+			public override Int32Value GetHighBits()
+			{
+				return new Int32Value((int)Bits.ShortValue, ElementKind.Int16);
+			}
+
+			public override Int32Value GetHighBitsUnsigned()
+			{
+				return new Int32Value((uint)Bits.UShortValue, ElementKind.UInt16);
+			}
+
+			public override Int32Value GetNativeValue()
+			{
+				return new Int32Value(Bits.IntValue, ElementKind.Int32);
+			}
+
+			public override Int32Value GetNativeHigh()
+			{
+				return new Int32Value(Bits.UIntValue, ElementKind.UInt32);
+			}
+
+			public override Int64Value GetWideValue()
+			{
+				return new Int64Value((long)Bits.IntValue, ElementKind.Int64);
+			}
+
+			public override Int64Value GetWideHigh()
+			{
+				return new Int64Value((ulong)Bits.UIntValue, ElementKind.UInt64);
+			}
+
+			public override Int32Value GetSignedValue()
+			{
+				return GetHighValue();
+			}
+
+			public override Int32Value GetUnsignedValue()
+			{
+				return GetHighBits();
+			}
+
+			public override Int32Value GetSignedHigh()
+			{
+				return GetNativeValue();
+			}
+
+			public override Int64Value GetWideAlt()
+			{
+				return GetWideValue();
+			}
+
+			public override Int32Value GetLowBitsAlt()
+			{
+				return GetLowBits();
+			}
+
+			public override Int32Value GetAltHigh()
+			{
+				return GetHighBitsUnsigned();
+			}
+
+			public override Int32Value GetNativeHighAlt()
+			{
+				return GetNativeHigh();
+			}
+
+			public override Int64Value GetAltWide()
+			{
+				return GetWideHigh();
+			}
+
+			/// <summary>
+			/// Checked conversions throw OverflowException outside the target range. Here 200
+			/// throws because sbyte stops at 127. The next method reads the unsigned view, so bits
+			/// of -1 (4294967295) throw there.
+			/// </summary>
+			public override Int32Value GetAltUnsigned()
+			{
+				return new Int32Value((int)checked((sbyte)Bits.IntValue), ElementKind.SByte);
+			}
+
+			public override Int32Value GetAltCount()
+			{
+				return new Int32Value((int)checked((sbyte)Bits.UIntValue), ElementKind.SByte);
+			}
+
+			/// <summary>
+			/// The short range is -32768..32767. For example, 40000 throws, and so does -1 read
+			/// unsigned.
+			/// </summary>
+			public override Int32Value GetCount()
+			{
+				return new Int32Value((int)checked((short)Bits.IntValue), ElementKind.Int16);
+			}
+
+			public override Int32Value GetOffset()
+			{
+				return new Int32Value((int)checked((short)Bits.UIntValue), ElementKind.Int16);
+			}
+
+			public override Int32Value GetLength()
+			{
+				return new Int32Value(Bits.IntValue, ElementKind.Int32);
+			}
+
+			/// <summary>
+			/// Unsigned values above int.MaxValue, which are the negative bit patterns, throw here.
+			/// GetLength above copies the bits without a check.
+			/// </summary>
+			public override Int32Value GetStride()
+			{
+				return new Int32Value(checked((int)Bits.UIntValue), ElementKind.Int32);
+			}
+
+			public override Int64Value GetWideSecond()
+			{
+				return new Int64Value((long)Bits.IntValue, ElementKind.Int64);
+			}
+
+			public override Int64Value GetWideThird()
+			{
+				// Zero-extends, so bits of -1 become 4294967295 rather than -1.
+				return new Int64Value((long)Bits.UIntValue, ElementKind.Int64);
+			}
+
+			public override Int32Value GetIndex()
+			{
+				return new Int32Value((int)checked((byte)Bits.IntValue), ElementKind.Byte);
+			}
+
+			public override Int32Value GetIndexAlt()
+			{
+				return new Int32Value((int)checked((byte)Bits.UIntValue), ElementKind.Byte);
+			}
+
+			public override Int32Value GetShift()
+			{
+				return new Int32Value((int)checked((ushort)Bits.IntValue), ElementKind.UInt16);
+			}
+
+			public override Int32Value GetFlags()
+			{
+				return new Int32Value((int)checked((ushort)Bits.UIntValue), ElementKind.UInt16);
+			}
+
+			/// <summary>
+			/// Negative values throw because uint has no sign. GetKind below reinterprets the same
+			/// bits without a check.
+			/// </summary>
+			public override Int32Value GetTag()
+			{
+				return new Int32Value(checked((uint)Bits.IntValue), ElementKind.UInt32);
+			}
+
+			public override Int32Value GetKind()
+			{
+				return new Int32Value(Bits.UIntValue, ElementKind.UInt32);
+			}
+
+			/// <summary>
+			/// A negative value throws here as well. GetWideMask below zero-extends the unsigned
+			/// view instead.
+			/// </summary>
+			public override Int64Value GetWideTag()
+			{
+				return new Int64Value(checked((ulong)Bits.IntValue), ElementKind.UInt64);
+			}
+
+			public override Int64Value GetWideMask()
+			{
+				return new Int64Value((ulong)Bits.UIntValue, ElementKind.UInt64);
+			}
+
+			public override DoubleArgument GetNodeKind()
+			{
+				return new DoubleArgument((float)Bits.IntValue);
+			}
+
+			public override DoubleArgument GetNodeKindAlt()
+			{
+				return new DoubleArgument((double)Bits.IntValue);
+			}
+
+			public override DoubleArgument GetNodeKindThird()
+			{
+				return new DoubleArgument((double)Bits.UIntValue);
+			}
+
+			/// <summary>
+			/// A 64-bit process widens through Int64Value to fill the native size. A 32-bit process
+			/// uses the 32 bits as they are. Each GetTerm variant keeps the sign or zero extension
+			/// of the conversion it calls.
+			/// </summary>
+			public override NativeIntNode GetTerm()
+			{
+				if (IntPtr.Size == 8)
+				{
+					return new NativeIntNode(GetWideAlt().Data.LongValue);
+				}
+				return new NativeIntNode((long)GetSignedHigh().Bits.IntValue);
+			}
+
+			public override NativeIntNode GetTermAlt()
+			{
+				if (IntPtr.Size == 8)
+				{
+					return new NativeIntNode(GetAltWide().Data.ULongValue);
+				}
+				return new NativeIntNode((ulong)GetNativeHighAlt().Bits.UIntValue);
+			}
+
+			public override NativeIntNode GetTermSecond()
+			{
+				if (IntPtr.Size == 8)
+				{
+					return new NativeIntNode(GetWideSecond().Data.LongValue);
+				}
+				return new NativeIntNode((long)GetLength().Bits.IntValue);
+			}
+
+			public override NativeIntNode GetTermThird()
+			{
+				if (IntPtr.Size == 8)
+				{
+					return new NativeIntNode(GetWideTag().Data.ULongValue);
+				}
+				return new NativeIntNode((ulong)GetTag().Bits.UIntValue);
+			}
+
+			public override NativeIntNode GetTermFourth()
+			{
+				if (IntPtr.Size == 8)
+				{
+					return new NativeIntNode(GetWideThird().Data.LongValue);
+				}
+				return new NativeIntNode((long)GetStride().Bits.IntValue);
+			}
+
+			public override NativeIntNode GetTermFifth()
+			{
+				if (IntPtr.Size == 8)
+				{
+					return new NativeIntNode(GetWideMask().Data.ULongValue);
+				}
+				return new NativeIntNode((ulong)GetKind().Bits.UIntValue);
+			}
+
+			/// <summary>
+			/// Signed kinds negate the int bits. Unsigned kinds negate through long and keep the
+			/// low 32 bits. For example, UInt32 4294967295 becomes -4294967295, which truncates to
+			/// 1.
+			/// </summary>
+			public override ArgumentValue Negate()
+			{
+				switch (Kind)
+				{
+				case ElementKind.SByte:
+				case ElementKind.Int16:
+				case ElementKind.Int32:
+				case ElementKind.Boolean:
+				case ElementKind.Char:
+					return new Int32Value(-Bits.IntValue);
+				default:
+					return new Int32Value(unchecked((int)(-(long)Bits.UIntValue)));
+				}
+			}
+
+			/// <summary>
+			/// Wrappers are resolved first so the constant and reference tests see the real
+			/// operand. A constant operand is cast to Int32Value. A reference operand is passed to
+			/// NativeIntNode, which produces the result. Any other operand throws
+			/// InvalidStackStateException.
+			/// </summary>
+			public override ArgumentValue Add(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsConstant())
+				{
+					// The addition is not in a checked block.
+					return new Int32Value(Bits.IntValue + ((Int32Value)a).Bits.IntValue);
+				}
+				if (a.IsReference())
+				{
+					return ((NativeIntNode)a).Add(this);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Subtract(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsConstant())
+				{
+					return new Int32Value(checked(Bits.IntValue + ((Int32Value)a).Bits.IntValue));
+				}
+				if (a.IsReference())
+				{
+					return ((NativeIntNode)a).Subtract(this);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Multiply(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsConstant())
+				{
+					return new Int32Value(checked(Bits.UIntValue + ((Int32Value)a).Bits.UIntValue));
+				}
+				if (a.IsReference())
+				{
+					return ((NativeIntNode)a).Multiply(this);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Divide(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsConstant())
+				{
+					return new Int32Value(Bits.IntValue - ((Int32Value)a).Bits.IntValue);
+				}
+				if (a.IsReference())
+				{
+					return ((NativeIntNode)a).SubtractFrom(this);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Remainder(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsConstant())
+				{
+					return new Int32Value(checked(Bits.IntValue - ((Int32Value)a).Bits.IntValue));
+				}
+				if (a.IsReference())
+				{
+					return ((NativeIntNode)a).CheckedSubtractFrom(this);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue BitwiseAnd(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsConstant())
+				{
+					return new Int32Value(checked(Bits.UIntValue - ((Int32Value)a).Bits.UIntValue));
+				}
+				if (a.IsReference())
+				{
+					return ((NativeIntNode)a).CheckedSubtractFromUnsigned(this);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue BitwiseOr(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsConstant())
+				{
+					return new Int32Value(Bits.IntValue * ((Int32Value)a).Bits.IntValue);
+				}
+				if (a.IsReference())
+				{
+					return ((NativeIntNode)a).BitwiseOr(this);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue BitwiseXor(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsConstant())
+				{
+					return new Int32Value(checked(Bits.IntValue * ((Int32Value)a).Bits.IntValue));
+				}
+				if (a.IsReference())
+				{
+					return ((NativeIntNode)a).BitwiseXor(this);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue ShiftLeft(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsConstant())
+				{
+					return new Int32Value(checked(Bits.UIntValue * ((Int32Value)a).Bits.UIntValue));
+				}
+				if (a.IsReference())
+				{
+					return ((NativeIntNode)a).ShiftLeft(this);
+				}
+				throw new InvalidStackStateException();
+			}
+		}
+	}
+}
