@@ -70,7 +70,7 @@ namespace DynamicIL
                 return new Int32Value((int)Data.ShortValue, ElementKind.Int16);
             }
 
-            public override Int32Value GetUShortValue()
+            public override Int32Value GetHighBitsUnsigned()
             {
                 return new Int32Value((uint)Data.UShortValue, ElementKind.UInt16);
             }
@@ -122,7 +122,7 @@ namespace DynamicIL
 
             public override Int32Value GetAltHigh()
             {
-                return this.GetUShortValue();
+                return this.GetHighBitsUnsigned();
             }
 
             public override Int32Value GetUnsignedNative()

@@ -197,7 +197,7 @@ namespace DynamicIL {
             /// Mode. It does not write through memory. Any other value is stored at the address
             /// this node holds.
             /// </summary>
-            internal void Assign(ArgumentValue a) {
+            internal override void Assign(ArgumentValue a) {
                 if (a.IsReference()) {
                     Inner = ((NativeIntNode)a).Inner;
                     Mode = ((NativeIntNode)a).Mode;
@@ -439,7 +439,7 @@ namespace DynamicIL {
                 case ElementKind.Int16:
                     return GetHighBits();
                 case ElementKind.UInt16:
-                    return GetMidBits();
+                    return GetHighBitsUnsigned();
                 case ElementKind.Int32:
                     return GetNativeValue();
                 case ElementKind.UInt32:
@@ -517,8 +517,8 @@ namespace DynamicIL {
             public override Int32Value GetHighBits() {
                 return Inner.GetHighBits();
             }
-            public override Int32Value GetMidBits() {
-                return Inner.GetMidBits();
+            public override Int32Value GetHighBitsUnsigned() {
+                return Inner.GetHighBitsUnsigned();
             }
             public override Int32Value GetNativeValue() {
                 return Inner.GetNativeValue();
@@ -547,13 +547,13 @@ namespace DynamicIL {
             public override Int64Value GetWideAlt() {
                 return GetWideValue();
             }
-            public override Int32Value GetAltLow() {
+            public override Int32Value GetUnsignedLowBits() {
                 return GetLowBits();
             }
             public override Int32Value GetAltHigh() {
-                return GetMidBits();
+                return GetHighBitsUnsigned();
             }
-            public override Int32Value GetAltNative() {
+            public override Int32Value GetUnsignedNative() {
                 return GetNativeHigh();
             }
             public override Int64Value GetAltWide() {

@@ -24,8 +24,8 @@ namespace DynamicIL
 			}
 
 			/// <summary>
-			/// This returns the same result as IsGreaterOrEqual, so a comparison involving NaN is
-			/// false here as well.
+			/// The unordered form (bge.un): a comparison involving NaN is true here, where
+			/// IsGreaterOrEqual gives false.
 			/// </summary>
 			public override bool IsGreaterOrEqualUnsigned(ArgumentValue other)
 			{
@@ -35,7 +35,7 @@ namespace DynamicIL
 				}
 				if (other.IsField())
 				{
-					return this.Value >= ((DoubleArgument)other).Value;
+					return !(this.Value < ((DoubleArgument)other).Value);
 				}
 				throw new InvalidStackStateException();
 			}
@@ -61,7 +61,7 @@ namespace DynamicIL
 				}
 				if (other.IsField())
 				{
-					return this.Value > ((DoubleArgument)other).Value;
+					return !(this.Value <= ((DoubleArgument)other).Value);
 				}
 				throw new InvalidStackStateException();
 			}
@@ -87,7 +87,7 @@ namespace DynamicIL
 				}
 				if (other.IsField())
 				{
-					return this.Value <= ((DoubleArgument)other).Value;
+					return !(this.Value > ((DoubleArgument)other).Value);
 				}
 				throw new InvalidStackStateException();
 			}
@@ -113,7 +113,7 @@ namespace DynamicIL
 				}
 				if (other.IsField())
 				{
-					return this.Value < ((DoubleArgument)other).Value;
+					return !(this.Value >= ((DoubleArgument)other).Value);
 				}
 				throw new InvalidStackStateException();
 			}
@@ -325,9 +325,9 @@ namespace DynamicIL
 
 			internal override void Store(ArgumentValue value)
 			{
-				// The value is unwrapped to a plain object first. Array.SetValue throws when that
-				// object does not fit the element type or the index is out of range.
-				this.array.SetValue(value.ReadValue(null), this.Index);
+				// The value is read as the element type first, so a narrow value fits a byte, short
+				// or char element. Array.SetValue throws when the index is out of range.
+				this.array.SetValue(value.ReadValue(this.array.GetType().GetElementType()), this.Index);
 			}
 
 			internal override object ReadValue(Type type)

@@ -266,7 +266,17 @@ namespace DynamicIL
                         }
                         if (selected == null)
                         {
-                            // No entry took the exception, so it leaves Execute for the caller.
+                            // No entry took the exception, so the finally and fault blocks whose try
+                            // holds the fault run, and it leaves Execute for the caller.
+                            int last = -1;
+                            foreach (ExceptionHandlerInfo region in Body.Regions ?? new List<ExceptionHandlerInfo>())
+                            {
+                                if ((region.Clause.HandlerLength == 2 || region.Clause.HandlerLength == 4) && faultingPosition >= region.StartOffset && faultingPosition <= region.EndOffset)
+                                {
+                                    last = Math.Max(last, region.Clause.TryLength);
+                                }
+                            }
+                            RunFaultOrFinallyHandlers(faultingPosition, last);
                             throw exception;
                         }
                         CurrentIndex = selected.Clause.TryOffset;
@@ -344,13 +354,9 @@ namespace DynamicIL
                     {
                         if (handler.Clause != null && handler.Clause.HandlerLength == 0)
                         {
-                            // A clause matches only by the exact runtime type, the same FullName,
-                            // or a CatchType of object or Exception. Other base types do not
-                            // match, and a null CatchType never matches.
-                            if (handler.Clause.CatchType == exception.GetType()
-                                || handler.Clause.CatchType != null && (handler.Clause.CatchType.FullName == exception.GetType().FullName
-                                || handler.Clause.CatchType.FullName == typeof(object).FullName
-                                || handler.Clause.CatchType.FullName == typeof(Exception).FullName))
+                            // A clause takes every exception its type is assignable from, as the
+                            // runtime does, and a null CatchType never matches.
+                            if (handler.Clause.CatchType != null && handler.Clause.CatchType.IsAssignableFrom(exception.GetType()))
                             {
                                 // The range check includes both StartOffset and EndOffset.
                                 if (offset >= handler.StartOffset && offset <= handler.EndOffset)

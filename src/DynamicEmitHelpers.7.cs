@@ -476,13 +476,13 @@ namespace DynamicIL
                 Assign(source);
             }
 
-            public ObjectArgument(Object inner) : base(StorageKind.Object)
+            public ObjectArgument(Object inner) : base(ValueKind.Object)
             {
                 this.Inner = inner;
                 this.InnerType = null;
             }
 
-            public ObjectArgument(Object inner, Type innerType) : base(StorageKind.Object)
+            public ObjectArgument(Object inner, Type innerType) : base(ValueKind.Object)
             {
                 this.Inner = inner;
                 this.InnerType = innerType;
@@ -663,7 +663,7 @@ namespace DynamicIL
             /// <summary>
             /// A null text is allowed and means "no value".
             /// </summary>
-            public StringLeafNode(String text) : base(StorageKind.String)
+            public StringLeafNode(String text) : base(ValueKind.String)
             {
                 Text = text;
             }

@@ -97,7 +97,7 @@ namespace DynamicIL
             {
                 // Orders handlers by ascending key, so it fits the
                 // Comparison<ExceptionHandlerInfo> shape held in SortComparison.
-                return x.kgWYwy0txf.oKYY2V4ia3.CompareTo(y.kgWYwy0txf.oKYY2V4ia3);
+                return x.Clause.HandlerLength.CompareTo(y.Clause.HandlerLength);
             }
         }
         private delegate object InvokeDelegate(object target, object[] paramters);

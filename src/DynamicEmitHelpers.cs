@@ -501,7 +501,7 @@ namespace DynamicIL {
             public Int64Value(long a)
             {
                 TrialGuard.CheckTrialExpiry();
-                this.Kind = DynamicEmitHelpers.ArgumentKind.Int64;
+                this.Kind = DynamicEmitHelpers.ValueKind.Int64;
                 this.Data.LongValue = a;
                 this.Kind2 = DynamicEmitHelpers.ElementKind.Int64;
             }
@@ -526,7 +526,7 @@ namespace DynamicIL {
             public Int64Value(long a, DynamicEmitHelpers.ElementKind b)
             {
                 TrialGuard.CheckTrialExpiry();
-                this.Kind = DynamicEmitHelpers.ArgumentKind.Int64;
+                this.Kind = DynamicEmitHelpers.ValueKind.Int64;
                 this.Data.LongValue = a;
                 this.Kind2 = b;
             }
@@ -538,7 +538,7 @@ namespace DynamicIL {
             public Int64Value(ulong a)
             {
                 TrialGuard.CheckTrialExpiry();
-                this.Kind = DynamicEmitHelpers.ArgumentKind.Int64;
+                this.Kind = DynamicEmitHelpers.ValueKind.Int64;
                 this.Data.ULongValue = a;
                 this.Kind2 = DynamicEmitHelpers.ElementKind.UInt64;
             }
@@ -546,7 +546,7 @@ namespace DynamicIL {
             public Int64Value(ulong a, DynamicEmitHelpers.ElementKind b)
             {
                 TrialGuard.CheckTrialExpiry();
-                this.Kind = DynamicEmitHelpers.ArgumentKind.Int64;
+                this.Kind = DynamicEmitHelpers.ValueKind.Int64;
                 this.Data.ULongValue = a;
                 this.Kind2 = b;
             }
@@ -592,7 +592,7 @@ namespace DynamicIL {
                     case DynamicEmitHelpers.ElementKind.Int16:
                         return this.GetHighBits();
                     case DynamicEmitHelpers.ElementKind.UInt16:
-                        return this.GetUShortValue();
+                        return this.GetHighBitsUnsigned();
                     case DynamicEmitHelpers.ElementKind.Int32:
                         return this.GetNativeValue();
                     case DynamicEmitHelpers.ElementKind.UInt32:

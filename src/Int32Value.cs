@@ -233,7 +233,7 @@ namespace DynamicIL
 				return GetWideValue();
 			}
 
-			public override Int32Value GetLowBitsAlt()
+			public override Int32Value GetUnsignedLowBits()
 			{
 				return GetLowBits();
 			}
@@ -243,7 +243,7 @@ namespace DynamicIL
 				return GetHighBitsUnsigned();
 			}
 
-			public override Int32Value GetNativeHighAlt()
+			public override Int32Value GetUnsignedNative()
 			{
 				return GetNativeHigh();
 			}
@@ -312,7 +312,7 @@ namespace DynamicIL
 				return new Int32Value((int)checked((byte)Bits.IntValue), ElementKind.Byte);
 			}
 
-			public override Int32Value GetIndexAlt()
+			public override Int32Value GetIndexUnsigned()
 			{
 				return new Int32Value((int)checked((byte)Bits.UIntValue), ElementKind.Byte);
 			}
@@ -345,7 +345,7 @@ namespace DynamicIL
 			/// A negative value throws here as well. GetWideMask below zero-extends the unsigned
 			/// view instead.
 			/// </summary>
-			public override Int64Value GetWideTag()
+			public override Int64Value GetWideUnsigned()
 			{
 				return new Int64Value(checked((ulong)Bits.IntValue), ElementKind.UInt64);
 			}
@@ -390,7 +390,7 @@ namespace DynamicIL
 				{
 					return new NativeIntNode(GetAltWide().Data.ULongValue);
 				}
-				return new NativeIntNode((ulong)GetNativeHighAlt().Bits.UIntValue);
+				return new NativeIntNode((ulong)GetUnsignedNative().Bits.UIntValue);
 			}
 
 			public override NativeIntNode GetTermSecond()
@@ -406,7 +406,7 @@ namespace DynamicIL
 			{
 				if (IntPtr.Size == 8)
 				{
-					return new NativeIntNode(GetWideTag().Data.ULongValue);
+					return new NativeIntNode(GetWideUnsigned().Data.ULongValue);
 				}
 				return new NativeIntNode((ulong)GetTag().Bits.UIntValue);
 			}
@@ -420,7 +420,7 @@ namespace DynamicIL
 				return new NativeIntNode((long)GetStride().Bits.IntValue);
 			}
 
-			public override NativeIntNode GetTermFifth()
+			public override NativeIntNode GetTermUnsigned()
 			{
 				if (IntPtr.Size == 8)
 				{
@@ -607,6 +607,63 @@ namespace DynamicIL
 					return ((NativeIntNode)a).ShiftLeft(this);
 				}
 				throw new InvalidStackStateException();
+			}
+
+			public RawIntegerBits Bits;
+
+			/// <summary>
+			/// The element type the 32 bits are read as; it hides ArgumentValue.Kind, which is
+			/// Int32 for every Int32Value.
+			/// </summary>
+			public new ElementKind Kind;
+
+			public Int32Value(int a) : this(a, ElementKind.Int32)
+			{
+			}
+
+			public Int32Value(int a, ElementKind b) : base(ValueKind.Int32)
+			{
+				Bits.IntValue = a;
+				Kind = b;
+			}
+
+			public Int32Value(uint a) : this(a, ElementKind.UInt32)
+			{
+			}
+
+			public Int32Value(uint a, ElementKind b) : base(ValueKind.Int32)
+			{
+				Bits.UIntValue = a;
+				Kind = b;
+			}
+
+			public Int32Value(bool a) : this(a ? 1 : 0, ElementKind.Boolean)
+			{
+			}
+
+			public override ConstantNode Clone()
+			{
+				return new Int32Value(Bits.IntValue, Kind);
+			}
+
+			public override bool IsZero()
+			{
+				return Bits.IntValue == 0;
+			}
+
+			public override bool IsNonZero()
+			{
+				return !IsZero();
+			}
+
+			/// <summary>
+			/// Takes the bits and kind of another 32-bit value; a cast throws for any other node.
+			/// </summary>
+			internal override void CopyFrom(ArgumentValue a)
+			{
+				Int32Value other = (Int32Value)a.Resolve();
+				Bits = other.Bits;
+				Kind = other.Kind;
 			}
 		}
 	}

@@ -1,0 +1,12 @@
+namespace DynamicIL
+{
+    internal partial class DynamicEmitHelpers
+    {
+        internal enum ArgumentError
+        {
+            Null,
+            InvalidConversion,
+            UnsupportedConversion
+        }
+    }
+}

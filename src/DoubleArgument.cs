@@ -1,0 +1,518 @@
+using System;
+
+namespace DynamicIL
+{
+	internal partial class DynamicEmitHelpers
+	{
+		private partial class DoubleArgument : ConstantNode
+		{
+			public double Value;
+
+			/// <summary>
+			/// True when the value came from a float. An operation on two such values rounds its
+			/// result to float precision, as float32 arithmetic does.
+			/// </summary>
+			public bool IsSingle;
+
+			public DoubleArgument(float a) : base(ValueKind.Double)
+			{
+				Value = a;
+				IsSingle = true;
+			}
+
+			public DoubleArgument(double a) : base(ValueKind.Double)
+			{
+				Value = a;
+			}
+
+			public override ConstantNode Clone()
+			{
+				return new DoubleArgument(Value) { IsSingle = IsSingle };
+			}
+
+			/// <summary>
+			/// NaN is not zero, so it counts as having a value.
+			/// </summary>
+			public override bool IsZero()
+			{
+				return Value == 0.0;
+			}
+
+			public override bool IsNonZero()
+			{
+				return !IsZero();
+			}
+
+			internal override bool HasValue()
+			{
+				return IsNonZero();
+			}
+
+			internal override ArgumentValue Resolve()
+			{
+				return this;
+			}
+
+			internal override bool IsComposite()
+			{
+				return true;
+			}
+
+			/// <summary>
+			/// Takes the value and width of another floating value; a cast throws for any other node.
+			/// </summary>
+			internal override void CopyFrom(ArgumentValue a)
+			{
+				DoubleArgument other = (DoubleArgument)a.Resolve();
+				Value = other.Value;
+				IsSingle = other.IsSingle;
+			}
+
+			/// <summary>
+			/// Strips by-ref first, then Nullable. With no target, or object, the value comes back as a
+			/// double even when it came from a float. Any type other than float and double throws
+			/// InvalidStackStateException.
+			/// </summary>
+			internal override object ReadValue(Type a)
+			{
+				if (a != null && a.IsByRef)
+				{
+					a = a.GetElementType();
+				}
+				if (a != null && Nullable.GetUnderlyingType(a) != null)
+				{
+					a = Nullable.GetUnderlyingType(a);
+				}
+				if (a == null || a == typeof(object))
+				{
+					return Value;
+				}
+				if (a == typeof(float))
+				{
+					return (float)Value;
+				}
+				if (a == typeof(double))
+				{
+					return Value;
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override string ToString()
+			{
+				return Value.ToString();
+			}
+
+			/// <summary>
+			/// Null and wrapper operands decide the result themselves with this value passed in.
+			/// Otherwise only another floating value can match, and NaN matches nothing.
+			/// </summary>
+			internal override bool Matches(ArgumentValue a)
+			{
+				if (a.IsNull())
+				{
+					return ((ObjectArgument)a).Matches(this);
+				}
+				if (a.IsWrapper())
+				{
+					return ((DeferredNode)a).Matches(this);
+				}
+				ArgumentValue b = a.Resolve();
+				if (!b.IsField())
+				{
+					return false;
+				}
+				return Value == ((DoubleArgument)b).Value;
+			}
+
+			/// <summary>
+			/// A null operand is never compatible, and a wrapper decides for itself. For two floating
+			/// values this is the negation of ==, so NaN on either side gives true, as bne.un does.
+			/// </summary>
+			internal override bool IsCompatibleWith(ArgumentValue a)
+			{
+				if (a.IsNull())
+				{
+					return false;
+				}
+				if (a.IsWrapper())
+				{
+					return ((DeferredNode)a).IsCompatibleWith(this);
+				}
+				ArgumentValue b = a.Resolve();
+				if (!b.IsField())
+				{
+					return false;
+				}
+				return !(Value == ((DoubleArgument)b).Value);
+			}
+
+			/// <summary>
+			/// When both operands came from floats the result is rounded to float. Any operand that is
+			/// not a floating value after unwrapping throws InvalidStackStateException.
+			/// </summary>
+			public override ArgumentValue Add(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsField())
+				{
+					DoubleArgument other = (DoubleArgument)a;
+					if (IsSingle && other.IsSingle)
+					{
+						return new DoubleArgument((float)(Value + other.Value));
+					}
+					return new DoubleArgument(Value + other.Value);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Divide(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsField())
+				{
+					DoubleArgument other = (DoubleArgument)a;
+					if (IsSingle && other.IsSingle)
+					{
+						return new DoubleArgument((float)(Value - other.Value));
+					}
+					return new DoubleArgument(Value - other.Value);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue BitwiseOr(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsField())
+				{
+					DoubleArgument other = (DoubleArgument)a;
+					if (IsSingle && other.IsSingle)
+					{
+						return new DoubleArgument((float)(Value * other.Value));
+					}
+					return new DoubleArgument(Value * other.Value);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			/// <summary>
+			/// Division by zero gives an infinity or NaN rather than throwing.
+			/// </summary>
+			public override ArgumentValue ShiftRight(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsField())
+				{
+					DoubleArgument other = (DoubleArgument)a;
+					if (IsSingle && other.IsSingle)
+					{
+						return new DoubleArgument((float)(Value / other.Value));
+					}
+					return new DoubleArgument(Value / other.Value);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			/// <summary>
+			/// The remainder takes the sign of the dividend, as C# % on doubles does.
+			/// </summary>
+			public override ArgumentValue Power(ArgumentValue a)
+			{
+				if (a.IsWrapper())
+				{
+					a = a.Resolve();
+				}
+				if (a.IsField())
+				{
+					DoubleArgument other = (DoubleArgument)a;
+					if (IsSingle && other.IsSingle)
+					{
+						return new DoubleArgument((float)(Value % other.Value));
+					}
+					return new DoubleArgument(Value % other.Value);
+				}
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Negate()
+			{
+				if (IsSingle)
+				{
+					return new DoubleArgument((float)-Value);
+				}
+				return new DoubleArgument(-Value);
+			}
+
+			/// <summary>
+			/// The overflow-checked, unsigned, bitwise and shift operations have no floating form
+			/// in IL, so they reject the stack.
+			/// </summary>
+			public override ArgumentValue Subtract(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Multiply(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Remainder(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue BitwiseAnd(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue BitwiseXor(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue ShiftLeft(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Modulo(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Minimum(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Maximum(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Concat(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Combine(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Invert(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Normalize(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Simplify(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue Clone2()
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override Int32Value GetLowValue()
+			{
+				return new Int32Value(IsZero() ? 0 : 1);
+			}
+
+			/// <summary>
+			/// The unchecked conversions truncate toward zero. A value outside the target range, or NaN,
+			/// gives whatever the C# cast gives.
+			/// </summary>
+			public override Int32Value GetHighValue()
+			{
+				return new Int32Value((int)unchecked((sbyte)Value), ElementKind.SByte);
+			}
+
+			public override Int32Value GetLowBits()
+			{
+				return new Int32Value((uint)unchecked((byte)Value), ElementKind.Byte);
+			}
+
+			public override Int32Value GetHighBits()
+			{
+				return new Int32Value((int)unchecked((short)Value), ElementKind.Int16);
+			}
+
+			public override Int32Value GetHighBitsUnsigned()
+			{
+				return new Int32Value((uint)unchecked((ushort)Value), ElementKind.UInt16);
+			}
+
+			public override Int32Value GetNativeValue()
+			{
+				return new Int32Value(unchecked((int)Value), ElementKind.Int32);
+			}
+
+			public override Int32Value GetNativeHigh()
+			{
+				return new Int32Value(unchecked((uint)Value), ElementKind.UInt32);
+			}
+
+			public override Int64Value GetWideValue()
+			{
+				return new Int64Value(unchecked((long)Value), ElementKind.Int64);
+			}
+
+			public override Int64Value GetWideHigh()
+			{
+				return new Int64Value(unchecked((ulong)Value), ElementKind.UInt64);
+			}
+
+			public override DoubleArgument GetNodeKind()
+			{
+				return new DoubleArgument((float)Value);
+			}
+
+			public override DoubleArgument GetNodeKindAlt()
+			{
+				return new DoubleArgument(Value);
+			}
+
+			public override DoubleArgument GetNodeKindThird()
+			{
+				return new DoubleArgument(Value);
+			}
+
+			public override NativeIntNode GetTerm()
+			{
+				return new NativeIntNode(unchecked((long)Value));
+			}
+
+			public override NativeIntNode GetTermAlt()
+			{
+				return new NativeIntNode(unchecked((ulong)Value));
+			}
+
+			/// <summary>
+			/// The checked conversions truncate toward zero and throw OverflowException for NaN and for
+			/// any value outside the target range. The .un forms convert the same way as the signed
+			/// ones.
+			/// </summary>
+			public override Int32Value GetAltUnsigned()
+			{
+				return new Int32Value((int)checked((sbyte)Value), ElementKind.SByte);
+			}
+
+			public override Int32Value GetAltCount()
+			{
+				return new Int32Value((int)checked((sbyte)Value), ElementKind.SByte);
+			}
+
+			public override Int32Value GetCount()
+			{
+				return new Int32Value((int)checked((short)Value), ElementKind.Int16);
+			}
+
+			public override Int32Value GetOffset()
+			{
+				return new Int32Value((int)checked((short)Value), ElementKind.Int16);
+			}
+
+			public override Int32Value GetLength()
+			{
+				return new Int32Value(checked((int)Value), ElementKind.Int32);
+			}
+
+			public override Int32Value GetStride()
+			{
+				return new Int32Value(checked((int)Value), ElementKind.Int32);
+			}
+
+			public override Int64Value GetWideSecond()
+			{
+				return new Int64Value(checked((long)Value), ElementKind.Int64);
+			}
+
+			public override Int64Value GetWideThird()
+			{
+				return new Int64Value(checked((long)Value), ElementKind.Int64);
+			}
+
+			public override Int32Value GetIndex()
+			{
+				return new Int32Value((int)checked((byte)Value), ElementKind.Byte);
+			}
+
+			public override Int32Value GetIndexUnsigned()
+			{
+				return new Int32Value((int)checked((byte)Value), ElementKind.Byte);
+			}
+
+			public override Int32Value GetShift()
+			{
+				return new Int32Value((int)checked((ushort)Value), ElementKind.UInt16);
+			}
+
+			public override Int32Value GetFlags()
+			{
+				return new Int32Value((int)checked((ushort)Value), ElementKind.UInt16);
+			}
+
+			public override Int32Value GetTag()
+			{
+				return new Int32Value(checked((uint)Value), ElementKind.UInt32);
+			}
+
+			public override Int32Value GetKind()
+			{
+				return new Int32Value(checked((uint)Value), ElementKind.UInt32);
+			}
+
+			public override Int64Value GetWideUnsigned()
+			{
+				return new Int64Value(checked((ulong)Value), ElementKind.UInt64);
+			}
+
+			public override Int64Value GetWideMask()
+			{
+				return new Int64Value(checked((ulong)Value), ElementKind.UInt64);
+			}
+
+			public override NativeIntNode GetTermSecond()
+			{
+				return new NativeIntNode(checked((long)Value));
+			}
+
+			public override NativeIntNode GetTermThird()
+			{
+				return new NativeIntNode(checked((ulong)Value));
+			}
+
+			public override NativeIntNode GetTermFourth()
+			{
+				return new NativeIntNode(checked((long)Value));
+			}
+
+			public override NativeIntNode GetTermUnsigned()
+			{
+				return new NativeIntNode(checked((ulong)Value));
+			}
+		}
+	}
+}

@@ -1,0 +1,816 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using App.Licensing;
+
+namespace DynamicIL
+{
+    internal partial class DynamicEmitHelpers
+    {
+        /// <summary>
+        /// Runs a method through the interpreter: arguments[0] is the instance of an instance
+        /// method. By-ref arguments are written back into arguments; an exception the method does
+        /// not handle leaves as itself.
+        /// </summary>
+        internal static object Invoke(MethodBase method, object[] arguments)
+        {
+            CachedCall body = new ILReader().Read(method);
+            Type[] types = ILReader.ArgumentTypes(method);
+            ArgumentValue[] nodes = new ArgumentValue[types.Length];
+            for (int i = 0; i < types.Length; i++)
+            {
+                nodes[i] = ArgumentValue.Create(types[i], arguments[i]);
+            }
+            Interpreter interpreter = new Interpreter(body, nodes);
+            try
+            {
+                interpreter.ResumeExecution();
+                Type returnType = method is MethodInfo ? ((MethodInfo)method).ReturnType : typeof(void);
+                if (returnType == typeof(void) || interpreter.CurrentFrame == null)
+                {
+                    return null;
+                }
+                return interpreter.CurrentFrame.ReadValue(returnType);
+            }
+            finally
+            {
+                for (int i = 0; i < types.Length; i++)
+                {
+                    if (body.Labels[i].State == ElementKind.Pointer && types[i].IsByRef)
+                    {
+                        arguments[i] = interpreter.ChildNodes[i].ReadValue(types[i]);
+                    }
+                }
+                interpreter.Release();
+            }
+        }
+
+        internal partial class Interpreter
+        {
+            Type constrainedType;
+
+            public Interpreter(CachedCall body, ArgumentValue[] arguments)
+            {
+                TrialGuard.CheckTrialExpiry();
+                Body = body;
+                ChildNodes = arguments;
+                ExtraNodes = new ArgumentValue[body.Locals.Count];
+                foreach (LocalDescriptor local in body.Locals)
+                {
+                    ExtraNodes[local.Index] = ZeroValue(local.LocalType);
+                }
+                Context = new EvalStack();
+                CurrentIndex = -1;
+            }
+
+            /// <summary>
+            /// A local's value before it is first stored: zero, null or the default struct. A
+            /// by-ref local holds nothing.
+            /// </summary>
+            static ArgumentValue ZeroValue(Type type)
+            {
+                if (type.IsByRef)
+                {
+                    return null;
+                }
+                if (type.IsPointer)
+                {
+                    return new NativeIntNode();
+                }
+                return ArgumentValue.Create(type, type.IsValueType ? Activator.CreateInstance(type) : null);
+            }
+
+            ArgumentValue Pop()
+            {
+                return Context.Pop();
+            }
+
+            void Push(ArgumentValue value)
+            {
+                Context.Push(value);
+            }
+
+            static ConstantNode Number(ArgumentValue value)
+            {
+                ConstantNode number = value.Resolve() as ConstantNode;
+                if (number == null)
+                {
+                    throw new InvalidStackStateException();
+                }
+                return number;
+            }
+
+            /// <summary>
+            /// A load through a reference gives a copy, so a later store through the same reference
+            /// does not change the loaded value.
+            /// </summary>
+            static ArgumentValue Copy(ArgumentValue value)
+            {
+                value = value.Resolve();
+                if (value is ConstantNode)
+                {
+                    return ((ConstantNode)value).Clone();
+                }
+                if (value is ObjectArgument)
+                {
+                    return new ObjectArgument(((ObjectArgument)value).Inner, ((ObjectArgument)value).InnerType);
+                }
+                if (value is StringLeafNode)
+                {
+                    return new StringLeafNode(((StringLeafNode)value).Text);
+                }
+                return value;
+            }
+
+            static int Index(ArgumentValue value)
+            {
+                return checked((int)Number(value).GetWideValue().Data.LongValue);
+            }
+
+            static Array ArrayOf(ArgumentValue value)
+            {
+                Array array = (Array)value.ReadValue(null);
+                if (array == null)
+                {
+                    throw new NullReferenceException();
+                }
+                return array;
+            }
+
+            /// <summary>
+            /// An enum type takes a value of its underlying type as the enum.
+            /// </summary>
+            static ArgumentValue Load(Type type, object value)
+            {
+                if (value != null && type.IsEnum && value.GetType() != type)
+                {
+                    value = Enum.ToObject(type, value);
+                }
+                if (type.IsPointer)
+                {
+                    return new NativeIntNode(PointerToIntPtr(value));
+                }
+                return ArgumentValue.Create(type, value);
+            }
+
+            static unsafe IntPtr PointerToIntPtr(object pointer)
+            {
+                return pointer == null ? IntPtr.Zero : (IntPtr)Pointer.Unbox(pointer);
+            }
+
+            static unsafe object ReadArgument(ArgumentValue value, Type type)
+            {
+                if (type.IsPointer)
+                {
+                    return Pointer.Box((void*)(IntPtr)value.ReadValue(typeof(IntPtr)), type);
+                }
+                return value.ReadValue(type);
+            }
+
+            /// <summary>
+            /// Stores through a managed reference, or at a native address.
+            /// </summary>
+            static void StoreThrough(ArgumentValue target, ArgumentValue value)
+            {
+                if (target is DeferredNode)
+                {
+                    target.Assign(value);
+                    return;
+                }
+                Number(target).WriteValue(value);
+            }
+
+            static unsafe ArgumentValue ReadAt(IntPtr address, OpCode kind)
+            {
+                switch (kind)
+                {
+                    case OpCode.Ldind_I1:
+                        return new Int32Value((int)*(sbyte*)address, ElementKind.SByte);
+                    case OpCode.Ldind_U1:
+                        return new Int32Value((uint)*(byte*)address, ElementKind.Byte);
+                    case OpCode.Ldind_I2:
+                        return new Int32Value((int)*(short*)address, ElementKind.Int16);
+                    case OpCode.Ldind_U2:
+                        return new Int32Value((uint)*(ushort*)address, ElementKind.UInt16);
+                    case OpCode.Ldind_I4:
+                        return new Int32Value(*(int*)address);
+                    case OpCode.Ldind_U4:
+                        return new Int32Value(*(uint*)address);
+                    case OpCode.Ldind_I8:
+                        return new Int64Value(*(long*)address);
+                    case OpCode.Ldind_I:
+                        return new NativeIntNode(*(IntPtr*)address);
+                    case OpCode.Ldind_R4:
+                        return new DoubleArgument(*(float*)address);
+                    case OpCode.Ldind_R8:
+                        return new DoubleArgument(*(double*)address);
+                    default:
+                        throw new NotSupportedException(kind + " from a native address");
+                }
+            }
+
+            static Type StoredType(OpCode kind)
+            {
+                switch (kind)
+                {
+                    case OpCode.Stind_I1: return typeof(sbyte);
+                    case OpCode.Stind_I2: return typeof(short);
+                    case OpCode.Stind_I4: return typeof(int);
+                    case OpCode.Stind_I8: return typeof(long);
+                    case OpCode.Stind_R4: return typeof(float);
+                    case OpCode.Stind_R8: return typeof(double);
+                    case OpCode.Stind_I: return typeof(IntPtr);
+                    default: return typeof(object);
+                }
+            }
+
+            void Branch(bool taken)
+            {
+                if (taken)
+                {
+                    position = (int)currentTarget - 1;
+                }
+            }
+
+            /// <summary>
+            /// The method a virtual or interface method runs as on an object of the given type.
+            /// </summary>
+            static MethodInfo ResolveVirtual(MethodInfo method, Type type)
+            {
+                if (method.DeclaringType.IsInterface)
+                {
+                    InterfaceMapping map = type.GetInterfaceMap(method.DeclaringType);
+                    return map.TargetMethods[Array.IndexOf(map.InterfaceMethods, method)];
+                }
+                MethodInfo definition = method.GetBaseDefinition();
+                for (Type t = type; t != null; t = t.BaseType)
+                {
+                    foreach (MethodInfo candidate in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (candidate.GetBaseDefinition() == definition)
+                        {
+                            return candidate;
+                        }
+                    }
+                }
+                return method;
+            }
+
+            /// <summary>
+            /// Runs a called method natively through reflection. A struct instance is called on a
+            /// copy that is stored back; by-ref arguments are written back into the slot they
+            /// point at.
+            /// </summary>
+            void Call(MethodBase method, bool create)
+            {
+                ParameterInfo[] parameters = method.GetParameters();
+                ArgumentValue[] nodes = new ArgumentValue[parameters.Length];
+                object[] arguments = new object[parameters.Length];
+                for (int i = parameters.Length - 1; i >= 0; i--)
+                {
+                    nodes[i] = Pop();
+                    arguments[i] = ReadArgument(nodes[i], parameters[i].ParameterType);
+                }
+                Type constrained = constrainedType;
+                constrainedType = null;
+                object result;
+                Type resultType;
+                if (create)
+                {
+                    result = ((ConstructorInfo)method).Invoke(arguments);
+                    resultType = method.DeclaringType;
+                }
+                else
+                {
+                    ArgumentValue receiver = null;
+                    object target = null;
+                    if (!method.IsStatic)
+                    {
+                        receiver = Pop();
+                        Type type = constrained ?? method.DeclaringType;
+                        target = receiver.ReadValue(receiver is DeferredNode ? type : null);
+                        if (target == null)
+                        {
+                            throw new NullReferenceException();
+                        }
+                        target = RuntimeHelpers.GetObjectValue(target);
+                    }
+                    result = method.Invoke(target, arguments);
+                    resultType = method is MethodInfo ? ((MethodInfo)method).ReturnType : typeof(void);
+                    if (receiver is DeferredNode && target.GetType().IsValueType)
+                    {
+                        StoreThrough(receiver, ArgumentValue.Create(target.GetType(), target));
+                    }
+                }
+                for (int i = 0; i < parameters.Length; i++)
+                {
+                    Type type = parameters[i].ParameterType;
+                    if (type.IsByRef && (nodes[i] is DeferredNode || nodes[i].IsReference()))
+                    {
+                        StoreThrough(nodes[i], Load(type.GetElementType(), arguments[i]));
+                    }
+                }
+                if (resultType != typeof(void))
+                {
+                    Push(Load(resultType, result));
+                }
+            }
+
+            void NewDelegate(ConstructorInfo constructor)
+            {
+                MethodInfo method = (MethodInfo)Pop().ReadValue(null);
+                object target = Pop().ReadValue(null);
+                Push(new ObjectArgument(method.IsStatic
+                    ? Delegate.CreateDelegate(constructor.DeclaringType, method)
+                    : Delegate.CreateDelegate(constructor.DeclaringType, target, method)));
+            }
+
+            internal unsafe void ExecuteInstruction(ExecutionFrame frame)
+            {
+                ArgumentValue a, b;
+                switch (frame.Kind)
+                {
+                    case OpCode.Nop:
+                    case OpCode.Break:
+                    case OpCode.Volatile:
+                    case OpCode.Unaligned:
+                    case OpCode.Tailcall:
+                    case OpCode.Readonly:
+                        break;
+                    case OpCode.Constrained:
+                        constrainedType = (Type)currentTarget;
+                        break;
+                    case OpCode.Ldarg:
+                        Push(ChildNodes[(int)currentTarget]);
+                        break;
+                    case OpCode.Starg:
+                        ChildNodes[(int)currentTarget] = Pop();
+                        break;
+                    case OpCode.Ldarga:
+                        Push(new LocalReference((int)currentTarget, this));
+                        break;
+                    case OpCode.Ldloc:
+                        Push(ExtraNodes[(int)currentTarget] ?? new ObjectArgument(null));
+                        break;
+                    case OpCode.Stloc:
+                        ExtraNodes[(int)currentTarget] = Pop();
+                        break;
+                    case OpCode.Ldloca:
+                        Push(new ArgumentReference((int)currentTarget, this));
+                        break;
+                    case OpCode.Ldc_I4:
+                        Push(new Int32Value((int)currentTarget));
+                        break;
+                    case OpCode.Ldc_I8:
+                        Push(new Int64Value((long)currentTarget));
+                        break;
+                    case OpCode.Ldc_R4:
+                        Push(new DoubleArgument((float)currentTarget));
+                        break;
+                    case OpCode.Ldc_R8:
+                        Push(new DoubleArgument((double)currentTarget));
+                        break;
+                    case OpCode.Ldnull:
+                        Push(new ObjectArgument(null));
+                        break;
+                    case OpCode.Ldstr:
+                        Push(new StringLeafNode((string)currentTarget));
+                        break;
+                    case OpCode.Dup:
+                        Push(Context.Peek());
+                        break;
+                    case OpCode.Pop:
+                        Pop();
+                        break;
+
+                    case OpCode.Add: b = Pop(); Push(Number(Pop()).Add(b)); break;
+                    case OpCode.Add_Ovf: b = Pop(); Push(Number(Pop()).Subtract(b)); break;
+                    case OpCode.Add_Ovf_Un: b = Pop(); Push(Number(Pop()).Multiply(b)); break;
+                    case OpCode.Sub: b = Pop(); Push(Number(Pop()).Divide(b)); break;
+                    case OpCode.Sub_Ovf: b = Pop(); Push(Number(Pop()).Remainder(b)); break;
+                    case OpCode.Sub_Ovf_Un: b = Pop(); Push(Number(Pop()).BitwiseAnd(b)); break;
+                    case OpCode.Mul: b = Pop(); Push(Number(Pop()).BitwiseOr(b)); break;
+                    case OpCode.Mul_Ovf: b = Pop(); Push(Number(Pop()).BitwiseXor(b)); break;
+                    case OpCode.Mul_Ovf_Un: b = Pop(); Push(Number(Pop()).ShiftLeft(b)); break;
+                    case OpCode.Div: b = Pop(); Push(Number(Pop()).ShiftRight(b)); break;
+                    case OpCode.Div_Un: b = Pop(); Push(Number(Pop()).Modulo(b)); break;
+                    case OpCode.Rem: b = Pop(); Push(Number(Pop()).Power(b)); break;
+                    case OpCode.Rem_Un: b = Pop(); Push(Number(Pop()).Minimum(b)); break;
+                    case OpCode.And: b = Pop(); Push(Number(Pop()).Maximum(b)); break;
+                    case OpCode.Or: b = Pop(); Push(Number(Pop()).Concat(b)); break;
+                    case OpCode.Xor: b = Pop(); Push(Number(Pop()).Combine(b)); break;
+                    case OpCode.Shl: b = Pop(); Push(Number(Pop()).Invert(b)); break;
+                    case OpCode.Shr: b = Pop(); Push(Number(Pop()).Normalize(b)); break;
+                    case OpCode.Shr_Un: b = Pop(); Push(Number(Pop()).Simplify(b)); break;
+                    case OpCode.Neg: Push(Number(Pop()).Negate()); break;
+                    case OpCode.Not: Push(Number(Pop()).Clone2()); break;
+
+                    case OpCode.Conv_I:
+                    case OpCode.Conv_U:
+                        a = Pop();
+                        // The address of a local, argument, field or element stays a reference.
+                        Push(a is DeferredNode ? a : frame.Kind == OpCode.Conv_I ? (ArgumentValue)Number(a).GetTerm() : Number(a).GetTermAlt());
+                        break;
+                    case OpCode.Conv_I1: Push(Number(Pop()).GetHighValue()); break;
+                    case OpCode.Conv_U1: Push(Number(Pop()).GetLowBits()); break;
+                    case OpCode.Conv_I2: Push(Number(Pop()).GetHighBits()); break;
+                    case OpCode.Conv_U2: Push(Number(Pop()).GetHighBitsUnsigned()); break;
+                    case OpCode.Conv_I4: Push(Number(Pop()).GetNativeValue()); break;
+                    case OpCode.Conv_U4: Push(Number(Pop()).GetNativeHigh()); break;
+                    case OpCode.Conv_I8: Push(Number(Pop()).GetWideValue()); break;
+                    case OpCode.Conv_U8: Push(Number(Pop()).GetWideHigh()); break;
+                    case OpCode.Conv_R4: Push(Number(Pop()).GetNodeKind()); break;
+                    case OpCode.Conv_R8: Push(Number(Pop()).GetNodeKindAlt()); break;
+                    case OpCode.Conv_R_Un: Push(Number(Pop()).GetNodeKindThird()); break;
+                    case OpCode.Conv_Ovf_I1: Push(Number(Pop()).GetAltUnsigned()); break;
+                    case OpCode.Conv_Ovf_I1_Un: Push(Number(Pop()).GetAltCount()); break;
+                    case OpCode.Conv_Ovf_I2: Push(Number(Pop()).GetCount()); break;
+                    case OpCode.Conv_Ovf_I2_Un: Push(Number(Pop()).GetOffset()); break;
+                    case OpCode.Conv_Ovf_I4: Push(Number(Pop()).GetLength()); break;
+                    case OpCode.Conv_Ovf_I4_Un: Push(Number(Pop()).GetStride()); break;
+                    case OpCode.Conv_Ovf_I8: Push(Number(Pop()).GetWideSecond()); break;
+                    case OpCode.Conv_Ovf_I8_Un: Push(Number(Pop()).GetWideThird()); break;
+                    case OpCode.Conv_Ovf_U1: Push(Number(Pop()).GetIndex()); break;
+                    case OpCode.Conv_Ovf_U1_Un: Push(Number(Pop()).GetIndexUnsigned()); break;
+                    case OpCode.Conv_Ovf_U2: Push(Number(Pop()).GetShift()); break;
+                    case OpCode.Conv_Ovf_U2_Un: Push(Number(Pop()).GetFlags()); break;
+                    case OpCode.Conv_Ovf_U4: Push(Number(Pop()).GetTag()); break;
+                    case OpCode.Conv_Ovf_U4_Un: Push(Number(Pop()).GetKind()); break;
+                    case OpCode.Conv_Ovf_U8: Push(Number(Pop()).GetWideUnsigned()); break;
+                    case OpCode.Conv_Ovf_U8_Un: Push(Number(Pop()).GetWideMask()); break;
+                    case OpCode.Conv_Ovf_I: Push(Number(Pop()).GetTermSecond()); break;
+                    case OpCode.Conv_Ovf_U: Push(Number(Pop()).GetTermThird()); break;
+                    case OpCode.Conv_Ovf_I_Un: Push(Number(Pop()).GetTermFourth()); break;
+                    case OpCode.Conv_Ovf_U_Un: Push(Number(Pop()).GetTermUnsigned()); break;
+
+                    case OpCode.Ceq:
+                        b = Pop();
+                        Push(new Int32Value(Pop().Matches(b)));
+                        break;
+                    case OpCode.Cgt:
+                        b = Pop();
+                        Push(new Int32Value(Number(Pop()).IsGreaterThan(b)));
+                        break;
+                    case OpCode.Cgt_Un:
+                        b = Pop();
+                        a = Pop();
+                        // On object references cgt.un is the test against null.
+                        Push(new Int32Value(a.Resolve() is ConstantNode ? Number(a).IsGreaterThanUnsigned(b) : a.IsCompatibleWith(b)));
+                        break;
+                    case OpCode.Clt:
+                        b = Pop();
+                        Push(new Int32Value(Number(Pop()).IsLessThan(b)));
+                        break;
+                    case OpCode.Clt_Un:
+                        b = Pop();
+                        Push(new Int32Value(Number(Pop()).IsLessThanUnsigned(b)));
+                        break;
+
+                    case OpCode.Br:
+                        Branch(true);
+                        break;
+                    case OpCode.Brtrue:
+                        Branch(Pop().HasValue());
+                        break;
+                    case OpCode.Brfalse:
+                        Branch(!Pop().HasValue());
+                        break;
+                    case OpCode.Beq: b = Pop(); Branch(Pop().Matches(b)); break;
+                    case OpCode.Bne_Un: b = Pop(); Branch(Pop().IsCompatibleWith(b)); break;
+                    case OpCode.Bge: b = Pop(); Branch(Number(Pop()).IsGreaterOrEqual(b)); break;
+                    case OpCode.Bge_Un: b = Pop(); Branch(Number(Pop()).IsGreaterOrEqualUnsigned(b)); break;
+                    case OpCode.Bgt: b = Pop(); Branch(Number(Pop()).IsGreaterThan(b)); break;
+                    case OpCode.Bgt_Un: b = Pop(); Branch(Number(Pop()).IsGreaterThanUnsigned(b)); break;
+                    case OpCode.Ble: b = Pop(); Branch(Number(Pop()).IsLessOrEqual(b)); break;
+                    case OpCode.Ble_Un: b = Pop(); Branch(Number(Pop()).IsLessOrEqualUnsigned(b)); break;
+                    case OpCode.Blt: b = Pop(); Branch(Number(Pop()).IsLessThan(b)); break;
+                    case OpCode.Blt_Un: b = Pop(); Branch(Number(Pop()).IsLessThanUnsigned(b)); break;
+                    case OpCode.Switch:
+                        {
+                            int[] targets = (int[])currentTarget;
+                            uint index = Number(Pop()).GetNativeValue().Bits.UIntValue;
+                            if (index < targets.Length)
+                            {
+                                position = targets[index] - 1;
+                            }
+                        }
+                        break;
+
+                    case OpCode.Call:
+                    case OpCode.Callvirt:
+                        Call((MethodBase)currentTarget, false);
+                        break;
+                    case OpCode.Newobj:
+                        if (typeof(Delegate).IsAssignableFrom(((ConstructorInfo)currentTarget).DeclaringType))
+                        {
+                            NewDelegate((ConstructorInfo)currentTarget);
+                        }
+                        else
+                        {
+                            Call((MethodBase)currentTarget, true);
+                        }
+                        break;
+                    case OpCode.Ret:
+                        if (Body.Method is MethodInfo && ((MethodInfo)Body.Method).ReturnType != typeof(void))
+                        {
+                            CurrentFrame = Pop();
+                        }
+                        position = -3;
+                        break;
+
+                    case OpCode.Ldfld:
+                        {
+                            FieldInfo field = (FieldInfo)currentTarget;
+                            a = Pop();
+                            object target = a.ReadValue(a is DeferredNode ? field.DeclaringType : null);
+                            if (target == null)
+                            {
+                                throw new NullReferenceException();
+                            }
+                            Push(Load(field.FieldType, field.GetValue(target)));
+                        }
+                        break;
+                    case OpCode.Stfld:
+                        {
+                            FieldInfo field = (FieldInfo)currentTarget;
+                            b = Pop();
+                            a = Pop();
+                            object target = a.ReadValue(a is DeferredNode ? field.DeclaringType : null);
+                            if (target == null)
+                            {
+                                throw new NullReferenceException();
+                            }
+                            if (field.DeclaringType.IsValueType)
+                            {
+                                // The struct is changed on a copy, and the copy is stored back.
+                                target = RuntimeHelpers.GetObjectValue(target);
+                                field.SetValue(target, ReadArgument(b, field.FieldType));
+                                StoreThrough(a, ArgumentValue.Create(field.DeclaringType, target));
+                            }
+                            else
+                            {
+                                field.SetValue(target, ReadArgument(b, field.FieldType));
+                            }
+                        }
+                        break;
+                    case OpCode.Ldflda:
+                        a = Pop();
+                        Push(new FieldReference((FieldInfo)currentTarget, a is DeferredNode ? a : a.ReadValue(null)));
+                        break;
+                    case OpCode.Ldsfld:
+                        Push(Load(((FieldInfo)currentTarget).FieldType, ((FieldInfo)currentTarget).GetValue(null)));
+                        break;
+                    case OpCode.Stsfld:
+                        ((FieldInfo)currentTarget).SetValue(null, ReadArgument(Pop(), ((FieldInfo)currentTarget).FieldType));
+                        break;
+                    case OpCode.Ldsflda:
+                        Push(new FieldReference((FieldInfo)currentTarget, null));
+                        break;
+
+                    case OpCode.Newarr:
+                        Push(new ObjectArgument(Array.CreateInstance((Type)currentTarget, Index(Pop()))));
+                        break;
+                    case OpCode.Ldlen:
+                        Push(new NativeIntNode((long)ArrayOf(Pop()).Length));
+                        break;
+                    case OpCode.Ldelema:
+                        {
+                            int index = Index(Pop());
+                            Array array = ArrayOf(Pop());
+                            if (index < 0 || index >= array.Length)
+                            {
+                                throw new IndexOutOfRangeException();
+                            }
+                            Push(new ArrayElementReference(index, array));
+                        }
+                        break;
+                    case OpCode.Ldelem:
+                    case OpCode.Ldelem_I1:
+                    case OpCode.Ldelem_U1:
+                    case OpCode.Ldelem_I2:
+                    case OpCode.Ldelem_U2:
+                    case OpCode.Ldelem_I4:
+                    case OpCode.Ldelem_U4:
+                    case OpCode.Ldelem_I8:
+                    case OpCode.Ldelem_I:
+                    case OpCode.Ldelem_R4:
+                    case OpCode.Ldelem_R8:
+                    case OpCode.Ldelem_Ref:
+                        {
+                            int index = Index(Pop());
+                            Array array = ArrayOf(Pop());
+                            Push(Load(array.GetType().GetElementType(), array.GetValue(index)));
+                        }
+                        break;
+                    case OpCode.Stelem:
+                    case OpCode.Stelem_I:
+                    case OpCode.Stelem_I1:
+                    case OpCode.Stelem_I2:
+                    case OpCode.Stelem_I4:
+                    case OpCode.Stelem_I8:
+                    case OpCode.Stelem_R4:
+                    case OpCode.Stelem_R8:
+                    case OpCode.Stelem_Ref:
+                        {
+                            b = Pop();
+                            int index = Index(Pop());
+                            Array array = ArrayOf(Pop());
+                            array.SetValue(b.ReadValue(array.GetType().GetElementType()), index);
+                        }
+                        break;
+
+                    case OpCode.Box:
+                        {
+                            Type type = (Type)currentTarget;
+                            a = Pop();
+                            Push(type.IsValueType ? new ObjectArgument(a.ReadValue(type)) : a);
+                        }
+                        break;
+                    case OpCode.Unbox:
+                    case OpCode.Unbox_Any:
+                    case OpCode.Castclass:
+                    case OpCode.Isinst:
+                        {
+                            Type type = (Type)currentTarget;
+                            a = Pop();
+                            object value = a.ReadValue(null);
+                            Type underlying = Nullable.GetUnderlyingType(type) ?? type;
+                            bool fits = value == null || underlying.IsInstanceOfType(value)
+                                || underlying.IsEnum != value.GetType().IsEnum && (underlying.IsEnum ? Enum.GetUnderlyingType(underlying) : underlying) == (value.GetType().IsEnum ? Enum.GetUnderlyingType(value.GetType()) : value.GetType());
+                            if (frame.Kind == OpCode.Isinst)
+                            {
+                                Push(value != null && fits && (type.IsInstanceOfType(value) || underlying != type) ? a : new ObjectArgument(null));
+                                break;
+                            }
+                            if (!fits)
+                            {
+                                throw new InvalidCastException("Unable to cast object of type '" + value.GetType() + "' to type '" + type + "'.");
+                            }
+                            if (!type.IsValueType || frame.Kind == OpCode.Castclass)
+                            {
+                                Push(a);
+                                break;
+                            }
+                            if (value == null && underlying == type)
+                            {
+                                throw new NullReferenceException();
+                            }
+                            ArgumentValue unboxed = Load(type, value);
+                            Push(frame.Kind == OpCode.Unbox ? new BoxedReceiver(unboxed, type) : unboxed);
+                        }
+                        break;
+                    case OpCode.Initobj:
+                        {
+                            Type type = (Type)currentTarget;
+                            StoreThrough(Pop(), Load(type, type.IsValueType ? Activator.CreateInstance(type) : null));
+                        }
+                        break;
+                    case OpCode.Ldobj:
+                        a = Pop();
+                        Push(a is DeferredNode ? Copy(a) : Load((Type)currentTarget, Marshal.PtrToStructure(((NativeIntNode)Number(a)).ToIntPtr(), (Type)currentTarget)));
+                        break;
+                    case OpCode.Stobj:
+                        b = Pop();
+                        a = Pop();
+                        if (a is DeferredNode)
+                        {
+                            StoreThrough(a, b);
+                        }
+                        else
+                        {
+                            Marshal.StructureToPtr(b.ReadValue((Type)currentTarget), ((NativeIntNode)Number(a)).ToIntPtr(), false);
+                        }
+                        break;
+                    case OpCode.Cpobj:
+                        b = Pop();
+                        StoreThrough(Pop(), Copy(b));
+                        break;
+                    case OpCode.Ldtoken:
+                        Push(new ObjectArgument(currentTarget));
+                        break;
+                    case OpCode.Sizeof:
+                        {
+                            DynamicMethod method = new DynamicMethod("sizeof", typeof(int), Type.EmptyTypes, typeof(DynamicEmitHelpers).Module, true);
+                            ILGenerator il = method.GetILGenerator();
+                            il.Emit(OpCodes.Sizeof, (Type)currentTarget);
+                            il.Emit(OpCodes.Ret);
+                            Push(new Int32Value((int)method.Invoke(null, null)));
+                        }
+                        break;
+                    case OpCode.Ldftn:
+                        Push(new ObjectArgument(currentTarget));
+                        break;
+                    case OpCode.Ldvirtftn:
+                        {
+                            object target = Pop().ReadValue(null);
+                            if (target == null)
+                            {
+                                throw new NullReferenceException();
+                            }
+                            Push(new ObjectArgument(ResolveVirtual((MethodInfo)currentTarget, target.GetType())));
+                        }
+                        break;
+
+                    case OpCode.Throw:
+                        throw (Exception)Pop().ReadValue(null) ?? new NullReferenceException();
+                    case OpCode.Rethrow:
+                        throw PendingException;
+                    case OpCode.Leave:
+                        Context.Clear();
+                        Branch(true);
+                        reExecuteRequested = true;
+                        break;
+                    case OpCode.Endfinally:
+                        stopRequested = true;
+                        break;
+                    case OpCode.Endfilter:
+                        handlerAccepted = Pop().HasValue();
+                        breakRequested = true;
+                        break;
+
+                    case OpCode.Ldind_I1:
+                    case OpCode.Ldind_U1:
+                    case OpCode.Ldind_I2:
+                    case OpCode.Ldind_U2:
+                    case OpCode.Ldind_I4:
+                    case OpCode.Ldind_U4:
+                    case OpCode.Ldind_I8:
+                    case OpCode.Ldind_I:
+                    case OpCode.Ldind_R4:
+                    case OpCode.Ldind_R8:
+                    case OpCode.Ldind_Ref:
+                        a = Pop();
+                        Push(a is DeferredNode ? Copy(a) : ReadAt(((NativeIntNode)Number(a)).ToIntPtr(), frame.Kind));
+                        break;
+                    case OpCode.Stind_I1:
+                    case OpCode.Stind_I2:
+                    case OpCode.Stind_I4:
+                    case OpCode.Stind_I8:
+                    case OpCode.Stind_R4:
+                    case OpCode.Stind_R8:
+                    case OpCode.Stind_I:
+                    case OpCode.Stind_Ref:
+                        b = Pop();
+                        a = Pop();
+                        // At a native address the value is stored at the width the instruction names.
+                        StoreThrough(a, a is DeferredNode ? b : new ObjectArgument(b.ReadValue(StoredType(frame.Kind))));
+                        break;
+                    case OpCode.Localloc:
+                        {
+                            int size = Index(Pop());
+                            IntPtr memory = Marshal.AllocHGlobal(Math.Max(size, 1));
+                            if (AllocatedPointers == null)
+                            {
+                                AllocatedPointers = new List<IntPtr>();
+                            }
+                            AllocatedPointers.Add(memory);
+                            if (Body.Method.GetMethodBody().InitLocals)
+                            {
+                                Fill(memory, 0, size);
+                            }
+                            Push(new NativeIntNode(memory));
+                        }
+                        break;
+                    case OpCode.Initblk:
+                        {
+                            int count = Index(Pop());
+                            byte value = (byte)Number(Pop()).GetNativeValue().Bits.IntValue;
+                            Fill(((NativeIntNode)Number(Pop())).ToIntPtr(), value, count);
+                        }
+                        break;
+                    case OpCode.Cpblk:
+                        {
+                            int count = Index(Pop());
+                            ArgumentValue source = Pop();
+                            IntPtr target = ((NativeIntNode)Number(Pop())).ToIntPtr();
+                            byte[] data = new byte[count];
+                            if (source is FieldReference)
+                            {
+                                // The constant data behind a compiler-generated field.
+                                RuntimeHelpers.InitializeArray(data, ((FieldReference)source).Field.FieldHandle);
+                            }
+                            else
+                            {
+                                Marshal.Copy(((NativeIntNode)Number(source)).ToIntPtr(), data, 0, count);
+                            }
+                            Marshal.Copy(data, 0, target, count);
+                        }
+                        break;
+                    default:
+                        throw new NotSupportedException("The instruction " + frame.Kind + " is not supported.");
+                }
+            }
+
+            static void Fill(IntPtr address, byte value, int count)
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    Marshal.WriteByte(address, i, value);
+                }
+            }
+        }
+    }
+}
