@@ -22,7 +22,13 @@ namespace DynamicIL
             ArgumentValue[] nodes = new ArgumentValue[types.Length];
             for (int i = 0; i < types.Length; i++)
             {
-                nodes[i] = ArgumentValue.Create(types[i], arguments[i]);
+                object argument = arguments[i];
+                if (argument == null && types[i].IsByRef && types[i].GetElementType().IsValueType)
+                {
+                    // A null passed by reference for a value type (an out argument) is its default, as natively.
+                    argument = Activator.CreateInstance(types[i].GetElementType());
+                }
+                nodes[i] = ArgumentValue.Create(types[i], argument);
             }
             Interpreter interpreter = new Interpreter(body, nodes);
             try
