@@ -366,16 +366,9 @@ namespace DynamicIL
                         }
                         break;
                     case TypeClass.Object:
-                        // A char bypasses WrapObject and stays a boxed char. Every other value
-                        // goes through WrapObject, which can turn enums into integer constants.
-                        if (t == TypeClass.Char16)
-                        {
-                            g_ = new ObjectArgument(value);
-                        }
-                        else
-                        {
-                            g_ = WrapObject(value);
-                        }
+                        // A reference keeps a boxed char or enum as the object itself, so a type
+                        // test still sees the enum.
+                        g_ = new ObjectArgument(value);
                         break;
                     case TypeClass.ValueType:
                     case TypeClass.Void:

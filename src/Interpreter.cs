@@ -266,9 +266,9 @@ namespace DynamicIL
             }
 
             /// <summary>
-            /// Runs a called method natively through reflection. A struct instance is called on a
-            /// copy that is stored back; by-ref arguments are written back into the slot they
-            /// point at.
+            /// Runs a called method natively through reflection. A struct instance behind a
+            /// reference is called on a copy that is stored back, a boxed one on the box itself;
+            /// by-ref arguments are written back into the slot they point at.
             /// </summary>
             void Call(MethodBase method, bool create)
             {
@@ -302,7 +302,10 @@ namespace DynamicIL
                         {
                             throw new NullReferenceException();
                         }
-                        target = RuntimeHelpers.GetObjectValue(target);
+                        if (receiver is DeferredNode)
+                        {
+                            target = RuntimeHelpers.GetObjectValue(target);
+                        }
                     }
                     result = method.Invoke(target, arguments);
                     resultType = method is MethodInfo ? ((MethodInfo)method).ReturnType : typeof(void);
@@ -632,7 +635,8 @@ namespace DynamicIL
                         {
                             Type type = (Type)currentTarget;
                             a = Pop();
-                            Push(type.IsValueType ? new ObjectArgument(a.ReadValue(type)) : a);
+                            // A box is a copy: a method called on the box changes the box only.
+                            Push(type.IsValueType ? new ObjectArgument(RuntimeHelpers.GetObjectValue(a.ReadValue(type))) : a);
                         }
                         break;
                     case OpCode.Unbox:
@@ -664,7 +668,8 @@ namespace DynamicIL
                             {
                                 throw new NullReferenceException();
                             }
-                            ArgumentValue unboxed = Load(type, value);
+                            // The value is copied out of the box, so a later change to the box leaves it.
+                            ArgumentValue unboxed = Load(type, RuntimeHelpers.GetObjectValue(value));
                             Push(frame.Kind == OpCode.Unbox ? new BoxedReceiver(unboxed, type) : unboxed);
                         }
                         break;
