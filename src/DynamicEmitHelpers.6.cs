@@ -183,6 +183,11 @@ namespace DynamicIL
                         int previousSaved = savedPosition;
                         int previousPosition = position;
                         RunFinallyHandlers(savedPosition, position);
+                        // A finally whose exception a catch took has run the method to its end.
+                        if (position <= -2)
+                        {
+                            break;
+                        }
                         position = previousPosition;
                         savedPosition = previousSaved;
                     }
@@ -235,11 +240,12 @@ namespace DynamicIL
                         {
                             candidates.AddRange(enclosing);
                         }
-                        // Sorting ascending by HandlerLength puts entries with 0, such as the
-                        // match from FindCatchHandler, ahead of those that must run to decide.
+                        // Sorting in the order of Body.Regions (inner try first, then a try's
+                        // clauses as written) asks each filter before the clauses that follow it,
+                        // as the runtime does.
                         candidates.Sort(delegate (ExceptionHandlerInfo x, ExceptionHandlerInfo y)
                         {
-                            return x.Clause.HandlerLength - y.Clause.HandlerLength;
+                            return Body.Regions.IndexOf(x) - Body.Regions.IndexOf(y);
                         });
                         ExceptionHandlerInfo selected = null;
                         foreach (ExceptionHandlerInfo candidate in candidates)
@@ -268,17 +274,10 @@ namespace DynamicIL
                         {
                             // No entry took the exception, so the finally and fault blocks whose try
                             // holds the fault run, and it leaves Execute for the caller.
-                            int last = -1;
-                            foreach (ExceptionHandlerInfo region in Body.Regions ?? new List<ExceptionHandlerInfo>())
-                            {
-                                if ((region.Clause.HandlerLength == 2 || region.Clause.HandlerLength == 4) && faultingPosition >= region.StartOffset && faultingPosition <= region.EndOffset)
-                                {
-                                    last = Math.Max(last, region.Clause.TryLength);
-                                }
-                            }
-                            RunFaultOrFinallyHandlers(faultingPosition, last);
+                            RunFaultOrFinallyHandlers(faultingPosition, int.MaxValue);
                             throw exception;
                         }
+                        caughtExceptions[selected] = exception;
                         CurrentIndex = selected.Clause.TryOffset;
                         RunFaultOrFinallyHandlers(faultingPosition, selected.Clause.TryOffset);
                         // Execution resumes only while CurrentIndex is still non-negative after
@@ -304,11 +303,11 @@ namespace DynamicIL
                 {
                     foreach (ExceptionHandlerInfo handler in Body.Regions)
                     {
-                        // Only regions whose HandlerLength is 2 or 4 run here. RunFinallyHandlers
-                        // runs only those with 2.
+                        // Only regions whose HandlerLength is 2 or 4 run here, and only those whose
+                        // try holds the fault at from. RunFinallyHandlers runs only those with 2.
                         if (handler.Clause.HandlerLength == 4 || handler.Clause.HandlerLength == 2)
                         {
-                            if (handler.Clause.TryOffset >= from && handler.Clause.TryLength <= to)
+                            if (from >= handler.StartOffset && from <= handler.EndOffset && handler.Clause.TryLength <= to)
                             {
                                 savedPosition = handler.Clause.TryOffset;
                                 position = savedPosition;
@@ -331,7 +330,9 @@ namespace DynamicIL
                 {
                     foreach (ExceptionHandlerInfo handler in Body.Regions)
                     {
-                        if (handler.Clause.HandlerLength == 2 && handler.Clause.TryOffset >= from && handler.Clause.TryLength <= to)
+                        // The finally blocks the leave at from exits: their try holds from but not
+                        // the target to.
+                        if (handler.Clause.HandlerLength == 2 && from >= handler.StartOffset && from <= handler.EndOffset && (to < handler.StartOffset || to > handler.EndOffset))
                         {
                             savedPosition = handler.Clause.TryOffset;
                             position = savedPosition;

@@ -57,6 +57,11 @@ namespace DynamicIL
         internal partial class Interpreter
         {
             Type constrainedType;
+            /// <summary>
+            /// The exception each catch or filter handler took, for a rethrow inside it: a
+            /// handler's own try/catch changes PendingException before the rethrow.
+            /// </summary>
+            Dictionary<ExceptionHandlerInfo, Exception> caughtExceptions = new Dictionary<ExceptionHandlerInfo, Exception>();
 
             public Interpreter(CachedCall body, ArgumentValue[] arguments)
             {
@@ -728,7 +733,19 @@ namespace DynamicIL
                     case OpCode.Throw:
                         throw (Exception)Pop().ReadValue(null) ?? new NullReferenceException();
                     case OpCode.Rethrow:
-                        throw PendingException;
+                        {
+                            // The innermost handler that holds this instruction is the one it
+                            // rethrows for.
+                            ExceptionHandlerInfo handler = null;
+                            foreach (ExceptionHandlerInfo region in caughtExceptions.Keys)
+                            {
+                                if (savedPosition >= region.Clause.TryOffset && savedPosition <= region.Clause.TryLength && (handler == null || region.Clause.TryOffset > handler.Clause.TryOffset))
+                                {
+                                    handler = region;
+                                }
+                            }
+                            throw handler != null ? caughtExceptions[handler] : PendingException;
+                        }
                     case OpCode.Leave:
                         Context.Clear();
                         Branch(true);
