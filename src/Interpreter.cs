@@ -13,7 +13,8 @@ namespace DynamicIL
         /// <summary>
         /// Runs a method through the interpreter: arguments[0] is the instance of an instance
         /// method. By-ref arguments are written back into arguments; an exception the method does
-        /// not handle leaves as itself.
+        /// not handle leaves as itself. A null passed by reference for a struct (an out argument)
+        /// starts as its default.
         /// </summary>
         internal static object Invoke(MethodBase method, object[] arguments)
         {
@@ -25,7 +26,6 @@ namespace DynamicIL
                 object argument = arguments[i];
                 if (argument == null && types[i].IsByRef && types[i].GetElementType().IsValueType)
                 {
-                    // A null passed by reference for a value type (an out argument) is its default, as natively.
                     argument = Activator.CreateInstance(types[i].GetElementType());
                 }
                 nodes[i] = ArgumentValue.Create(types[i], argument);
@@ -342,6 +342,14 @@ namespace DynamicIL
                     : Delegate.CreateDelegate(constructor.DeclaringType, target, method)));
             }
 
+            /// <summary>
+            /// Runs one instruction. The address of a local, argument, field or element stays a
+            /// reference through conv.i and conv.u; cgt.un on object references tests for null; a
+            /// box is a copy, and unbox.any copies the value out; a struct's field is set on a copy
+            /// that is stored back; at a native address stind stores the width it names; cpblk
+            /// reads the constant data behind a compiler-generated field; rethrow throws the
+            /// exception of the innermost handler that holds it.
+            /// </summary>
             internal unsafe void ExecuteInstruction(ExecutionFrame frame)
             {
                 ArgumentValue a, b;
@@ -425,7 +433,6 @@ namespace DynamicIL
                     case OpCode.Conv_I:
                     case OpCode.Conv_U:
                         a = Pop();
-                        // The address of a local, argument, field or element stays a reference.
                         Push(a is DeferredNode ? a : frame.Kind == OpCode.Conv_I ? (ArgumentValue)Number(a).GetTerm() : Number(a).GetTermAlt());
                         break;
                     case OpCode.Conv_I1: Push(Number(Pop()).GetHighValue()); break;
@@ -471,7 +478,6 @@ namespace DynamicIL
                     case OpCode.Cgt_Un:
                         b = Pop();
                         a = Pop();
-                        // On object references cgt.un is the test against null.
                         Push(new Int32Value(a.Resolve() is ConstantNode ? Number(a).IsGreaterThanUnsigned(b) : a.IsCompatibleWith(b)));
                         break;
                     case OpCode.Clt:
@@ -559,7 +565,6 @@ namespace DynamicIL
                             }
                             if (field.DeclaringType.IsValueType)
                             {
-                                // The struct is changed on a copy, and the copy is stored back.
                                 target = RuntimeHelpers.GetObjectValue(target);
                                 field.SetValue(target, ReadArgument(b, field.FieldType));
                                 StoreThrough(a, ArgumentValue.Create(field.DeclaringType, target));
@@ -640,7 +645,6 @@ namespace DynamicIL
                         {
                             Type type = (Type)currentTarget;
                             a = Pop();
-                            // A box is a copy: a method called on the box changes the box only.
                             Push(type.IsValueType ? new ObjectArgument(RuntimeHelpers.GetObjectValue(a.ReadValue(type))) : a);
                         }
                         break;
@@ -673,7 +677,6 @@ namespace DynamicIL
                             {
                                 throw new NullReferenceException();
                             }
-                            // The value is copied out of the box, so a later change to the box leaves it.
                             ArgumentValue unboxed = Load(type, RuntimeHelpers.GetObjectValue(value));
                             Push(frame.Kind == OpCode.Unbox ? new BoxedReceiver(unboxed, type) : unboxed);
                         }
@@ -734,8 +737,6 @@ namespace DynamicIL
                         throw (Exception)Pop().ReadValue(null) ?? new NullReferenceException();
                     case OpCode.Rethrow:
                         {
-                            // The innermost handler that holds this instruction is the one it
-                            // rethrows for.
                             ExceptionHandlerInfo handler = null;
                             foreach (ExceptionHandlerInfo region in caughtExceptions.Keys)
                             {
@@ -783,7 +784,6 @@ namespace DynamicIL
                     case OpCode.Stind_Ref:
                         b = Pop();
                         a = Pop();
-                        // At a native address the value is stored at the width the instruction names.
                         StoreThrough(a, a is DeferredNode ? b : new ObjectArgument(b.ReadValue(StoredType(frame.Kind))));
                         break;
                     case OpCode.Localloc:
@@ -817,7 +817,6 @@ namespace DynamicIL
                             byte[] data = new byte[count];
                             if (source is FieldReference)
                             {
-                                // The constant data behind a compiler-generated field.
                                 RuntimeHelpers.InitializeArray(data, ((FieldReference)source).Field.FieldHandle);
                             }
                             else

@@ -104,7 +104,9 @@ namespace DynamicIL.Tests
         }
 
         static int NanLess(double x, double y) { if (x < y) return 1; return 2; }
-        // The same test as NanLess; a Debug build compiles NanLess to clt, and this to bge.un.
+        /// <summary>
+        /// The same test as NanLess: a Debug build compiles NanLess to clt, and this to bge.un.
+        /// </summary>
         static int NanNotLess(double x, double y) { return !(x < y) ? 2 : 1; }
 
         static nint NativeMix(nint p, int i) { return (p + i) * i - (p << i) / (i + 1); }

@@ -116,7 +116,6 @@ namespace DynamicIL.Tests
             Assert.Equal("bad 3", e.Message);
         }
 
-        // The rules the jobs rest on.
 
         static int CatchInLoop(int n)
         {

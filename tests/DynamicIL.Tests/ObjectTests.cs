@@ -41,7 +41,6 @@ namespace DynamicIL.Tests
             Assert.Throws<T>(() => Run.Interpreted(typeof(ObjectTests), name, arguments));
         }
 
-        // The jobs.
 
         static string Fields(int start, string name)
         {
@@ -133,7 +132,6 @@ namespace DynamicIL.Tests
         [Fact]
         public void CallsALambda() => Same("Lambda", new object[] { 2 }, new object[] { 9 });
 
-        // The rules.
 
         static string FieldReferences(int k)
         {
