@@ -226,7 +226,6 @@ namespace DynamicIL
                 {
                     labels[i] = new ParameterDescriptor();
                     labels[i].Position = i;
-                    labels[i].IsFinal = i == labels.Length - 1;
                     labels[i].State = KindOf(types[i]);
                 }
                 return labels;
