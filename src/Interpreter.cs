@@ -63,6 +63,13 @@ namespace DynamicIL
             /// </summary>
             Dictionary<ExceptionHandlerInfo, Exception> caughtExceptions = new Dictionary<ExceptionHandlerInfo, Exception>();
 
+            static Interpreter()
+            {
+                TrialGuard.CheckTrialExpiry();
+                MethodLock = new object();
+                DelegateByMethod = new Dictionary<MethodBase, InvokeDelegate>();
+            }
+
             public Interpreter(CachedCall body, ArgumentValue[] arguments)
             {
                 TrialGuard.CheckTrialExpiry();
@@ -275,7 +282,7 @@ namespace DynamicIL
             /// reference is called on a copy that is stored back, a boxed one on the box itself;
             /// by-ref arguments are written back into the slot they point at.
             /// </summary>
-            void Call(MethodBase method, bool create)
+            void Call(MethodBase method, bool create, bool exact)
             {
                 ParameterInfo[] parameters = method.GetParameters();
                 ArgumentValue[] nodes = new ArgumentValue[parameters.Length];
@@ -303,7 +310,8 @@ namespace DynamicIL
                         receiver = Pop();
                         Type type = constrained ?? method.DeclaringType;
                         target = receiver.ReadValue(receiver is DeferredNode ? type : null);
-                        if (target == null)
+                        exact = exact && !method.DeclaringType.IsValueType || Nullable.GetUnderlyingType(method.DeclaringType) != null;
+                        if (target == null && !exact)
                         {
                             throw new NullReferenceException();
                         }
@@ -312,9 +320,9 @@ namespace DynamicIL
                             target = RuntimeHelpers.GetObjectValue(target);
                         }
                     }
-                    result = method.Invoke(target, arguments);
+                    result = exact ? Invoker((MethodInfo)method)(target, arguments) : method.Invoke(target, arguments);
                     resultType = method is MethodInfo ? ((MethodInfo)method).ReturnType : typeof(void);
-                    if (receiver is DeferredNode && target.GetType().IsValueType)
+                    if (receiver is DeferredNode && target != null && target.GetType().IsValueType)
                     {
                         StoreThrough(receiver, ArgumentValue.Create(target.GetType(), target));
                     }
@@ -330,6 +338,76 @@ namespace DynamicIL
                 if (resultType != typeof(void))
                 {
                     Push(Load(resultType, result));
+                }
+            }
+
+            /// <summary>
+            /// Calls the method itself, not an override (call of a virtual method, as base.M() does),
+            /// and a method of Nullable on a null box as an empty value. By-ref arguments come back
+            /// in the array.
+            /// </summary>
+            static InvokeDelegate Invoker(MethodInfo method)
+            {
+                lock (MethodLock)
+                {
+                    InvokeDelegate invoke;
+                    if (DelegateByMethod.TryGetValue(method, out invoke))
+                    {
+                        return invoke;
+                    }
+                    ParameterInfo[] parameters = method.GetParameters();
+                    DynamicMethod dynamic = new DynamicMethod(method.Name, typeof(object), new[] { typeof(object), typeof(object[]) }, typeof(DynamicEmitHelpers).Module, true);
+                    ILGenerator il = dynamic.GetILGenerator();
+                    LocalBuilder[] locals = new LocalBuilder[parameters.Length];
+                    il.Emit(OpCodes.Ldarg_0);
+                    il.Emit(OpCodes.Unbox_Any, method.DeclaringType);
+                    if (method.DeclaringType.IsValueType)
+                    {
+                        LocalBuilder instance = il.DeclareLocal(method.DeclaringType);
+                        il.Emit(OpCodes.Stloc, instance);
+                        il.Emit(OpCodes.Ldloca, instance);
+                    }
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        Type type = parameters[i].ParameterType;
+                        il.Emit(OpCodes.Ldarg_1);
+                        il.Emit(OpCodes.Ldc_I4, i);
+                        il.Emit(OpCodes.Ldelem_Ref);
+                        il.Emit(OpCodes.Unbox_Any, type.IsByRef ? type.GetElementType() : type);
+                        if (type.IsByRef)
+                        {
+                            locals[i] = il.DeclareLocal(type.GetElementType());
+                            il.Emit(OpCodes.Stloc, locals[i]);
+                            il.Emit(OpCodes.Ldloca, locals[i]);
+                        }
+                    }
+                    il.Emit(OpCodes.Call, method);
+                    if (method.ReturnType == typeof(void))
+                    {
+                        il.Emit(OpCodes.Ldnull);
+                    }
+                    else if (method.ReturnType.IsValueType)
+                    {
+                        il.Emit(OpCodes.Box, method.ReturnType);
+                    }
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        if (locals[i] != null)
+                        {
+                            il.Emit(OpCodes.Ldarg_1);
+                            il.Emit(OpCodes.Ldc_I4, i);
+                            il.Emit(OpCodes.Ldloc, locals[i]);
+                            if (locals[i].LocalType.IsValueType)
+                            {
+                                il.Emit(OpCodes.Box, locals[i].LocalType);
+                            }
+                            il.Emit(OpCodes.Stelem_Ref);
+                        }
+                    }
+                    il.Emit(OpCodes.Ret);
+                    invoke = (InvokeDelegate)dynamic.CreateDelegate(typeof(InvokeDelegate));
+                    DelegateByMethod[method] = invoke;
+                    return invoke;
                 }
             }
 
@@ -521,7 +599,7 @@ namespace DynamicIL
 
                     case OpCode.Call:
                     case OpCode.Callvirt:
-                        Call((MethodBase)currentTarget, false);
+                        Call((MethodBase)currentTarget, false, frame.Kind == OpCode.Call && ((MethodBase)currentTarget).IsVirtual);
                         break;
                     case OpCode.Newobj:
                         if (typeof(Delegate).IsAssignableFrom(((ConstructorInfo)currentTarget).DeclaringType))
@@ -530,7 +608,7 @@ namespace DynamicIL
                         }
                         else
                         {
-                            Call((MethodBase)currentTarget, true);
+                            Call((MethodBase)currentTarget, true, false);
                         }
                         break;
                     case OpCode.Ret:

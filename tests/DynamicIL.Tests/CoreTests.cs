@@ -21,7 +21,10 @@ namespace DynamicIL.Tests
         {
             public Doubler(int start) : base(start * 2) { }
             public override string Kind() { return "doubler"; }
+            public string Both() { return base.Kind() + "/" + Kind(); }
         }
+
+        static string Empty(int n) { int? m = n > 0 ? n : (int?)null; return m.HasValue + " " + m.GetValueOrDefault(-1) + " " + (m ?? 5); }
 
         static int FactorialInt(int n) { int r = 1; for (int i = 2; i <= n; i++) r *= i; return r; }
         static long FactorialLong(long n) { long r = 1; for (long i = 2; i <= n; i++) r *= i; return r; }
@@ -173,6 +176,13 @@ namespace DynamicIL.Tests
         public void CallsStaticInstanceVirtualAndConstructor()
         {
             Run.Same(typeof(CoreTests), "Calls", new object[] { 4 }, new object[] { 7 });
+        }
+
+        [Fact]
+        public void CallRunsTheNamedMethodEvenOnAnEmptyNullable()
+        {
+            Run.Same(typeof(Doubler), "Both", new object[] { new Doubler(1) });
+            Run.Same(typeof(CoreTests), "Empty", new object[] { 3 }, new object[] { 0 });
         }
 
         [Fact]
