@@ -279,8 +279,9 @@ namespace DynamicIL
 
             /// <summary>
             /// Runs a called method natively through reflection. A struct instance behind a
-            /// reference is called on a copy that is stored back, a boxed one on the box itself;
-            /// by-ref arguments are written back into the slot they point at.
+            /// reference is called on a copy that is stored back, a boxed one on the box itself, and
+            /// a struct's constructor stores the new value; by-ref arguments are written back into
+            /// the slot they point at.
             /// </summary>
             void Call(MethodBase method, bool create, bool exact)
             {
@@ -300,6 +301,12 @@ namespace DynamicIL
                 {
                     result = ((ConstructorInfo)method).Invoke(arguments);
                     resultType = method.DeclaringType;
+                }
+                else if (method is ConstructorInfo && method.DeclaringType.IsValueType)
+                {
+                    StoreThrough(Pop(), Load(method.DeclaringType, ((ConstructorInfo)method).Invoke(arguments)));
+                    result = null;
+                    resultType = typeof(void);
                 }
                 else
                 {

@@ -24,7 +24,7 @@ namespace DynamicIL.Tests
             public string Both() { return base.Kind() + "/" + Kind(); }
         }
 
-        static string Empty(int n) { int? m = n > 0 ? n : (int?)null; return m.HasValue + " " + m.GetValueOrDefault(-1) + " " + (m ?? 5); }
+        static string Empty(int n) { int? m = n > 0 ? n : (int?)null; int? k = n; return m.HasValue + " " + m.GetValueOrDefault(-1) + " " + (m ?? 5) + k.Value; }
 
         static int FactorialInt(int n) { int r = 1; for (int i = 2; i <= n; i++) r *= i; return r; }
         static long FactorialLong(long n) { long r = 1; for (long i = 2; i <= n; i++) r *= i; return r; }
