@@ -280,8 +280,9 @@ namespace DynamicIL
                         caughtExceptions[selected] = exception;
                         CurrentIndex = selected.Clause.TryOffset;
                         RunFaultOrFinallyHandlers(faultingPosition, selected.Clause.TryOffset);
-                        // Execution resumes only while CurrentIndex is still non-negative after
-                        // those regions ran. It is set to -1 before resuming, so the resume is not
+                        // Execution resumes, in this same loop so that a catch taken many times
+                        // does not nest, only while CurrentIndex is still non-negative after those
+                        // regions ran. It is set to -1 before resuming, so the resume is not
                         // repeated.
                         if (CurrentIndex >= 0)
                         {
@@ -289,7 +290,7 @@ namespace DynamicIL
                             savedPosition = CurrentIndex;
                             position = savedPosition;
                             CurrentIndex = -1;
-                            ResumeExecution();
+                            continue;
                         }
                         return;
                     }

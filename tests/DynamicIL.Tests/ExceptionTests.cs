@@ -210,7 +210,7 @@ namespace DynamicIL.Tests
         }
 
         [Fact]
-        public void CatchInsideALoopKeepsLooping() { Run.Same(T, "CatchInLoop", new object[] { 5 }); }
+        public void CatchInsideALoopKeepsLooping() { Run.Same(T, "CatchInLoop", new object[] { 5 }, new object[] { 50000 }); }
 
         [Fact]
         public void FinallyRunsOnContinueAndBreak() { Run.Same(T, "FinallyInLoop", new object[] { 5 }); }
