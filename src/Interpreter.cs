@@ -767,10 +767,7 @@ namespace DynamicIL
                         }
                         break;
                     case OpCode.Initobj:
-                        {
-                            Type type = (Type)currentTarget;
-                            StoreThrough(Pop(), Load(type, type.IsValueType ? Activator.CreateInstance(type) : null));
-                        }
+                        StoreThrough(Pop(), ZeroValue((Type)currentTarget));
                         break;
                     case OpCode.Ldobj:
                         a = Pop();
