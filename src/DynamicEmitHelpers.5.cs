@@ -402,11 +402,17 @@ namespace DynamicIL
 
 			internal override void Store(ArgumentValue value)
 			{
-				// A target held as an interpreter value is unwrapped on every access. A null
-				// target is passed straight to reflection, which is how static fields are reached.
+				// A target held as an interpreter value is unwrapped on every access, and a struct
+				// read from it is stored back through it. A null target is passed straight to
+				// reflection, which is how static fields are reached.
 				if (this.Target != null && this.Target is ArgumentValue)
 				{
-					this.Field.SetValue(((ArgumentValue)this.Target).ReadValue(null), value.ReadValue(null));
+					object target = ((ArgumentValue)this.Target).ReadValue(null);
+					this.Field.SetValue(target, value.ReadValue(null));
+					if (this.Field.DeclaringType.IsValueType)
+					{
+						((ArgumentValue)this.Target).Assign(ArgumentValue.Create(this.Field.DeclaringType, target));
+					}
 					return;
 				}
 				this.Field.SetValue(this.Target, value.ReadValue(null));

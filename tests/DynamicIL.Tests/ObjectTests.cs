@@ -263,6 +263,21 @@ namespace DynamicIL.Tests
             Throws<NullReferenceException>("UnboxWrong", new object[] { null });
         }
 
+        struct Pair { public long A; public Point P; }
+        class Node { public Pair Data; }
+
+        static string Nested(int n)
+        {
+            var h = new Node();
+            h.Data.A = 5;
+            h.Data.P.X = n;
+            h.Data.P.Move(2);
+            return h.Data.A + " " + h.Data.P.X + " " + h.Data.P.Y;
+        }
+
+        [Fact]
+        public void AWriteThroughNestedStructFieldsReachesTheObject() => Same("Nested", new object[] { 7 });
+
         static string Delegates(Counter c)
         {
             Func<string> virt = c.ToString;
