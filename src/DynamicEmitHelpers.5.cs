@@ -313,6 +313,7 @@ namespace DynamicIL
 				{
 					this.array = ((ArrayElementReference)value).array;
 					this.Index = ((ArrayElementReference)value).Index;
+					this.Indices = ((ArrayElementReference)value).Indices;
 					return;
 				}
 				this.Store(value);
@@ -327,6 +328,11 @@ namespace DynamicIL
 			{
 				// The value is read as the element type first, so a narrow value fits a byte, short
 				// or char element. Array.SetValue throws when the index is out of range.
+				if (this.Indices != null)
+				{
+					this.array.SetValue(value.ReadValue(this.array.GetType().GetElementType()), this.Indices);
+					return;
+				}
 				this.array.SetValue(value.ReadValue(this.array.GetType().GetElementType()), this.Index);
 			}
 
@@ -339,7 +345,7 @@ namespace DynamicIL
 			{
 				// The element is read again on every call, so the result reflects writes made to
 				// the array by any path.
-				return ArgumentValue.Create(this.array.GetType().GetElementType(), this.array.GetValue(this.Index));
+				return ArgumentValue.Create(this.array.GetType().GetElementType(), this.Indices != null ? this.array.GetValue(this.Indices) : this.array.GetValue(this.Index));
 			}
 
 			internal override bool IsComposite()
@@ -383,6 +389,11 @@ namespace DynamicIL
 			private Array array;
 
 			internal int Index;
+
+			/// <summary>
+			/// The indices of an element of a multi-dimensional array; null for a one-dimensional one.
+			/// </summary>
+			internal int[] Indices;
 		}
 
 		internal class FieldReference : DeferredNode

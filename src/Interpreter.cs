@@ -302,6 +302,11 @@ namespace DynamicIL
                     result = ((ConstructorInfo)method).Invoke(arguments);
                     resultType = method.DeclaringType;
                 }
+                else if (method.DeclaringType.IsArray && method.Name == "Address")
+                {
+                    Push(new ArrayElementReference(0, ArrayOf(Pop())) { Indices = Array.ConvertAll(arguments, index => (int)index) });
+                    return;
+                }
                 else if (method is ConstructorInfo && method.DeclaringType.IsValueType)
                 {
                     StoreThrough(Pop(), Load(method.DeclaringType, ((ConstructorInfo)method).Invoke(arguments)));

@@ -278,6 +278,20 @@ namespace DynamicIL.Tests
         [Fact]
         public void AWriteThroughNestedStructFieldsReachesTheObject() => Same("Nested", new object[] { 7 });
 
+        static string Grid(int n)
+        {
+            int[,] m = new int[2, 3];
+            m[1, 2] = n;
+            m[1, 2] += 1;
+            Point[,] p = new Point[1, 1];
+            p[0, 0].X = n;
+            p[0, 0].Move(1);
+            return m[1, 2] + " " + p[0, 0].X + " " + p[0, 0].Y + " " + m.Length;
+        }
+
+        [Fact]
+        public void AMultiDimensionalElementIsReachedByItsAddress() => Same("Grid", new object[] { 7 });
+
         static string Delegates(Counter c)
         {
             Func<string> virt = c.ToString;
