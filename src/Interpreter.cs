@@ -295,6 +295,14 @@ namespace DynamicIL
                 }
                 Type constrained = constrainedType;
                 constrainedType = null;
+                if (constrained != null && constrained.IsValueType && method is MethodInfo)
+                {
+                    MethodInfo own = constrained.GetMethod(method.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, Array.ConvertAll(parameters, parameter => parameter.ParameterType), null);
+                    if (own != null && own.GetBaseDefinition() == ((MethodInfo)method).GetBaseDefinition())
+                    {
+                        method = own;
+                    }
+                }
                 object result;
                 Type resultType;
                 if (create)

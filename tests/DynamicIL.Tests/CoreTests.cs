@@ -185,6 +185,15 @@ namespace DynamicIL.Tests
             Run.Same(typeof(CoreTests), "Empty", new object[] { 3 }, new object[] { 0 });
         }
 
+        static string Lifted(int? a)
+        {
+            int? c = a + 1;
+            return c.ToString() + "|" + a + "|" + c.GetHashCode() + "|" + c.Equals(null);
+        }
+
+        [Fact]
+        public void AConstrainedCallRunsTheValueTypesOwnMethod() => Run.Same(typeof(CoreTests), "Lifted", new object[] { null }, new object[] { 4 });
+
         [Fact]
         public void RefAndOutWrittenBackIntoArguments()
         {
