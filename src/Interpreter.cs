@@ -179,13 +179,34 @@ namespace DynamicIL
                 return pointer == null ? IntPtr.Zero : (IntPtr)Pointer.Unbox(pointer);
             }
 
-            static unsafe object ReadArgument(ArgumentValue value, Type type)
+            /// <summary>
+            /// Reflection on Mono takes an IntPtr for a pointer parameter.
+            /// </summary>
+            static object ReadArgument(ArgumentValue value, Type type)
             {
                 if (type.IsPointer)
                 {
-                    return Pointer.Box((void*)(IntPtr)value.ReadValue(typeof(IntPtr)), type);
+                    return value.ReadValue(typeof(IntPtr));
+                }
+                if (type.IsByRef && value.IsReference())
+                {
+                    return ReadAt(value, type.GetElementType());
                 }
                 return value.ReadValue(type);
+            }
+
+            /// <summary>
+            /// A native address where IL takes a managed pointer: the value there is read and
+            /// written as ldobj and stobj do.
+            /// </summary>
+            static object ReadAt(ArgumentValue address, Type type)
+            {
+                return Marshal.PtrToStructure(((NativeIntNode)Number(address)).ToIntPtr(), type);
+            }
+
+            static void StoreAt(ArgumentValue address, object value)
+            {
+                Marshal.StructureToPtr(value, ((NativeIntNode)Number(address)).ToIntPtr(), false);
             }
 
             /// <summary>
@@ -329,7 +350,7 @@ namespace DynamicIL
                     {
                         receiver = Pop();
                         Type type = constrained ?? method.DeclaringType;
-                        target = receiver.ReadValue(receiver is DeferredNode ? type : null);
+                        target = receiver.IsReference() ? ReadAt(receiver, type) : receiver.ReadValue(receiver is DeferredNode ? type : null);
                         exact = exact && !method.DeclaringType.IsValueType || Nullable.GetUnderlyingType(method.DeclaringType) != null;
                         if (target == null && !exact)
                         {
@@ -346,11 +367,19 @@ namespace DynamicIL
                     {
                         StoreThrough(receiver, ArgumentValue.Create(target.GetType(), target));
                     }
+                    else if (receiver != null && receiver.IsReference())
+                    {
+                        StoreAt(receiver, target);
+                    }
                 }
                 for (int i = 0; i < parameters.Length; i++)
                 {
                     Type type = parameters[i].ParameterType;
-                    if (type.IsByRef && (nodes[i] is DeferredNode || nodes[i].IsReference()))
+                    if (type.IsByRef && nodes[i].IsReference())
+                    {
+                        StoreAt(nodes[i], arguments[i]);
+                    }
+                    else if (type.IsByRef && nodes[i] is DeferredNode)
                     {
                         StoreThrough(nodes[i], Load(type.GetElementType(), arguments[i]));
                     }
@@ -643,7 +672,7 @@ namespace DynamicIL
                         {
                             FieldInfo field = (FieldInfo)currentTarget;
                             a = Pop();
-                            object target = a.ReadValue(a is DeferredNode ? field.DeclaringType : null);
+                            object target = a.IsReference() ? ReadAt(a, field.DeclaringType) : a.ReadValue(a is DeferredNode ? field.DeclaringType : null);
                             if (target == null)
                             {
                                 throw new NullReferenceException();
@@ -656,7 +685,7 @@ namespace DynamicIL
                             FieldInfo field = (FieldInfo)currentTarget;
                             b = Pop();
                             a = Pop();
-                            object target = a.ReadValue(a is DeferredNode ? field.DeclaringType : null);
+                            object target = a.IsReference() ? ReadAt(a, field.DeclaringType) : a.ReadValue(a is DeferredNode ? field.DeclaringType : null);
                             if (target == null)
                             {
                                 throw new NullReferenceException();
@@ -665,7 +694,14 @@ namespace DynamicIL
                             {
                                 target = RuntimeHelpers.GetObjectValue(target);
                                 field.SetValue(target, ReadArgument(b, field.FieldType));
-                                StoreThrough(a, ArgumentValue.Create(field.DeclaringType, target));
+                                if (a.IsReference())
+                                {
+                                    StoreAt(a, target);
+                                }
+                                else
+                                {
+                                    StoreThrough(a, ArgumentValue.Create(field.DeclaringType, target));
+                                }
                             }
                             else
                             {
@@ -675,6 +711,11 @@ namespace DynamicIL
                         break;
                     case OpCode.Ldflda:
                         a = Pop();
+                        if (a.IsReference())
+                        {
+                            Push(new NativeIntNode(((NativeIntNode)Number(a)).ToIntPtr() + Marshal.OffsetOf(((FieldInfo)currentTarget).DeclaringType, ((FieldInfo)currentTarget).Name)));
+                            break;
+                        }
                         Push(new FieldReference((FieldInfo)currentTarget, a is DeferredNode ? a : a.ReadValue(null)));
                         break;
                     case OpCode.Ldsfld:

@@ -196,6 +196,26 @@ namespace DynamicIL.Tests
             Run.Same(typeof(MemoryTests), "ThroughAddresses", new object[] { -1 }, new object[] { 300 });
         }
 
+        struct Point { public int X, Y; public void Move(int d) { X += d; Y -= d; } }
+
+        static string Native(int n, string s)
+        {
+            Point* p = stackalloc Point[2];
+            p->X = n; p[1].Y = 6; p->Move(1);
+            int* q = stackalloc int[1];
+            int.TryParse(s, out *q);
+            byte* b = stackalloc byte[2]; b[0] = 200;
+            double* d = stackalloc double[1]; *d = n / 4.0;
+            char* c = stackalloc char[3]; c[0] = 'o'; c[1] = 'k'; c[2] = '\0';
+            return p->X + " " + p->Y + " " + p[1].Y + " " + *q + " " + b[0] + " " + (*d).ToString() + " " + new string(c);
+        }
+
+        [Fact]
+        public void ANativeAddressServesWhereAManagedPointerIsTaken()
+        {
+            Run.Same(typeof(MemoryTests), "Native", new object[] { 7, "42" }, new object[] { -2, "x" });
+        }
+
         static byte[] Body(string name)
         {
             return Run.Method(typeof(MemoryTests), name).GetMethodBody().GetILAsByteArray();
