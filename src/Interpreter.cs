@@ -190,33 +190,38 @@ namespace DynamicIL
                 }
                 if (type.IsByRef && value.IsReference())
                 {
-                    return ReadAt(value, type.GetElementType());
+                    return ReadThrough(value, type.GetElementType());
                 }
                 return value.ReadValue(type);
             }
 
             /// <summary>
-            /// A native address where IL takes a managed pointer: the value there is read and
-            /// written as ldobj and stobj do.
+            /// The value of the given type behind a managed pointer or a native address (read as
+            /// ldobj does), or an object reference itself.
             /// </summary>
-            static object ReadAt(ArgumentValue address, Type type)
+            static object ReadThrough(ArgumentValue value, Type type)
             {
-                return Marshal.PtrToStructure(((NativeIntNode)Number(address)).ToIntPtr(), type);
-            }
-
-            static void StoreAt(ArgumentValue address, object value)
-            {
-                Marshal.StructureToPtr(value, ((NativeIntNode)Number(address)).ToIntPtr(), false);
+                if (value.IsReference())
+                {
+                    return Marshal.PtrToStructure(((NativeIntNode)Number(value)).ToIntPtr(), type);
+                }
+                return value.ReadValue(value is DeferredNode ? type : null);
             }
 
             /// <summary>
-            /// Stores through a managed reference, or at a native address.
+            /// Stores through a managed reference, or at a native address: a struct as stobj does.
             /// </summary>
             static void StoreThrough(ArgumentValue target, ArgumentValue value)
             {
                 if (target is DeferredNode)
                 {
                     target.Assign(value);
+                    return;
+                }
+                object stored = value.ReadValue(null);
+                if (stored is ValueType && !stored.GetType().IsPrimitive)
+                {
+                    Marshal.StructureToPtr(stored, ((NativeIntNode)Number(target)).ToIntPtr(), false);
                     return;
                 }
                 Number(target).WriteValue(value);
@@ -350,7 +355,7 @@ namespace DynamicIL
                     {
                         receiver = Pop();
                         Type type = constrained ?? method.DeclaringType;
-                        target = receiver.IsReference() ? ReadAt(receiver, type) : receiver.ReadValue(receiver is DeferredNode ? type : null);
+                        target = ReadThrough(receiver, type);
                         exact = exact && !method.DeclaringType.IsValueType || Nullable.GetUnderlyingType(method.DeclaringType) != null;
                         if (target == null && !exact)
                         {
@@ -363,23 +368,15 @@ namespace DynamicIL
                     }
                     result = exact ? Invoker((MethodInfo)method)(target, arguments) : method.Invoke(target, arguments);
                     resultType = method is MethodInfo ? ((MethodInfo)method).ReturnType : typeof(void);
-                    if (receiver is DeferredNode && target != null && target.GetType().IsValueType)
+                    if ((receiver is DeferredNode || receiver != null && receiver.IsReference()) && target != null && target.GetType().IsValueType)
                     {
                         StoreThrough(receiver, ArgumentValue.Create(target.GetType(), target));
-                    }
-                    else if (receiver != null && receiver.IsReference())
-                    {
-                        StoreAt(receiver, target);
                     }
                 }
                 for (int i = 0; i < parameters.Length; i++)
                 {
                     Type type = parameters[i].ParameterType;
-                    if (type.IsByRef && nodes[i].IsReference())
-                    {
-                        StoreAt(nodes[i], arguments[i]);
-                    }
-                    else if (type.IsByRef && nodes[i] is DeferredNode)
+                    if (type.IsByRef && (nodes[i] is DeferredNode || nodes[i].IsReference()))
                     {
                         StoreThrough(nodes[i], Load(type.GetElementType(), arguments[i]));
                     }
@@ -672,7 +669,7 @@ namespace DynamicIL
                         {
                             FieldInfo field = (FieldInfo)currentTarget;
                             a = Pop();
-                            object target = a.IsReference() ? ReadAt(a, field.DeclaringType) : a.ReadValue(a is DeferredNode ? field.DeclaringType : null);
+                            object target = ReadThrough(a, field.DeclaringType);
                             if (target == null)
                             {
                                 throw new NullReferenceException();
@@ -685,7 +682,7 @@ namespace DynamicIL
                             FieldInfo field = (FieldInfo)currentTarget;
                             b = Pop();
                             a = Pop();
-                            object target = a.IsReference() ? ReadAt(a, field.DeclaringType) : a.ReadValue(a is DeferredNode ? field.DeclaringType : null);
+                            object target = ReadThrough(a, field.DeclaringType);
                             if (target == null)
                             {
                                 throw new NullReferenceException();
@@ -694,14 +691,7 @@ namespace DynamicIL
                             {
                                 target = RuntimeHelpers.GetObjectValue(target);
                                 field.SetValue(target, ReadArgument(b, field.FieldType));
-                                if (a.IsReference())
-                                {
-                                    StoreAt(a, target);
-                                }
-                                else
-                                {
-                                    StoreThrough(a, ArgumentValue.Create(field.DeclaringType, target));
-                                }
+                                StoreThrough(a, ArgumentValue.Create(field.DeclaringType, target));
                             }
                             else
                             {
@@ -825,7 +815,7 @@ namespace DynamicIL
                         break;
                     case OpCode.Ldobj:
                         a = Pop();
-                        Push(a is DeferredNode ? Copy(a) : Load((Type)currentTarget, Marshal.PtrToStructure(((NativeIntNode)Number(a)).ToIntPtr(), (Type)currentTarget)));
+                        Push(a is DeferredNode ? Copy(a) : Load((Type)currentTarget, ReadThrough(a, (Type)currentTarget)));
                         break;
                     case OpCode.Stobj:
                         b = Pop();
