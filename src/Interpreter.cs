@@ -209,22 +209,23 @@ namespace DynamicIL
             }
 
             /// <summary>
-            /// Stores through a managed reference, or at a native address: a struct as stobj does.
+            /// Stores through a managed reference, or at a native address as the type of the place:
+            /// a struct as stobj does.
             /// </summary>
-            static void StoreThrough(ArgumentValue target, ArgumentValue value)
+            static void StoreThrough(ArgumentValue target, ArgumentValue value, Type type)
             {
                 if (target is DeferredNode)
                 {
                     target.Assign(value);
                     return;
                 }
-                object stored = value.ReadValue(null);
+                object stored = value.ReadValue(type);
                 if (stored is ValueType && !stored.GetType().IsPrimitive)
                 {
                     Marshal.StructureToPtr(stored, ((NativeIntNode)Number(target)).ToIntPtr(), false);
                     return;
                 }
-                Number(target).WriteValue(value);
+                Number(target).WriteValue(new ObjectArgument(stored));
             }
 
             static unsafe ArgumentValue ReadAt(IntPtr address, OpCode kind)
@@ -343,7 +344,7 @@ namespace DynamicIL
                 }
                 else if (method is ConstructorInfo && method.DeclaringType.IsValueType)
                 {
-                    StoreThrough(Pop(), Load(method.DeclaringType, ((ConstructorInfo)method).Invoke(arguments)));
+                    StoreThrough(Pop(), Load(method.DeclaringType, ((ConstructorInfo)method).Invoke(arguments)), method.DeclaringType);
                     result = null;
                     resultType = typeof(void);
                 }
@@ -370,7 +371,7 @@ namespace DynamicIL
                     resultType = method is MethodInfo ? ((MethodInfo)method).ReturnType : typeof(void);
                     if ((receiver is DeferredNode || receiver != null && receiver.IsReference()) && target != null && target.GetType().IsValueType)
                     {
-                        StoreThrough(receiver, ArgumentValue.Create(target.GetType(), target));
+                        StoreThrough(receiver, ArgumentValue.Create(target.GetType(), target), target.GetType());
                     }
                 }
                 for (int i = 0; i < parameters.Length; i++)
@@ -378,7 +379,7 @@ namespace DynamicIL
                     Type type = parameters[i].ParameterType;
                     if (type.IsByRef && (nodes[i] is DeferredNode || nodes[i].IsReference()))
                     {
-                        StoreThrough(nodes[i], Load(type.GetElementType(), arguments[i]));
+                        StoreThrough(nodes[i], Load(type.GetElementType(), arguments[i]), type.GetElementType());
                     }
                 }
                 if (resultType != typeof(void))
@@ -691,7 +692,7 @@ namespace DynamicIL
                             {
                                 target = RuntimeHelpers.GetObjectValue(target);
                                 field.SetValue(target, ReadArgument(b, field.FieldType));
-                                StoreThrough(a, ArgumentValue.Create(field.DeclaringType, target));
+                                StoreThrough(a, ArgumentValue.Create(field.DeclaringType, target), field.DeclaringType);
                             }
                             else
                             {
@@ -811,7 +812,7 @@ namespace DynamicIL
                         }
                         break;
                     case OpCode.Initobj:
-                        StoreThrough(Pop(), ZeroValue((Type)currentTarget));
+                        StoreThrough(Pop(), ZeroValue((Type)currentTarget), (Type)currentTarget);
                         break;
                     case OpCode.Ldobj:
                         a = Pop();
@@ -822,7 +823,7 @@ namespace DynamicIL
                         a = Pop();
                         if (a is DeferredNode)
                         {
-                            StoreThrough(a, b);
+                            StoreThrough(a, b, (Type)currentTarget);
                         }
                         else
                         {
@@ -831,7 +832,7 @@ namespace DynamicIL
                         break;
                     case OpCode.Cpobj:
                         b = Pop();
-                        StoreThrough(Pop(), Copy(b));
+                        StoreThrough(Pop(), Copy(b), (Type)currentTarget);
                         break;
                     case OpCode.Ldtoken:
                         Push(new ObjectArgument(currentTarget));
@@ -910,7 +911,7 @@ namespace DynamicIL
                     case OpCode.Stind_Ref:
                         b = Pop();
                         a = Pop();
-                        StoreThrough(a, a is DeferredNode ? b : new ObjectArgument(b.ReadValue(StoredType(frame.Kind))));
+                        StoreThrough(a, b, StoredType(frame.Kind));
                         break;
                     case OpCode.Localloc:
                         {

@@ -216,6 +216,19 @@ namespace DynamicIL.Tests
             Run.Same(typeof(MemoryTests), "Native", new object[] { 7, "42" }, new object[] { -2, "x" });
         }
 
+        static string FloatAtAddress(float v, string s)
+        {
+            byte* m = stackalloc byte[16];
+            *(float*)(m + 4) = v;
+            *(int*)(m + 8) = 77;
+            string a = (*(float*)(m + 4)).ToString();
+            float.TryParse(s, out *(float*)m);
+            return a + " " + *(float*)m + " " + *(float*)(m + 4) + " " + *(int*)(m + 8);
+        }
+
+        [Fact]
+        public void AFloatWrittenBackToANativeAddressTakesFourBytes() => Run.Same(typeof(MemoryTests), "FloatAtAddress", new object[] { 1.25f, "2.25" });
+
         static byte[] Body(string name)
         {
             return Run.Method(typeof(MemoryTests), name).GetMethodBody().GetILAsByteArray();

@@ -278,6 +278,24 @@ namespace DynamicIL.Tests
         [Fact]
         public void AWriteThroughNestedStructFieldsReachesTheObject() => Same("Nested", new object[] { 7 });
 
+        class Held { public float F; public float? N; public UIntPtr U; public static float S; }
+        struct Single1 { public float F; }
+
+        static string FloatFields(float v, string s)
+        {
+            var h = new Held { F = v, N = v, U = (UIntPtr)7 };
+            ref float r = ref h.F;
+            r += 1;
+            Single1[] w = new Single1[2];
+            w[1].F = v;
+            w[1].F += 1;
+            bool ok = float.TryParse(s, out Held.S);
+            return h.F.ToString() + " " + h.N.ToString() + " " + h.U.ToString() + " " + w[1].F + " " + ok + " " + Held.S;
+        }
+
+        [Fact]
+        public void AWriteThroughAFieldTakesTheFieldType() => Same("FloatFields", new object[] { 1.5f, "2.25" }, new object[] { 0.5f, "x" });
+
         static string Grid(int n)
         {
             int[,] m = new int[2, 3];
