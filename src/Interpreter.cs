@@ -196,14 +196,23 @@ namespace DynamicIL
             }
 
             /// <summary>
-            /// The value of the given type behind a managed pointer or a native address (read as
-            /// ldobj does), or an object reference itself.
+            /// The value of the given type behind a managed pointer or a native address (a struct
+            /// read as ldobj does, a bool or char at its own width), or an object reference itself.
             /// </summary>
             static object ReadThrough(ArgumentValue value, Type type)
             {
                 if (value.IsReference())
                 {
-                    return Marshal.PtrToStructure(((NativeIntNode)Number(value)).ToIntPtr(), type);
+                    IntPtr address = ((NativeIntNode)Number(value)).ToIntPtr();
+                    if (type == typeof(bool))
+                    {
+                        return Marshal.ReadByte(address) != 0;
+                    }
+                    if (type == typeof(char))
+                    {
+                        return (char)Marshal.ReadInt16(address);
+                    }
+                    return Marshal.PtrToStructure(address, type);
                 }
                 return value.ReadValue(value is DeferredNode ? type : null);
             }

@@ -229,6 +229,21 @@ namespace DynamicIL.Tests
         [Fact]
         public void AFloatWrittenBackToANativeAddressTakesFourBytes() => Run.Same(typeof(MemoryTests), "FloatAtAddress", new object[] { 1.25f, "2.25" });
 
+        static string BoolAndCharAtAddress(bool v, string s)
+        {
+            byte* m = stackalloc byte[4];
+            *(bool*)m = v;
+            m[1] = 5;
+            char* c = stackalloc char[2];
+            c[0] = 'Ω';
+            c[1] = 'x';
+            char.TryParse(s, out c[1]);
+            return (*(bool*)m).ToString() + " " + m[1] + " " + c[0].ToString() + c[1];
+        }
+
+        [Fact]
+        public void ABoolOrCharAtANativeAddressIsReadAtItsOwnWidth() => Run.Same(typeof(MemoryTests), "BoolAndCharAtAddress", new object[] { false, "y" }, new object[] { true, "Ω" });
+
         static byte[] Body(string name)
         {
             return Run.Method(typeof(MemoryTests), name).GetMethodBody().GetILAsByteArray();
