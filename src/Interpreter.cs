@@ -829,15 +829,7 @@ namespace DynamicIL
                         break;
                     case OpCode.Stobj:
                         b = Pop();
-                        a = Pop();
-                        if (a is DeferredNode)
-                        {
-                            StoreThrough(a, b, (Type)currentTarget);
-                        }
-                        else
-                        {
-                            Marshal.StructureToPtr(b.ReadValue((Type)currentTarget), ((NativeIntNode)Number(a)).ToIntPtr(), false);
-                        }
+                        StoreThrough(Pop(), b, (Type)currentTarget);
                         break;
                     case OpCode.Cpobj:
                         b = Pop();

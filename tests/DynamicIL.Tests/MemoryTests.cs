@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using Xunit;
 
@@ -243,6 +244,18 @@ namespace DynamicIL.Tests
 
         [Fact]
         public void ABoolOrCharAtANativeAddressIsReadAtItsOwnWidth() => Run.Same(typeof(MemoryTests), "BoolAndCharAtAddress", new object[] { false, "y" }, new object[] { true, "Ω" });
+
+        static void Put<T>(T* p, T v) where T : unmanaged { *p = v; }
+
+        [Fact]
+        public void AGenericStoreAtANativeAddressKeepsTheWidthOfItsType()
+        {
+            foreach (object v in new object[] { true, 'Ω', 1.5f })
+            {
+                MethodBase put = ((MethodInfo)Run.Method(typeof(MemoryTests), "Put")).MakeGenericMethod(v.GetType());
+                Assert.Equal(Stored((t, n, a) => put.Invoke(null, new[] { a[0], v }), 0), Stored((t, n, a) => DynamicEmitHelpers.Invoke(put, new[] { a[0], v }), 0));
+            }
+        }
 
         static byte[] Body(string name)
         {
