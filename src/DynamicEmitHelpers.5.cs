@@ -419,14 +419,14 @@ namespace DynamicIL
 				if (this.Target != null && this.Target is ArgumentValue)
 				{
 					object target = ((ArgumentValue)this.Target).ReadValue(null);
-					this.Field.SetValue(target, value.ReadValue(this.Field.FieldType));
+					this.Field.SetValue(target, Interpreter.ReadArgument(value, this.Field.FieldType));
 					if (this.Field.DeclaringType.IsValueType)
 					{
 						((ArgumentValue)this.Target).Assign(ArgumentValue.Create(this.Field.DeclaringType, target));
 					}
 					return;
 				}
-				this.Field.SetValue(this.Target, value.ReadValue(this.Field.FieldType));
+				this.Field.SetValue(this.Target, Interpreter.ReadArgument(value, this.Field.FieldType));
 			}
 
 			internal override void Assign(ArgumentValue value)

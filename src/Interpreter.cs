@@ -180,9 +180,9 @@ namespace DynamicIL
             }
 
             /// <summary>
-            /// Reflection on Mono takes an IntPtr for a pointer parameter.
+            /// Reflection on Mono takes an IntPtr for a pointer parameter or field.
             /// </summary>
-            static object ReadArgument(ArgumentValue value, Type type)
+            internal static object ReadArgument(ArgumentValue value, Type type)
             {
                 if (type.IsPointer)
                 {

@@ -278,14 +278,16 @@ namespace DynamicIL.Tests
         [Fact]
         public void AWriteThroughNestedStructFieldsReachesTheObject() => Same("Nested", new object[] { 7 });
 
-        class Held { public float F; public float? N; public UIntPtr U; public static float S; }
+        unsafe class Held { public float F; public float? N; public UIntPtr U; public int* P; public static float S; }
         struct Single1 { public float F; }
 
-        static string FloatFields(float v, string s)
+        static unsafe string FloatFields(float v, string s)
         {
             var h = new Held { F = v, N = v, U = (UIntPtr)7 };
             ref float r = ref h.F;
             r += 1;
+            ref int* p = ref h.P;
+            p = (int*)16;
             Single1[] w = new Single1[2];
             w[1].F = v;
             w[1].F += 1;
