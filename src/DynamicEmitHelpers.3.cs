@@ -193,14 +193,15 @@ namespace DynamicIL {
             public ConstantNode Inner;
             public ElementKind Mode;
             /// <summary>
-            /// Assigning from another reference rebinds this node to the same Inner instance and
-            /// Mode. It does not write through memory. Any other value is stored at the address
+            /// Assigning from another reference rebinds this node to the same Inner instance, Mode
+            /// and Kind. It does not write through memory. Any other value is stored at the address
             /// this node holds.
             /// </summary>
             internal override void Assign(ArgumentValue a) {
                 if (a.IsReference()) {
                     Inner = ((NativeIntNode)a).Inner;
                     Mode = ((NativeIntNode)a).Mode;
+                    Kind = a.Kind;
                     return;
                 }
                 WriteValue(a);
@@ -322,14 +323,14 @@ namespace DynamicIL {
             }
             public NativeIntNode(System.UIntPtr a) {
                 TrialGuard.CheckTrialExpiry();
-                Kind = ValueKind.NativeInt;
+                Kind = ValueKind.NativeUInt;
                 if (IntPtr.Size == 8) {
                     Inner = new Int64Value(a.ToUInt64());
-                    Mode = ElementKind.NativeInt;
+                    Mode = ElementKind.NativeUInt;
                     return;
                 }
                 Inner = new Int32Value(a.ToUInt32());
-                Mode = ElementKind.NativeInt;
+                Mode = ElementKind.NativeUInt;
             }
             public NativeIntNode() {
                 TrialGuard.CheckTrialExpiry();
@@ -345,7 +346,8 @@ namespace DynamicIL {
             public override ConstantNode Clone() {
                 return new NativeIntNode {
                     Inner = Inner.Clone(),
-                    Mode = Mode
+                    Mode = Mode,
+                    Kind = Kind
                 };
             }
             /// <summary>

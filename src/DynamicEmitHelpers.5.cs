@@ -627,7 +627,7 @@ namespace DynamicIL
 			{
 				if (this.inner == null)
 				{
-					return new ObjectArgument(null);
+					return null;
 				}
 				// With no type or with object requested, the inner value is read as the receiver's
 				// target type, so the stored value comes back in that type.
