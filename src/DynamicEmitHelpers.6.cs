@@ -275,19 +275,25 @@ namespace DynamicIL
                             // No entry took the exception, so the finally and fault blocks whose try
                             // holds the fault run, and it leaves Execute for the caller.
                             RunFaultOrFinallyHandlers(faultingPosition, int.MaxValue);
+                            // A finally whose exception a catch outside it took has run the method
+                            // to its end.
+                            if (position <= -2)
+                            {
+                                return;
+                            }
                             throw exception;
                         }
                         caughtExceptions[selected] = exception;
                         CurrentIndex = selected.Clause.TryOffset;
                         RunFaultOrFinallyHandlers(faultingPosition, selected.Clause.TryOffset);
-                        // Execution resumes, in this same loop so that a catch taken many times
-                        // does not nest, only while CurrentIndex is still non-negative after those
-                        // regions ran. It is set to -1 before resuming, so the resume is not
-                        // repeated.
-                        if (CurrentIndex >= 0)
+                        // Execution resumes at the handler, in this same loop so that a catch taken
+                        // many times does not nest, unless a finally whose exception a catch
+                        // outside it took has run the method to its end. A catch inside a finally
+                        // leaves that finally running on, so it does not stop the resume.
+                        if (position > -2)
                         {
                             Context.Push(new ObjectArgument(exception));
-                            savedPosition = CurrentIndex;
+                            savedPosition = selected.Clause.TryOffset;
                             position = savedPosition;
                             CurrentIndex = -1;
                             continue;
@@ -314,9 +320,9 @@ namespace DynamicIL
                                 position = savedPosition;
                                 bool faulted = false;
                                 Execute(ref faulted);
-                                // A fault raised inside a region's own run stops the remaining
-                                // regions.
-                                if (faulted)
+                                // A region whose exception a catch outside it took has run the
+                                // method to its end, which stops the remaining regions.
+                                if (position <= -2)
                                 {
                                     return;
                                 }
@@ -339,7 +345,7 @@ namespace DynamicIL
                             position = savedPosition;
                             bool faulted = false;
                             Execute(ref faulted);
-                            if (faulted)
+                            if (position <= -2)
                             {
                                 return;
                             }

@@ -153,6 +153,25 @@ namespace DynamicIL.Tests
             return n;
         }
 
+        static string CatchInsideFinally(List<string> log, int n)
+        {
+            try
+            {
+                try
+                {
+                    try { if (n == 0) return "return"; throw new InvalidOperationException("passes"); }
+                    finally
+                    {
+                        try { throw new FormatException("from finally"); }
+                        catch (FormatException) when (n < 2) { log.Add("inner catch"); }
+                    }
+                }
+                finally { log.Add("outer finally"); }
+            }
+            catch (InvalidOperationException e) when (n == 1) { return e.Message; }
+            catch (FormatException e) { return e.Message; }
+        }
+
         static int OnlyTheFinallyExited(List<string> log, int n)
         {
             try
@@ -221,6 +240,7 @@ namespace DynamicIL.Tests
             Same("ReturnThroughTwo", new object[] { 7 });
             Same("ThrowFromFinally", new object[] { 0 }, new object[] { 4 });
             Same("OnlyTheFinallyExited", new object[] { 0 }, new object[] { 1 }, new object[] { 2 }, new object[] { 3 });
+            Same("CatchInsideFinally", new object[] { 0 }, new object[] { 1 }, new object[] { 2 });
         }
 
         [Fact]
