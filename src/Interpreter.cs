@@ -776,7 +776,15 @@ namespace DynamicIL
                             b = Pop();
                             int index = Index(Pop());
                             Array array = ArrayOf(Pop());
-                            array.SetValue(b.ReadValue(array.GetType().GetElementType()), index);
+                            Type element = array.GetType().GetElementType();
+                            object stored = b.ReadValue(element);
+                            // An array of a reference type, seen through a base type, refuses a
+                            // value of another type as stelem does natively.
+                            if (stored != null && !element.IsValueType && !element.IsInstanceOfType(stored))
+                            {
+                                throw new ArrayTypeMismatchException();
+                            }
+                            array.SetValue(stored, index);
                         }
                         break;
 

@@ -178,11 +178,14 @@ namespace DynamicIL.Tests
             a[at] = 1;
         }
 
+        static void StoreWrongType(object[] a) => a[0] = 1;
+
         [Fact]
         public void EachElementTypeRoundTrips()
         {
             Same("Elements", new object[] { 1 }, new object[] { 3 });
             Throws<IndexOutOfRangeException>("StoreOutside", -1);
+            Throws<ArrayTypeMismatchException>("StoreWrongType", (object)new string[1]);
         }
 
         static string ElementReferences(int x)
