@@ -114,7 +114,6 @@ namespace DynamicIL
             internal List<IntPtr> AllocatedPointers;
             int position;
             int savedPosition;
-            int CurrentIndex;
             object currentTarget;
             bool reExecuteRequested;
             bool stopRequested;
@@ -284,7 +283,6 @@ namespace DynamicIL
                             throw exception;
                         }
                         caughtExceptions[selected] = exception;
-                        CurrentIndex = selected.Clause.TryOffset;
                         RunFaultOrFinallyHandlers(faultingPosition, selected.Clause.TryOffset);
                         // Execution resumes at the handler, in this same loop so that a catch taken
                         // many times does not nest, unless a finally whose exception a catch
@@ -295,7 +293,6 @@ namespace DynamicIL
                             Context.Push(new ObjectArgument(exception));
                             savedPosition = selected.Clause.TryOffset;
                             position = savedPosition;
-                            CurrentIndex = -1;
                             continue;
                         }
                         return;

@@ -81,7 +81,6 @@ namespace DynamicIL
                     ExtraNodes[local.Index] = ZeroValue(local.LocalType);
                 }
                 Context = new EvalStack();
-                CurrentIndex = -1;
             }
 
             /// <summary>
