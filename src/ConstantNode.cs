@@ -78,25 +78,25 @@ namespace DynamicIL
             }
 
             public abstract ArgumentValue Add(ArgumentValue a);
+            public abstract ArgumentValue AddChecked(ArgumentValue a);
+            public abstract ArgumentValue AddCheckedUnsigned(ArgumentValue a);
             public abstract ArgumentValue Subtract(ArgumentValue a);
+            public abstract ArgumentValue SubtractChecked(ArgumentValue a);
+            public abstract ArgumentValue SubtractCheckedUnsigned(ArgumentValue a);
             public abstract ArgumentValue Multiply(ArgumentValue a);
+            public abstract ArgumentValue MultiplyChecked(ArgumentValue a);
+            public abstract ArgumentValue MultiplyCheckedUnsigned(ArgumentValue a);
             public abstract ArgumentValue Divide(ArgumentValue a);
+            public abstract ArgumentValue DivideUnsigned(ArgumentValue a);
             public abstract ArgumentValue Remainder(ArgumentValue a);
+            public abstract ArgumentValue RemainderUnsigned(ArgumentValue a);
             public abstract ArgumentValue BitwiseAnd(ArgumentValue a);
             public abstract ArgumentValue BitwiseOr(ArgumentValue a);
+            public abstract ArgumentValue BitwiseNot();
             public abstract ArgumentValue BitwiseXor(ArgumentValue a);
             public abstract ArgumentValue ShiftLeft(ArgumentValue a);
             public abstract ArgumentValue ShiftRight(ArgumentValue a);
-            public abstract ArgumentValue Modulo(ArgumentValue a);
-            public abstract ArgumentValue Power(ArgumentValue a);
-            public abstract ArgumentValue Minimum(ArgumentValue a);
-            public abstract ArgumentValue Maximum(ArgumentValue a);
-            public abstract ArgumentValue Concat(ArgumentValue a);
-            public abstract ArgumentValue Clone2();
-            public abstract ArgumentValue Combine(ArgumentValue a);
-            public abstract ArgumentValue Invert(ArgumentValue a);
-            public abstract ArgumentValue Normalize(ArgumentValue a);
-            public abstract ArgumentValue Simplify(ArgumentValue a);
+            public abstract ArgumentValue ShiftRightUnsigned(ArgumentValue a);
             public abstract ArgumentValue Negate();
 
             public abstract bool IsGreaterOrEqual(ArgumentValue a);

@@ -169,7 +169,7 @@ namespace DynamicIL
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue Divide(ArgumentValue a)
+			public override ArgumentValue Subtract(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -187,7 +187,7 @@ namespace DynamicIL
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue BitwiseOr(ArgumentValue a)
+			public override ArgumentValue Multiply(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -208,7 +208,7 @@ namespace DynamicIL
 			/// <summary>
 			/// Division by zero gives an infinity or NaN rather than throwing.
 			/// </summary>
-			public override ArgumentValue ShiftRight(ArgumentValue a)
+			public override ArgumentValue Divide(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -229,7 +229,7 @@ namespace DynamicIL
 			/// <summary>
 			/// The remainder takes the sign of the dividend, as C# % on doubles does.
 			/// </summary>
-			public override ArgumentValue Power(ArgumentValue a)
+			public override ArgumentValue Remainder(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -260,22 +260,52 @@ namespace DynamicIL
 			/// The overflow-checked, unsigned, bitwise and shift operations have no floating form
 			/// in IL, so they reject the stack.
 			/// </summary>
-			public override ArgumentValue Subtract(ArgumentValue a)
+			public override ArgumentValue AddChecked(ArgumentValue a)
 			{
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue Multiply(ArgumentValue a)
+			public override ArgumentValue AddCheckedUnsigned(ArgumentValue a)
 			{
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue Remainder(ArgumentValue a)
+			public override ArgumentValue SubtractChecked(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue SubtractCheckedUnsigned(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue MultiplyChecked(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue MultiplyCheckedUnsigned(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue DivideUnsigned(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue RemainderUnsigned(ArgumentValue a)
 			{
 				throw new InvalidStackStateException();
 			}
 
 			public override ArgumentValue BitwiseAnd(ArgumentValue a)
+			{
+				throw new InvalidStackStateException();
+			}
+
+			public override ArgumentValue BitwiseOr(ArgumentValue a)
 			{
 				throw new InvalidStackStateException();
 			}
@@ -290,47 +320,17 @@ namespace DynamicIL
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue Modulo(ArgumentValue a)
+			public override ArgumentValue ShiftRight(ArgumentValue a)
 			{
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue Minimum(ArgumentValue a)
+			public override ArgumentValue ShiftRightUnsigned(ArgumentValue a)
 			{
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue Maximum(ArgumentValue a)
-			{
-				throw new InvalidStackStateException();
-			}
-
-			public override ArgumentValue Concat(ArgumentValue a)
-			{
-				throw new InvalidStackStateException();
-			}
-
-			public override ArgumentValue Combine(ArgumentValue a)
-			{
-				throw new InvalidStackStateException();
-			}
-
-			public override ArgumentValue Invert(ArgumentValue a)
-			{
-				throw new InvalidStackStateException();
-			}
-
-			public override ArgumentValue Normalize(ArgumentValue a)
-			{
-				throw new InvalidStackStateException();
-			}
-
-			public override ArgumentValue Simplify(ArgumentValue a)
-			{
-				throw new InvalidStackStateException();
-			}
-
-			public override ArgumentValue Clone2()
+			public override ArgumentValue BitwiseNot()
 			{
 				throw new InvalidStackStateException();
 			}

@@ -309,7 +309,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Subtract(ArgumentValue a)
+            public override ArgumentValue AddChecked(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -317,7 +317,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Multiply(ArgumentValue a)
+            public override ArgumentValue AddCheckedUnsigned(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -325,7 +325,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Divide(ArgumentValue a)
+            public override ArgumentValue Subtract(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -333,7 +333,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Remainder(ArgumentValue a)
+            public override ArgumentValue SubtractChecked(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -341,7 +341,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue BitwiseAnd(ArgumentValue a)
+            public override ArgumentValue SubtractCheckedUnsigned(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -349,7 +349,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue BitwiseOr(ArgumentValue a)
+            public override ArgumentValue Multiply(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -357,7 +357,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue BitwiseXor(ArgumentValue a)
+            public override ArgumentValue MultiplyChecked(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -365,7 +365,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue ShiftLeft(ArgumentValue a)
+            public override ArgumentValue MultiplyCheckedUnsigned(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -373,7 +373,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue ShiftRight(ArgumentValue a)
+            public override ArgumentValue Divide(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -381,7 +381,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Modulo(ArgumentValue a)
+            public override ArgumentValue DivideUnsigned(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -389,7 +389,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Power(ArgumentValue a)
+            public override ArgumentValue Remainder(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -397,7 +397,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Minimum(ArgumentValue a)
+            public override ArgumentValue RemainderUnsigned(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -405,7 +405,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Maximum(ArgumentValue a)
+            public override ArgumentValue BitwiseAnd(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -413,7 +413,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Concat(ArgumentValue a)
+            public override ArgumentValue BitwiseOr(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -421,13 +421,13 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Clone2()
+            public override ArgumentValue BitwiseNot()
             {
                 // Bitwise complement, so 0 gives -1.
                 return new Int64Value(~Data.LongValue);
             }
 
-            public override ArgumentValue Combine(ArgumentValue a)
+            public override ArgumentValue BitwiseXor(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 if (a.IsParameter())
@@ -435,7 +435,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Invert(ArgumentValue a)
+            public override ArgumentValue ShiftLeft(ArgumentValue a)
             {
                 if (a.IsWrapper()) a = a.Resolve();
                 // C# uses only the low 6 bits of a long shift count, so a count of 64 leaves the

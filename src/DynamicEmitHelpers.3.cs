@@ -13,7 +13,7 @@ namespace DynamicIL {
             /// wrapper operand is resolved first. Only the low 6 bits of the count are used, so a
             /// count of 65 shifts by 1.
             /// </summary>
-            public override ArgumentValue Normalize(ArgumentValue a) {
+            public override ArgumentValue ShiftRight(ArgumentValue a) {
                 if (a.IsWrapper()) {
                     a = a.Resolve();
                 }
@@ -31,9 +31,9 @@ namespace DynamicIL {
             /// <summary>
             /// Logical right shift of the same bits read as unsigned: zeros are shifted in, so
             /// 0xFFFFFFFFFFFFFFF8 &gt;&gt; 1 gives 0x7FFFFFFFFFFFFFFC. The operand rules match
-            /// Normalize.
+            /// ShiftRight.
             /// </summary>
-            public override ArgumentValue Simplify(ArgumentValue a) {
+            public override ArgumentValue ShiftRightUnsigned(ArgumentValue a) {
                 if (a.IsWrapper()) {
                     a = a.Resolve();
                 }

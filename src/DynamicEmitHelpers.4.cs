@@ -10,7 +10,7 @@ namespace DynamicIL
             /// Signed division of this node by a. A zero divisor raises DivideByZeroException, and
             /// the minimum value divided by -1 raises OverflowException, on either host width.
             /// </summary>
-            public override ArgumentValue ShiftRight(ArgumentValue a)
+            public override ArgumentValue Divide(ArgumentValue a)
             {
                 // Unwrap first so that the IsConstant and IsReference tests and the casts below
                 // see the underlying node, not its wrapper.
@@ -51,7 +51,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Modulo(ArgumentValue a)
+            public override ArgumentValue DivideUnsigned(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 // Unsigned division. Both sides are read as unsigned, so on a 32-bit host -2 / 2
@@ -88,7 +88,7 @@ namespace DynamicIL
             /// Signed remainder of this node by a. The sign follows the dividend, so -7 % 2 is -1.
             /// A zero divisor throws, and the minimum value % -1 raises OverflowException.
             /// </summary>
-            public override ArgumentValue Power(ArgumentValue a)
+            public override ArgumentValue Remainder(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -123,7 +123,7 @@ namespace DynamicIL
             /// <summary>
             /// Unsigned remainder. On a 32-bit host -1 % 10 is 4294967295 % 10 = 5.
             /// </summary>
-            public override ArgumentValue Minimum(ArgumentValue a)
+            public override ArgumentValue RemainderUnsigned(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -157,7 +157,7 @@ namespace DynamicIL
             /// <summary>
             /// Bitwise AND. On a 32-bit host the int result is sign-extended into the long.
             /// </summary>
-            public override ArgumentValue Maximum(ArgumentValue a)
+            public override ArgumentValue BitwiseAnd(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -174,7 +174,7 @@ namespace DynamicIL
             /// <summary>
             /// Bitwise OR, widened the same way as the other 32-bit results.
             /// </summary>
-            public override ArgumentValue Concat(ArgumentValue a)
+            public override ArgumentValue BitwiseOr(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -191,7 +191,7 @@ namespace DynamicIL
             /// <summary>
             /// Bitwise complement. ~5 is -6 on either host width.
             /// </summary>
-            public override ArgumentValue Clone2()
+            public override ArgumentValue BitwiseNot()
             {
                 return System.IntPtr.Size == 8
                     ? new NativeIntNode(~this.GetWideValue().Data.LongValue)
@@ -201,7 +201,7 @@ namespace DynamicIL
             /// <summary>
             /// Bitwise XOR. Applying it twice with the same operand restores the original value.
             /// </summary>
-            public override ArgumentValue Combine(ArgumentValue a)
+            public override ArgumentValue BitwiseXor(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -219,7 +219,7 @@ namespace DynamicIL
             /// Left shift by a. C# masks the count to 6 bits for long and 5 bits for int, so a
             /// count of 33 shifts by 33 on a 64-bit host but by 1 on a 32-bit host.
             /// </summary>
-            public override ArgumentValue Invert(ArgumentValue a)
+            public override ArgumentValue ShiftLeft(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -236,7 +236,7 @@ namespace DynamicIL
             /// <summary>
             /// Arithmetic right shift, so sign bits fill from the left: -8 &gt;&gt; 1 is -4.
             /// </summary>
-            public override ArgumentValue Normalize(ArgumentValue a)
+            public override ArgumentValue ShiftRight(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -254,7 +254,7 @@ namespace DynamicIL
             /// Logical right shift on the unsigned view, so zeros fill from the left. On a 32-bit
             /// host -8 &gt;&gt; 1 gives 2147483644.
             /// </summary>
-            public override ArgumentValue Simplify(ArgumentValue a)
+            public override ArgumentValue ShiftRightUnsigned(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -272,7 +272,7 @@ namespace DynamicIL
             /// Here a is the value and this node is the count. The count is masked to its low 5
             /// bits because the shifted value is 32-bit.
             /// </summary>
-            public ArgumentValue ShiftRightFromNarrow(Int32Value a)
+            public ArgumentValue ShiftRightUnsignedFrom(Int32Value a)
             {
                 return new NativeIntNode((long)(a.Bits.UIntValue >> this.GetNativeValue().Bits.IntValue));
             }
@@ -281,7 +281,7 @@ namespace DynamicIL
             /// Arithmetic shift of the 32-bit a. The count is masked to 5 bits and the int result
             /// is sign-extended into the long.
             /// </summary>
-            public ArgumentValue ShiftRightFromWide(Int32Value a)
+            public ArgumentValue ShiftRightFrom(Int32Value a)
             {
                 return new NativeIntNode((long)(a.Bits.IntValue >> this.GetWideValue().Data.IntValue));
             }
@@ -290,7 +290,7 @@ namespace DynamicIL
             /// Bits moved past bit 31 are lost before the result is widened, so 1 &lt;&lt; 31
             /// becomes -2147483648.
             /// </summary>
-            public ArgumentValue ShiftLeftFromNarrow(Int32Value a)
+            public ArgumentValue ShiftLeftFrom(Int32Value a)
             {
                 return new NativeIntNode((long)(a.Bits.IntValue << this.GetWideValue().Data.IntValue));
             }

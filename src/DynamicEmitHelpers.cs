@@ -8,11 +8,11 @@ namespace DynamicIL {
         partial class Int32Value : DynamicEmitHelpers.ConstantNode
         {
             /// <summary>
-            /// Despite its name, this performs signed 32-bit division, this value divided by a. C#
+            /// Performs signed 32-bit division, this value divided by a. C#
             /// truncates toward zero, so 7 / -2 gives -3. A zero divisor throws
             /// DivideByZeroException, and int.MinValue / -1 throws OverflowException.
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue ShiftRight(DynamicEmitHelpers.ArgumentValue a)
+            public override DynamicEmitHelpers.ArgumentValue Divide(DynamicEmitHelpers.ArgumentValue a)
             {
                 // Unwrap first so that a wrapped constant takes the constant path below instead of
                 // falling through to the exception.
@@ -36,7 +36,7 @@ namespace DynamicIL {
             /// gives 2147483644 here, where signed division gives -3. A zero divisor throws
             /// DivideByZeroException.
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue Modulo(DynamicEmitHelpers.ArgumentValue a)
+            public override DynamicEmitHelpers.ArgumentValue DivideUnsigned(DynamicEmitHelpers.ArgumentValue a)
             {
                 if (a.IsWrapper()) {
                     a = a.Resolve();
@@ -57,7 +57,7 @@ namespace DynamicIL {
             /// -1. A zero divisor throws DivideByZeroException, and int.MinValue % -1 throws
             /// OverflowException.
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue Power(DynamicEmitHelpers.ArgumentValue a)
+            public override DynamicEmitHelpers.ArgumentValue Remainder(DynamicEmitHelpers.ArgumentValue a)
             {
                 if (a.IsWrapper()) {
                     a = a.Resolve();
@@ -77,7 +77,7 @@ namespace DynamicIL {
             /// Performs an unsigned 32-bit remainder: 0xFFFFFFF9 % 2 gives 1, where the signed form
             /// gives -1.
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue Minimum(DynamicEmitHelpers.ArgumentValue a)
+            public override DynamicEmitHelpers.ArgumentValue RemainderUnsigned(DynamicEmitHelpers.ArgumentValue a)
             {
                 if (a.IsWrapper()) {
                     a = a.Resolve();
@@ -98,7 +98,7 @@ namespace DynamicIL {
             /// Performs a bitwise AND. The operation is commutative, so the reference case can pass
             /// this value straight to the same-named method without reordering.
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue Maximum(DynamicEmitHelpers.ArgumentValue a)
+            public override DynamicEmitHelpers.ArgumentValue BitwiseAnd(DynamicEmitHelpers.ArgumentValue a)
             {
                 if (a.IsWrapper()) {
                     a = a.Resolve();
@@ -108,7 +108,7 @@ namespace DynamicIL {
                     return new DynamicEmitHelpers.Int32Value(Bits.IntValue & ((DynamicEmitHelpers.Int32Value)a).Bits.IntValue);
                 }
                 if (a.IsReference()) {
-                    return ((DynamicEmitHelpers.NativeIntNode)a).Maximum(this);
+                    return ((DynamicEmitHelpers.NativeIntNode)a).BitwiseAnd(this);
                 }
                 throw new DynamicEmitHelpers.InvalidStackStateException();
 
@@ -118,7 +118,7 @@ namespace DynamicIL {
             /// Performs a bitwise OR. It is commutative, so the reference case forwards without
             /// reordering.
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue Concat(DynamicEmitHelpers.ArgumentValue a)
+            public override DynamicEmitHelpers.ArgumentValue BitwiseOr(DynamicEmitHelpers.ArgumentValue a)
             {
                 if (a.IsWrapper())
                 {
@@ -129,7 +129,7 @@ namespace DynamicIL {
                     return new DynamicEmitHelpers.Int32Value(Bits.IntValue | ((DynamicEmitHelpers.Int32Value)a).Bits.IntValue);
                 }
                 if (a.IsReference()) {
-                    return ((DynamicEmitHelpers.NativeIntNode)a).Concat(this);
+                    return ((DynamicEmitHelpers.NativeIntNode)a).BitwiseOr(this);
                 }
                 throw new DynamicEmitHelpers.InvalidStackStateException();
 
@@ -138,7 +138,7 @@ namespace DynamicIL {
             /// <summary>
             /// Performs a bitwise NOT of this value; 0 becomes -1.
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue Clone2()
+            public override DynamicEmitHelpers.ArgumentValue BitwiseNot()
             {
                 return new DynamicEmitHelpers.Int32Value(~this.Bits.IntValue);
             }
@@ -147,7 +147,7 @@ namespace DynamicIL {
             /// Performs a bitwise XOR. It is commutative, so the reference case forwards without
             /// reordering.
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue Combine(DynamicEmitHelpers.ArgumentValue a)
+            public override DynamicEmitHelpers.ArgumentValue BitwiseXor(DynamicEmitHelpers.ArgumentValue a)
             {
                 if (a.IsWrapper())
                 {
@@ -158,7 +158,7 @@ namespace DynamicIL {
                     return new DynamicEmitHelpers.Int32Value(Bits.IntValue ^ ((DynamicEmitHelpers.Int32Value)a).Bits.IntValue);
                 }
                 if (a.IsReference()) {
-                    return ((DynamicEmitHelpers.NativeIntNode)a).Combine(this);
+                    return ((DynamicEmitHelpers.NativeIntNode)a).BitwiseXor(this);
                 }
                 throw new DynamicEmitHelpers.InvalidStackStateException();
 
@@ -168,7 +168,7 @@ namespace DynamicIL {
             /// Shifts this value left by a. C# uses only the low 5 bits of the count, so 1 &lt;&lt;
             /// 33 gives 2, not 0.
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue Invert(DynamicEmitHelpers.ArgumentValue a)
+            public override DynamicEmitHelpers.ArgumentValue ShiftLeft(DynamicEmitHelpers.ArgumentValue a)
             {
                 if (a.IsWrapper())
                 {
@@ -179,7 +179,7 @@ namespace DynamicIL {
                     return new DynamicEmitHelpers.Int32Value(Bits.IntValue << ((DynamicEmitHelpers.Int32Value)a).Bits.IntValue);
                 }
                 if (a.IsReference()) {
-                    return ((DynamicEmitHelpers.NativeIntNode)a).ShiftLeftFromNarrow(this);
+                    return ((DynamicEmitHelpers.NativeIntNode)a).ShiftLeftFrom(this);
                 }
                 throw new DynamicEmitHelpers.InvalidStackStateException();
 
@@ -189,7 +189,7 @@ namespace DynamicIL {
             /// Performs an arithmetic right shift, which copies the sign bit in: -8 &gt;&gt; 1
             /// gives -4. The count is masked to 5 bits.
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue Normalize(DynamicEmitHelpers.ArgumentValue a)
+            public override DynamicEmitHelpers.ArgumentValue ShiftRight(DynamicEmitHelpers.ArgumentValue a)
             {
                 if (a.IsWrapper())
                 {
@@ -200,7 +200,7 @@ namespace DynamicIL {
                     return new DynamicEmitHelpers.Int32Value(Bits.IntValue >> ((DynamicEmitHelpers.Int32Value)a).Bits.IntValue);
                 }
                 if (a.IsReference()) {
-                    return ((DynamicEmitHelpers.NativeIntNode)a).ShiftRightFromWide(this);
+                    return ((DynamicEmitHelpers.NativeIntNode)a).ShiftRightFrom(this);
                 }
                 throw new DynamicEmitHelpers.InvalidStackStateException();
 
@@ -210,7 +210,7 @@ namespace DynamicIL {
             /// Performs a logical right shift on the unsigned view, filling with zeros: 0xFFFFFFF8
             /// &gt;&gt; 1 gives 0x7FFFFFFC (2147483644).
             /// </summary>
-            public override DynamicEmitHelpers.ArgumentValue Simplify(DynamicEmitHelpers.ArgumentValue a)
+            public override DynamicEmitHelpers.ArgumentValue ShiftRightUnsigned(DynamicEmitHelpers.ArgumentValue a)
             {
                 if (a.IsWrapper())
                 {
@@ -221,7 +221,7 @@ namespace DynamicIL {
                     return new DynamicEmitHelpers.Int32Value(Bits.UIntValue >> ((DynamicEmitHelpers.Int32Value)a).Bits.IntValue);
                 }
                 if (a.IsReference()) {
-                    return ((DynamicEmitHelpers.NativeIntNode)a).ShiftRightFromNarrow(this);
+                    return ((DynamicEmitHelpers.NativeIntNode)a).ShiftRightUnsignedFrom(this);
                 }
 
                 throw new DynamicEmitHelpers.InvalidStackStateException();

@@ -473,7 +473,7 @@ namespace DynamicIL
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue Subtract(ArgumentValue a)
+			public override ArgumentValue AddChecked(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -485,12 +485,12 @@ namespace DynamicIL
 				}
 				if (a.IsReference())
 				{
-					return ((NativeIntNode)a).Subtract(this);
+					return ((NativeIntNode)a).AddChecked(this);
 				}
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue Multiply(ArgumentValue a)
+			public override ArgumentValue AddCheckedUnsigned(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -502,12 +502,12 @@ namespace DynamicIL
 				}
 				if (a.IsReference())
 				{
-					return ((NativeIntNode)a).Multiply(this);
+					return ((NativeIntNode)a).AddCheckedUnsigned(this);
 				}
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue Divide(ArgumentValue a)
+			public override ArgumentValue Subtract(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -524,7 +524,7 @@ namespace DynamicIL
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue Remainder(ArgumentValue a)
+			public override ArgumentValue SubtractChecked(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -541,7 +541,7 @@ namespace DynamicIL
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue BitwiseAnd(ArgumentValue a)
+			public override ArgumentValue SubtractCheckedUnsigned(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -558,7 +558,7 @@ namespace DynamicIL
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue BitwiseOr(ArgumentValue a)
+			public override ArgumentValue Multiply(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -570,12 +570,12 @@ namespace DynamicIL
 				}
 				if (a.IsReference())
 				{
-					return ((NativeIntNode)a).BitwiseOr(this);
+					return ((NativeIntNode)a).Multiply(this);
 				}
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue BitwiseXor(ArgumentValue a)
+			public override ArgumentValue MultiplyChecked(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -587,12 +587,12 @@ namespace DynamicIL
 				}
 				if (a.IsReference())
 				{
-					return ((NativeIntNode)a).BitwiseXor(this);
+					return ((NativeIntNode)a).MultiplyChecked(this);
 				}
 				throw new InvalidStackStateException();
 			}
 
-			public override ArgumentValue ShiftLeft(ArgumentValue a)
+			public override ArgumentValue MultiplyCheckedUnsigned(ArgumentValue a)
 			{
 				if (a.IsWrapper())
 				{
@@ -604,7 +604,7 @@ namespace DynamicIL
 				}
 				if (a.IsReference())
 				{
-					return ((NativeIntNode)a).ShiftLeft(this);
+					return ((NativeIntNode)a).MultiplyCheckedUnsigned(this);
 				}
 				throw new InvalidStackStateException();
 			}

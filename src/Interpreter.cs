@@ -542,26 +542,26 @@ namespace DynamicIL
                         break;
 
                     case OpCode.Add: b = Pop(); Push(Number(Pop()).Add(b)); break;
-                    case OpCode.Add_Ovf: b = Pop(); Push(Number(Pop()).Subtract(b)); break;
-                    case OpCode.Add_Ovf_Un: b = Pop(); Push(Number(Pop()).Multiply(b)); break;
-                    case OpCode.Sub: b = Pop(); Push(Number(Pop()).Divide(b)); break;
-                    case OpCode.Sub_Ovf: b = Pop(); Push(Number(Pop()).Remainder(b)); break;
-                    case OpCode.Sub_Ovf_Un: b = Pop(); Push(Number(Pop()).BitwiseAnd(b)); break;
-                    case OpCode.Mul: b = Pop(); Push(Number(Pop()).BitwiseOr(b)); break;
-                    case OpCode.Mul_Ovf: b = Pop(); Push(Number(Pop()).BitwiseXor(b)); break;
-                    case OpCode.Mul_Ovf_Un: b = Pop(); Push(Number(Pop()).ShiftLeft(b)); break;
-                    case OpCode.Div: b = Pop(); Push(Number(Pop()).ShiftRight(b)); break;
-                    case OpCode.Div_Un: b = Pop(); Push(Number(Pop()).Modulo(b)); break;
-                    case OpCode.Rem: b = Pop(); Push(Number(Pop()).Power(b)); break;
-                    case OpCode.Rem_Un: b = Pop(); Push(Number(Pop()).Minimum(b)); break;
-                    case OpCode.And: b = Pop(); Push(Number(Pop()).Maximum(b)); break;
-                    case OpCode.Or: b = Pop(); Push(Number(Pop()).Concat(b)); break;
-                    case OpCode.Xor: b = Pop(); Push(Number(Pop()).Combine(b)); break;
-                    case OpCode.Shl: b = Pop(); Push(Number(Pop()).Invert(b)); break;
-                    case OpCode.Shr: b = Pop(); Push(Number(Pop()).Normalize(b)); break;
-                    case OpCode.Shr_Un: b = Pop(); Push(Number(Pop()).Simplify(b)); break;
+                    case OpCode.Add_Ovf: b = Pop(); Push(Number(Pop()).AddChecked(b)); break;
+                    case OpCode.Add_Ovf_Un: b = Pop(); Push(Number(Pop()).AddCheckedUnsigned(b)); break;
+                    case OpCode.Sub: b = Pop(); Push(Number(Pop()).Subtract(b)); break;
+                    case OpCode.Sub_Ovf: b = Pop(); Push(Number(Pop()).SubtractChecked(b)); break;
+                    case OpCode.Sub_Ovf_Un: b = Pop(); Push(Number(Pop()).SubtractCheckedUnsigned(b)); break;
+                    case OpCode.Mul: b = Pop(); Push(Number(Pop()).Multiply(b)); break;
+                    case OpCode.Mul_Ovf: b = Pop(); Push(Number(Pop()).MultiplyChecked(b)); break;
+                    case OpCode.Mul_Ovf_Un: b = Pop(); Push(Number(Pop()).MultiplyCheckedUnsigned(b)); break;
+                    case OpCode.Div: b = Pop(); Push(Number(Pop()).Divide(b)); break;
+                    case OpCode.Div_Un: b = Pop(); Push(Number(Pop()).DivideUnsigned(b)); break;
+                    case OpCode.Rem: b = Pop(); Push(Number(Pop()).Remainder(b)); break;
+                    case OpCode.Rem_Un: b = Pop(); Push(Number(Pop()).RemainderUnsigned(b)); break;
+                    case OpCode.And: b = Pop(); Push(Number(Pop()).BitwiseAnd(b)); break;
+                    case OpCode.Or: b = Pop(); Push(Number(Pop()).BitwiseOr(b)); break;
+                    case OpCode.Xor: b = Pop(); Push(Number(Pop()).BitwiseXor(b)); break;
+                    case OpCode.Shl: b = Pop(); Push(Number(Pop()).ShiftLeft(b)); break;
+                    case OpCode.Shr: b = Pop(); Push(Number(Pop()).ShiftRight(b)); break;
+                    case OpCode.Shr_Un: b = Pop(); Push(Number(Pop()).ShiftRightUnsigned(b)); break;
                     case OpCode.Neg: Push(Number(Pop()).Negate()); break;
-                    case OpCode.Not: Push(Number(Pop()).Clone2()); break;
+                    case OpCode.Not: Push(Number(Pop()).BitwiseNot()); break;
 
                     case OpCode.Conv_I:
                     case OpCode.Conv_U:

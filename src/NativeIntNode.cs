@@ -7,7 +7,7 @@ namespace DynamicIL
         private partial class NativeIntNode : ConstantNode
         {
             /// <summary>
-            /// Addition without an overflow check. The operand rules are those of ShiftRight: a
+            /// Addition without an overflow check. The operand rules are those of Divide: a
             /// wrapper is resolved, an Int32Value is widened through GetWideValue on a 64-bit host,
             /// another NativeIntNode is read at the native width, and any other operand throws.
             /// </summary>
@@ -29,7 +29,7 @@ namespace DynamicIL
             /// Checked signed addition: OverflowException past the long range on a 64-bit host and
             /// past the int range on a 32-bit host.
             /// </summary>
-            public override ArgumentValue Subtract(ArgumentValue a)
+            public override ArgumentValue AddChecked(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -46,7 +46,7 @@ namespace DynamicIL
             /// <summary>
             /// Checked addition of the unsigned views, so -1 + 1 overflows.
             /// </summary>
-            public override ArgumentValue Multiply(ArgumentValue a)
+            public override ArgumentValue AddCheckedUnsigned(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -60,7 +60,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Divide(ArgumentValue a)
+            public override ArgumentValue Subtract(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -74,7 +74,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue Remainder(ArgumentValue a)
+            public override ArgumentValue SubtractChecked(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -91,7 +91,7 @@ namespace DynamicIL
             /// <summary>
             /// Checked subtraction of the unsigned views, so 0 - 1 overflows.
             /// </summary>
-            public override ArgumentValue BitwiseAnd(ArgumentValue a)
+            public override ArgumentValue SubtractCheckedUnsigned(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -105,7 +105,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue BitwiseOr(ArgumentValue a)
+            public override ArgumentValue Multiply(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -119,7 +119,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue BitwiseXor(ArgumentValue a)
+            public override ArgumentValue MultiplyChecked(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
@@ -133,7 +133,7 @@ namespace DynamicIL
                 throw new InvalidStackStateException();
             }
 
-            public override ArgumentValue ShiftLeft(ArgumentValue a)
+            public override ArgumentValue MultiplyCheckedUnsigned(ArgumentValue a)
             {
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
