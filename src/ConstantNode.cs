@@ -4,8 +4,8 @@ namespace DynamicIL
     {
         /// <summary>
         /// A number on the evaluation stack: Int32Value, Int64Value, NativeIntNode or
-        /// DoubleArgument. The operation and conversion names do not describe what they do; the
-        /// reading notes map each to its instruction.
+        /// DoubleArgument. Each operation and conversion is named after the instruction it runs:
+        /// Checked marks the .ovf form and Unsigned the .un form.
         /// </summary>
         private abstract class ConstantNode : ArgumentValue
         {
@@ -31,32 +31,32 @@ namespace DynamicIL
                 switch (a)
                 {
                     case ElementKind.Boolean:
-                        return GetLowValue();
+                        return ToBoolean();
                     case ElementKind.Char:
                     case ElementKind.UInt16:
-                        return GetHighBitsUnsigned();
+                        return ToUInt16();
                     case ElementKind.SByte:
-                        return GetHighValue();
+                        return ToSByte();
                     case ElementKind.Byte:
-                        return GetLowBits();
+                        return ToByte();
                     case ElementKind.Int16:
-                        return GetHighBits();
+                        return ToInt16();
                     case ElementKind.Int32:
-                        return GetNativeValue();
+                        return ToInt32();
                     case ElementKind.UInt32:
-                        return GetNativeHigh();
+                        return ToUInt32();
                     case ElementKind.Int64:
-                        return GetWideValue();
+                        return ToInt64();
                     case ElementKind.UInt64:
-                        return GetWideHigh();
+                        return ToUInt64();
                     case ElementKind.NativeInt:
-                        return GetTerm();
+                        return ToNativeInt();
                     case ElementKind.NativeUInt:
-                        return GetTermAlt();
+                        return ToNativeUInt();
                     case ElementKind.Single:
-                        return GetNodeKind();
+                        return ToSingle();
                     case ElementKind.Double:
-                        return GetNodeKindAlt();
+                        return ToDouble();
                     case ElementKind.Pointer:
                         return Clone();
                     default:
@@ -108,83 +108,83 @@ namespace DynamicIL
             public abstract bool IsLessThan(ArgumentValue a);
             public abstract bool IsLessThanUnsigned(ArgumentValue a);
 
-            public abstract Int32Value GetLowValue();
-            public abstract Int32Value GetHighValue();
-            public abstract Int32Value GetLowBits();
-            public abstract Int32Value GetHighBits();
-            public abstract Int32Value GetHighBitsUnsigned();
-            public abstract Int32Value GetNativeValue();
-            public abstract Int32Value GetNativeHigh();
-            public abstract Int64Value GetWideValue();
-            public abstract Int64Value GetWideHigh();
-            public abstract DoubleArgument GetNodeKind();
-            public abstract DoubleArgument GetNodeKindAlt();
-            public abstract DoubleArgument GetNodeKindThird();
-            public abstract NativeIntNode GetTerm();
-            public abstract NativeIntNode GetTermAlt();
+            public abstract Int32Value ToBoolean();
+            public abstract Int32Value ToSByte();
+            public abstract Int32Value ToByte();
+            public abstract Int32Value ToInt16();
+            public abstract Int32Value ToUInt16();
+            public abstract Int32Value ToInt32();
+            public abstract Int32Value ToUInt32();
+            public abstract Int64Value ToInt64();
+            public abstract Int64Value ToUInt64();
+            public abstract DoubleArgument ToSingle();
+            public abstract DoubleArgument ToDouble();
+            public abstract DoubleArgument ToDoubleUnsigned();
+            public abstract NativeIntNode ToNativeInt();
+            public abstract NativeIntNode ToNativeUInt();
 
-            public abstract Int32Value GetAltUnsigned();
-            public abstract Int32Value GetAltCount();
-            public abstract Int32Value GetCount();
-            public abstract Int32Value GetOffset();
-            public abstract Int32Value GetLength();
-            public abstract Int32Value GetStride();
-            public abstract Int64Value GetWideSecond();
-            public abstract Int64Value GetWideThird();
-            public abstract Int32Value GetIndex();
-            public abstract Int32Value GetIndexUnsigned();
-            public abstract Int32Value GetShift();
-            public abstract Int32Value GetFlags();
-            public abstract Int32Value GetTag();
-            public abstract Int32Value GetKind();
-            public abstract Int64Value GetWideUnsigned();
-            public abstract Int64Value GetWideMask();
-            public abstract NativeIntNode GetTermSecond();
-            public abstract NativeIntNode GetTermThird();
-            public abstract NativeIntNode GetTermFourth();
-            public abstract NativeIntNode GetTermUnsigned();
+            public abstract Int32Value ToSByteChecked();
+            public abstract Int32Value ToSByteCheckedUnsigned();
+            public abstract Int32Value ToInt16Checked();
+            public abstract Int32Value ToInt16CheckedUnsigned();
+            public abstract Int32Value ToInt32Checked();
+            public abstract Int32Value ToInt32CheckedUnsigned();
+            public abstract Int64Value ToInt64Checked();
+            public abstract Int64Value ToInt64CheckedUnsigned();
+            public abstract Int32Value ToByteChecked();
+            public abstract Int32Value ToByteCheckedUnsigned();
+            public abstract Int32Value ToUInt16Checked();
+            public abstract Int32Value ToUInt16CheckedUnsigned();
+            public abstract Int32Value ToUInt32Checked();
+            public abstract Int32Value ToUInt32CheckedUnsigned();
+            public abstract Int64Value ToUInt64Checked();
+            public abstract Int64Value ToUInt64CheckedUnsigned();
+            public abstract NativeIntNode ToNativeIntChecked();
+            public abstract NativeIntNode ToNativeUIntChecked();
+            public abstract NativeIntNode ToNativeIntCheckedUnsigned();
+            public abstract NativeIntNode ToNativeUIntCheckedUnsigned();
 
             /// <summary>
             /// Second names of the unchecked conversions: i1, i2, i4, i8, u1, u2, u4, u8.
             /// </summary>
             public virtual Int32Value GetSignedValue()
             {
-                return GetHighValue();
+                return ToSByte();
             }
 
             public virtual Int32Value GetUnsignedValue()
             {
-                return GetHighBits();
+                return ToInt16();
             }
 
             public virtual Int32Value GetSignedHigh()
             {
-                return GetNativeValue();
+                return ToInt32();
             }
 
             public virtual Int64Value GetWideAlt()
             {
-                return GetWideValue();
+                return ToInt64();
             }
 
             public virtual Int32Value GetUnsignedLowBits()
             {
-                return GetLowBits();
+                return ToByte();
             }
 
             public virtual Int32Value GetAltHigh()
             {
-                return GetHighBitsUnsigned();
+                return ToUInt16();
             }
 
             public virtual Int32Value GetUnsignedNative()
             {
-                return GetNativeHigh();
+                return ToUInt32();
             }
 
             public virtual Int64Value GetAltWide()
             {
-                return GetWideHigh();
+                return ToUInt64();
             }
         }
     }

@@ -335,7 +335,7 @@ namespace DynamicIL
 				throw new InvalidStackStateException();
 			}
 
-			public override Int32Value GetLowValue()
+			public override Int32Value ToBoolean()
 			{
 				return new Int32Value(IsZero() ? 0 : 1);
 			}
@@ -344,67 +344,67 @@ namespace DynamicIL
 			/// The unchecked conversions truncate toward zero. A value outside the target range, or NaN,
 			/// gives whatever the C# cast gives.
 			/// </summary>
-			public override Int32Value GetHighValue()
+			public override Int32Value ToSByte()
 			{
 				return new Int32Value((int)unchecked((sbyte)Value), ElementKind.SByte);
 			}
 
-			public override Int32Value GetLowBits()
+			public override Int32Value ToByte()
 			{
 				return new Int32Value((uint)unchecked((byte)Value), ElementKind.Byte);
 			}
 
-			public override Int32Value GetHighBits()
+			public override Int32Value ToInt16()
 			{
 				return new Int32Value((int)unchecked((short)Value), ElementKind.Int16);
 			}
 
-			public override Int32Value GetHighBitsUnsigned()
+			public override Int32Value ToUInt16()
 			{
 				return new Int32Value((uint)unchecked((ushort)Value), ElementKind.UInt16);
 			}
 
-			public override Int32Value GetNativeValue()
+			public override Int32Value ToInt32()
 			{
 				return new Int32Value(unchecked((int)Value), ElementKind.Int32);
 			}
 
-			public override Int32Value GetNativeHigh()
+			public override Int32Value ToUInt32()
 			{
 				return new Int32Value(unchecked((uint)Value), ElementKind.UInt32);
 			}
 
-			public override Int64Value GetWideValue()
+			public override Int64Value ToInt64()
 			{
 				return new Int64Value(unchecked((long)Value), ElementKind.Int64);
 			}
 
-			public override Int64Value GetWideHigh()
+			public override Int64Value ToUInt64()
 			{
 				return new Int64Value(unchecked((ulong)Value), ElementKind.UInt64);
 			}
 
-			public override DoubleArgument GetNodeKind()
+			public override DoubleArgument ToSingle()
 			{
 				return new DoubleArgument((float)Value);
 			}
 
-			public override DoubleArgument GetNodeKindAlt()
+			public override DoubleArgument ToDouble()
 			{
 				return new DoubleArgument(Value);
 			}
 
-			public override DoubleArgument GetNodeKindThird()
+			public override DoubleArgument ToDoubleUnsigned()
 			{
 				return new DoubleArgument(Value);
 			}
 
-			public override NativeIntNode GetTerm()
+			public override NativeIntNode ToNativeInt()
 			{
 				return new NativeIntNode(unchecked((long)Value));
 			}
 
-			public override NativeIntNode GetTermAlt()
+			public override NativeIntNode ToNativeUInt()
 			{
 				return new NativeIntNode(unchecked((ulong)Value));
 			}
@@ -414,102 +414,102 @@ namespace DynamicIL
 			/// any value outside the target range. The .un forms convert the same way as the signed
 			/// ones.
 			/// </summary>
-			public override Int32Value GetAltUnsigned()
+			public override Int32Value ToSByteChecked()
 			{
 				return new Int32Value((int)checked((sbyte)Value), ElementKind.SByte);
 			}
 
-			public override Int32Value GetAltCount()
+			public override Int32Value ToSByteCheckedUnsigned()
 			{
 				return new Int32Value((int)checked((sbyte)Value), ElementKind.SByte);
 			}
 
-			public override Int32Value GetCount()
+			public override Int32Value ToInt16Checked()
 			{
 				return new Int32Value((int)checked((short)Value), ElementKind.Int16);
 			}
 
-			public override Int32Value GetOffset()
+			public override Int32Value ToInt16CheckedUnsigned()
 			{
 				return new Int32Value((int)checked((short)Value), ElementKind.Int16);
 			}
 
-			public override Int32Value GetLength()
+			public override Int32Value ToInt32Checked()
 			{
 				return new Int32Value(checked((int)Value), ElementKind.Int32);
 			}
 
-			public override Int32Value GetStride()
+			public override Int32Value ToInt32CheckedUnsigned()
 			{
 				return new Int32Value(checked((int)Value), ElementKind.Int32);
 			}
 
-			public override Int64Value GetWideSecond()
+			public override Int64Value ToInt64Checked()
 			{
 				return new Int64Value(checked((long)Value), ElementKind.Int64);
 			}
 
-			public override Int64Value GetWideThird()
+			public override Int64Value ToInt64CheckedUnsigned()
 			{
 				return new Int64Value(checked((long)Value), ElementKind.Int64);
 			}
 
-			public override Int32Value GetIndex()
+			public override Int32Value ToByteChecked()
 			{
 				return new Int32Value((int)checked((byte)Value), ElementKind.Byte);
 			}
 
-			public override Int32Value GetIndexUnsigned()
+			public override Int32Value ToByteCheckedUnsigned()
 			{
 				return new Int32Value((int)checked((byte)Value), ElementKind.Byte);
 			}
 
-			public override Int32Value GetShift()
+			public override Int32Value ToUInt16Checked()
 			{
 				return new Int32Value((int)checked((ushort)Value), ElementKind.UInt16);
 			}
 
-			public override Int32Value GetFlags()
+			public override Int32Value ToUInt16CheckedUnsigned()
 			{
 				return new Int32Value((int)checked((ushort)Value), ElementKind.UInt16);
 			}
 
-			public override Int32Value GetTag()
+			public override Int32Value ToUInt32Checked()
 			{
 				return new Int32Value(checked((uint)Value), ElementKind.UInt32);
 			}
 
-			public override Int32Value GetKind()
+			public override Int32Value ToUInt32CheckedUnsigned()
 			{
 				return new Int32Value(checked((uint)Value), ElementKind.UInt32);
 			}
 
-			public override Int64Value GetWideUnsigned()
+			public override Int64Value ToUInt64Checked()
 			{
 				return new Int64Value(checked((ulong)Value), ElementKind.UInt64);
 			}
 
-			public override Int64Value GetWideMask()
+			public override Int64Value ToUInt64CheckedUnsigned()
 			{
 				return new Int64Value(checked((ulong)Value), ElementKind.UInt64);
 			}
 
-			public override NativeIntNode GetTermSecond()
+			public override NativeIntNode ToNativeIntChecked()
 			{
 				return new NativeIntNode(checked((long)Value));
 			}
 
-			public override NativeIntNode GetTermThird()
+			public override NativeIntNode ToNativeUIntChecked()
 			{
 				return new NativeIntNode(checked((ulong)Value));
 			}
 
-			public override NativeIntNode GetTermFourth()
+			public override NativeIntNode ToNativeIntCheckedUnsigned()
 			{
 				return new NativeIntNode(checked((long)Value));
 			}
 
-			public override NativeIntNode GetTermUnsigned()
+			public override NativeIntNode ToNativeUIntCheckedUnsigned()
 			{
 				return new NativeIntNode(checked((ulong)Value));
 			}

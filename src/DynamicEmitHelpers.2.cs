@@ -37,7 +37,7 @@ namespace DynamicIL
                 return Enum.ToObject(a, Data.LongValue);
             }
 
-            public override Int32Value GetLowValue()
+            public override Int32Value ToBoolean()
             {
                 // Every nonzero value gives 1 and zero gives 0, so -7 gives 1.
                 return new Int32Value(this.IsZero() ? 0 : 1);
@@ -48,200 +48,200 @@ namespace DynamicIL
                 return this.IsNonZero();
             }
 
-            public Int32Value CreateSByteKind15()
+            public Int32Value ToSByteAsBoolean()
             {
                 // This is tagged Boolean, but it carries the sbyte view sign-extended to int, so
                 // it is not limited to 0 and 1.
                 return new Int32Value((int)Data.SByteValue, ElementKind.Boolean);
             }
 
-            public override Int32Value GetHighValue()
+            public override Int32Value ToSByte()
             {
                 return new Int32Value((int)Data.SByteValue, ElementKind.SByte);
             }
 
-            public override Int32Value GetLowBits()
+            public override Int32Value ToByte()
             {
                 return new Int32Value((uint)Data.ByteValue, ElementKind.Byte);
             }
 
-            public override Int32Value GetHighBits()
+            public override Int32Value ToInt16()
             {
                 return new Int32Value((int)Data.ShortValue, ElementKind.Int16);
             }
 
-            public override Int32Value GetHighBitsUnsigned()
+            public override Int32Value ToUInt16()
             {
                 return new Int32Value((uint)Data.UShortValue, ElementKind.UInt16);
             }
 
-            public override Int32Value GetNativeValue()
+            public override Int32Value ToInt32()
             {
                 return new Int32Value(Data.IntValue, ElementKind.Int32);
             }
 
-            public override Int32Value GetNativeHigh()
+            public override Int32Value ToUInt32()
             {
                 return new Int32Value(Data.UIntValue, ElementKind.UInt32);
             }
 
-            public override Int64Value GetWideValue()
+            public override Int64Value ToInt64()
             {
                 return new Int64Value(Data.LongValue, ElementKind.Int64);
             }
 
-            public override Int64Value GetWideHigh()
+            public override Int64Value ToUInt64()
             {
                 return new Int64Value(Data.ULongValue, ElementKind.UInt64);
             }
 
             public override Int32Value GetSignedValue()
             {
-                return this.GetHighValue();
+                return this.ToSByte();
             }
 
             public override Int32Value GetUnsignedValue()
             {
-                return this.GetHighBits();
+                return this.ToInt16();
             }
 
             public override Int32Value GetSignedHigh()
             {
-                return this.GetNativeValue();
+                return this.ToInt32();
             }
 
             public override Int64Value GetWideAlt()
             {
-                return this.GetWideValue();
+                return this.ToInt64();
             }
 
             public override Int32Value GetUnsignedLowBits()
             {
-                return this.GetLowBits();
+                return this.ToByte();
             }
 
             public override Int32Value GetAltHigh()
             {
-                return this.GetHighBitsUnsigned();
+                return this.ToUInt16();
             }
 
             public override Int32Value GetUnsignedNative()
             {
-                return this.GetNativeHigh();
+                return this.ToUInt32();
             }
 
             public override Int64Value GetAltWide()
             {
-                return this.GetWideHigh();
+                return this.ToUInt64();
             }
 
-            public override Int32Value GetAltUnsigned()
+            public override Int32Value ToSByteChecked()
             {
                 // The checked conversions throw OverflowException when the value is out of range.
                 // Here the source is read as signed, so -128 passes and -129 throws.
                 return new Int32Value((int)checked((sbyte)Data.LongValue), ElementKind.SByte);
             }
 
-            public override Int32Value GetAltCount()
+            public override Int32Value ToSByteCheckedUnsigned()
             {
                 // Here the source is read as unsigned, so a value of -1 is read as
                 // 18446744073709551615 and throws.
                 return new Int32Value((int)checked((sbyte)Data.ULongValue), ElementKind.SByte);
             }
 
-            public override Int32Value GetCount()
+            public override Int32Value ToInt16Checked()
             {
                 return new Int32Value((int)checked((short)Data.LongValue), ElementKind.Int16);
             }
 
-            public override Int32Value GetOffset()
+            public override Int32Value ToInt16CheckedUnsigned()
             {
                 return new Int32Value((int)checked((short)Data.ULongValue), ElementKind.Int16);
             }
 
-            public override Int32Value GetLength()
+            public override Int32Value ToInt32Checked()
             {
                 // A value of 2147483648 throws.
                 return new Int32Value(checked((int)Data.LongValue), ElementKind.Int32);
             }
 
-            public override Int32Value GetStride()
+            public override Int32Value ToInt32CheckedUnsigned()
             {
                 return new Int32Value(checked((int)Data.ULongValue), ElementKind.Int32);
             }
 
-            public override Int64Value GetWideSecond()
+            public override Int64Value ToInt64Checked()
             {
                 return new Int64Value(Data.LongValue, ElementKind.Int64);
             }
 
-            public override Int64Value GetWideThird()
+            public override Int64Value ToInt64CheckedUnsigned()
             {
                 // Any unsigned reading above long.MaxValue throws.
                 return new Int64Value(checked((long)Data.ULongValue), ElementKind.Int64);
             }
 
-            public override Int32Value GetIndex()
+            public override Int32Value ToByteChecked()
             {
                 return new Int32Value((int)checked((byte)Data.LongValue), ElementKind.Byte);
             }
 
-            public override Int32Value GetIndexUnsigned()
+            public override Int32Value ToByteCheckedUnsigned()
             {
                 return new Int32Value((int)checked((byte)Data.ULongValue), ElementKind.Byte);
             }
 
-            public override Int32Value GetShift()
+            public override Int32Value ToUInt16Checked()
             {
                 return new Int32Value((int)checked((ushort)Data.LongValue), ElementKind.UInt16);
             }
 
-            public override Int32Value GetFlags()
+            public override Int32Value ToUInt16CheckedUnsigned()
             {
                 return new Int32Value((int)checked((ushort)Data.ULongValue), ElementKind.UInt16);
             }
 
-            public override Int32Value GetTag()
+            public override Int32Value ToUInt32Checked()
             {
                 return new Int32Value(checked((uint)Data.LongValue), ElementKind.UInt32);
             }
 
-            public override Int32Value GetKind()
+            public override Int32Value ToUInt32CheckedUnsigned()
             {
                 return new Int32Value(checked((uint)Data.ULongValue), ElementKind.UInt32);
             }
 
-            public override Int64Value GetWideUnsigned()
+            public override Int64Value ToUInt64Checked()
             {
                 // Any negative value throws.
                 return new Int64Value(checked((ulong)Data.LongValue), ElementKind.UInt64);
             }
 
-            public override Int64Value GetWideMask()
+            public override Int64Value ToUInt64CheckedUnsigned()
             {
                 return new Int64Value(Data.ULongValue, ElementKind.UInt64);
             }
 
-            public override DoubleArgument GetNodeKind()
+            public override DoubleArgument ToSingle()
             {
                 // A float keeps 24 significant bits, so larger values may round. For example,
                 // 16777217 becomes 16777216.
                 return new DoubleArgument((float)Data.LongValue);
             }
 
-            public override DoubleArgument GetNodeKindAlt()
+            public override DoubleArgument ToDouble()
             {
                 // A double keeps 53 significant bits, so 2^53 + 1 rounds to 2^53.
                 return new DoubleArgument((double)Data.LongValue);
             }
 
-            public override DoubleArgument GetNodeKindThird()
+            public override DoubleArgument ToDoubleUnsigned()
             {
                 // The value is read as unsigned, so -1 becomes about 1.8e19.
                 return new DoubleArgument((double)Data.ULongValue);
             }
 
-            public override NativeIntNode GetTerm()
+            public override NativeIntNode ToNativeInt()
             {
                 // In a 64-bit process the native value holds all 64 bits. In a 32-bit process it
                 // goes through the 32-bit view and is then sign-extended back to long.
@@ -250,40 +250,40 @@ namespace DynamicIL
                 return new NativeIntNode((long)this.GetSignedHigh().Bits.IntValue);
             }
 
-            public override NativeIntNode GetTermAlt()
+            public override NativeIntNode ToNativeUInt()
             {
                 if (IntPtr.Size == 8)
                     return new NativeIntNode(this.GetAltWide().Data.ULongValue);
                 return new NativeIntNode((ulong)this.GetUnsignedNative().Bits.UIntValue);
             }
 
-            public override NativeIntNode GetTermSecond()
+            public override NativeIntNode ToNativeIntChecked()
             {
                 if (IntPtr.Size == 8)
-                    return new NativeIntNode(this.GetWideSecond().Data.LongValue);
+                    return new NativeIntNode(this.ToInt64Checked().Data.LongValue);
                 // On the 32-bit path this conversion is checked and throws outside the int range.
                 // The 64-bit path never throws.
-                return new NativeIntNode((long)this.GetLength().Bits.IntValue);
+                return new NativeIntNode((long)this.ToInt32Checked().Bits.IntValue);
             }
 
-            public override NativeIntNode GetTermThird()
+            public override NativeIntNode ToNativeUIntChecked()
             {
                 // Both paths are checked, so a negative value throws whatever the pointer size.
                 if (IntPtr.Size == 8)
-                    return new NativeIntNode(this.GetWideUnsigned().Data.ULongValue);
-                return new NativeIntNode((ulong)this.GetTag().Bits.UIntValue);
+                    return new NativeIntNode(this.ToUInt64Checked().Data.ULongValue);
+                return new NativeIntNode((ulong)this.ToUInt32Checked().Bits.UIntValue);
             }
 
-            public override NativeIntNode GetTermFourth()
+            public override NativeIntNode ToNativeIntCheckedUnsigned()
             {
                 // Both paths are checked, so an unsigned reading above long.MaxValue throws. The
                 // 32-bit path also throws above int.MaxValue.
                 if (IntPtr.Size == 8)
-                    return new NativeIntNode(this.GetWideThird().Data.LongValue);
-                return new NativeIntNode((long)this.GetStride().Bits.IntValue);
+                    return new NativeIntNode(this.ToInt64CheckedUnsigned().Data.LongValue);
+                return new NativeIntNode((long)this.ToInt32CheckedUnsigned().Bits.IntValue);
             }
 
-            public override NativeIntNode GetTermUnsigned()
+            public override NativeIntNode ToNativeUIntCheckedUnsigned()
             {
                 if (IntPtr.Size == 8)
                     return new NativeIntNode(Data.ULongValue);
@@ -445,7 +445,7 @@ namespace DynamicIL
                 // A Local operand supplies the count through its 32-bit view. The same 6-bit
                 // masking applies.
                 if (a.IsLocal())
-                    return new Int64Value(Data.LongValue << (int)((ConstantNode)a).GetNativeValue().Bits.IntValue);
+                    return new Int64Value(Data.LongValue << (int)((ConstantNode)a).ToInt32().Bits.IntValue);
                 throw new InvalidStackStateException();
             }
         }

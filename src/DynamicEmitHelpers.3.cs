@@ -23,7 +23,7 @@ namespace DynamicIL {
                 }
                 // Any other constant operand supplies the count through its 32-bit view.
                 if (a.IsLocal()) {
-                    return new Int64Value(Data.LongValue >> ((ConstantNode)a).GetNativeValue().Bits.IntValue);
+                    return new Int64Value(Data.LongValue >> ((ConstantNode)a).ToInt32().Bits.IntValue);
                 }
                 // Any other operand kind is treated as a malformed evaluation stack.
                 throw new InvalidStackStateException();
@@ -41,7 +41,7 @@ namespace DynamicIL {
                     return new Int64Value(Data.ULongValue >> ((Int64Value)a).Data.IntValue);
                 }
                 if (a.IsLocal()) {
-                    return new Int64Value(Data.ULongValue >> ((ConstantNode)a).GetNativeValue().Bits.IntValue);
+                    return new Int64Value(Data.ULongValue >> ((ConstantNode)a).ToInt32().Bits.IntValue);
                 }
                 throw new InvalidStackStateException();
             }
@@ -433,23 +433,23 @@ namespace DynamicIL {
                 case ElementKind.NativeUInt:
                     return this;
                 case ElementKind.Char:
-                    return GetLowValue();
+                    return ToBoolean();
                 case ElementKind.Int8:
-                    return GetHighValue();
+                    return ToSByte();
                 case ElementKind.UInt8:
-                    return GetLowBits();
+                    return ToByte();
                 case ElementKind.Int16:
-                    return GetHighBits();
+                    return ToInt16();
                 case ElementKind.UInt16:
-                    return GetHighBitsUnsigned();
+                    return ToUInt16();
                 case ElementKind.Int32:
-                    return GetNativeValue();
+                    return ToInt32();
                 case ElementKind.UInt32:
-                    return GetNativeHigh();
+                    return ToUInt32();
                 case ElementKind.Int64:
-                    return GetWideValue();
+                    return ToInt64();
                 case ElementKind.UInt64:
-                    return GetWideHigh();
+                    return ToUInt64();
                 case ElementKind.Pointer:
                     return Clone();
                 default:
@@ -507,74 +507,74 @@ namespace DynamicIL {
             /// The width accessors all delegate to Inner, so results follow the width chosen at
             /// construction.
             /// </summary>
-            public override Int32Value GetLowValue() {
-                return Inner.GetLowValue();
+            public override Int32Value ToBoolean() {
+                return Inner.ToBoolean();
             }
-            public override Int32Value GetHighValue() {
-                return Inner.GetHighValue();
+            public override Int32Value ToSByte() {
+                return Inner.ToSByte();
             }
-            public override Int32Value GetLowBits() {
-                return Inner.GetLowBits();
+            public override Int32Value ToByte() {
+                return Inner.ToByte();
             }
-            public override Int32Value GetHighBits() {
-                return Inner.GetHighBits();
+            public override Int32Value ToInt16() {
+                return Inner.ToInt16();
             }
-            public override Int32Value GetHighBitsUnsigned() {
-                return Inner.GetHighBitsUnsigned();
+            public override Int32Value ToUInt16() {
+                return Inner.ToUInt16();
             }
-            public override Int32Value GetNativeValue() {
-                return Inner.GetNativeValue();
+            public override Int32Value ToInt32() {
+                return Inner.ToInt32();
             }
-            public override Int32Value GetNativeHigh() {
-                return Inner.GetNativeHigh();
+            public override Int32Value ToUInt32() {
+                return Inner.ToUInt32();
             }
-            public override Int64Value GetWideValue() {
-                return Inner.GetWideValue();
+            public override Int64Value ToInt64() {
+                return Inner.ToInt64();
             }
-            public override Int64Value GetWideHigh() {
-                return Inner.GetWideHigh();
+            public override Int64Value ToUInt64() {
+                return Inner.ToUInt64();
             }
             /// <summary>
             /// These aliases route to the accessor named in each body.
             /// </summary>
             public override Int32Value GetSignedValue() {
-                return GetHighValue();
+                return ToSByte();
             }
             public override Int32Value GetUnsignedValue() {
-                return GetHighBits();
+                return ToInt16();
             }
             public override Int32Value GetSignedHigh() {
-                return GetNativeValue();
+                return ToInt32();
             }
             public override Int64Value GetWideAlt() {
-                return GetWideValue();
+                return ToInt64();
             }
             public override Int32Value GetUnsignedLowBits() {
-                return GetLowBits();
+                return ToByte();
             }
             public override Int32Value GetAltHigh() {
-                return GetHighBitsUnsigned();
+                return ToUInt16();
             }
             public override Int32Value GetUnsignedNative() {
-                return GetNativeHigh();
+                return ToUInt32();
             }
             public override Int64Value GetAltWide() {
-                return GetWideHigh();
+                return ToUInt64();
             }
-            public override Int32Value GetAltUnsigned() {
-                return Inner.GetAltUnsigned();
+            public override Int32Value ToSByteChecked() {
+                return Inner.ToSByteChecked();
             }
-            public override Int32Value GetAltCount() {
-                return Inner.GetAltCount();
+            public override Int32Value ToSByteCheckedUnsigned() {
+                return Inner.ToSByteCheckedUnsigned();
             }
-            public override Int32Value GetCount() {
-                return Inner.GetCount();
+            public override Int32Value ToInt16Checked() {
+                return Inner.ToInt16Checked();
             }
-            public override Int32Value GetOffset() {
-                return Inner.GetOffset();
+            public override Int32Value ToInt16CheckedUnsigned() {
+                return Inner.ToInt16CheckedUnsigned();
             }
-            public override Int32Value GetLength() {
-                return Inner.GetLength();
+            public override Int32Value ToInt32Checked() {
+                return Inner.ToInt32Checked();
             }
         }
     }

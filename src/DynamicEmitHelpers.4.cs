@@ -16,18 +16,18 @@ namespace DynamicIL
                 // see the underlying node, not its wrapper.
                 a = a.IsWrapper() ? a.Resolve() : a;
                 // A constant operand must be an Int32Value, or the cast throws
-                // InvalidCastException. On a 64-bit host it is read through GetWideValue before
+                // InvalidCastException. On a 64-bit host it is read through ToInt64 before
                 // the operation.
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue / ((Int32Value)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue / ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue / ((Int32Value)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue / ((Int32Value)a).Bits.IntValue));
                 // A reference operand is cast to NativeIntNode, so only same-kind nodes pass this
                 // branch without an InvalidCastException.
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue / ((NativeIntNode)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue / ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue / ((NativeIntNode)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue / ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 // An operand that is neither a constant nor a reference cannot be combined with a
                 // native integer.
                 throw new InvalidStackStateException();
@@ -42,12 +42,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(((Int32Value)a).GetWideValue().Data.LongValue / this.GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(((Int32Value)a).Bits.IntValue / this.GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(((Int32Value)a).ToInt64().Data.LongValue / this.ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(((Int32Value)a).Bits.IntValue / this.ToInt32().Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(((NativeIntNode)a).GetWideValue().Data.LongValue / this.GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(((NativeIntNode)a).GetNativeValue().Bits.IntValue / this.GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(((NativeIntNode)a).ToInt64().Data.LongValue / this.ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(((NativeIntNode)a).ToInt32().Bits.IntValue / this.ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -58,12 +58,12 @@ namespace DynamicIL
                 // becomes 4294967294 / 2 = 2147483647 rather than -1.
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.ULongValue / ((Int32Value)a).GetWideValue().Data.ULongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.UIntValue / ((Int32Value)a).Bits.UIntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.ULongValue / ((Int32Value)a).ToInt64().Data.ULongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.UIntValue / ((Int32Value)a).Bits.UIntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.ULongValue / ((NativeIntNode)a).GetWideValue().Data.ULongValue)
-                        : new NativeIntNode((ulong)(this.GetNativeValue().Bits.UIntValue / ((NativeIntNode)a).GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.ULongValue / ((NativeIntNode)a).ToInt64().Data.ULongValue)
+                        : new NativeIntNode((ulong)(this.ToInt32().Bits.UIntValue / ((NativeIntNode)a).ToInt32().Bits.UIntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -75,12 +75,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(((Int32Value)a).GetWideValue().Data.ULongValue / this.GetWideValue().Data.ULongValue)
-                        : new NativeIntNode((long)(((Int32Value)a).Bits.UIntValue / this.GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(((Int32Value)a).ToInt64().Data.ULongValue / this.ToInt64().Data.ULongValue)
+                        : new NativeIntNode((long)(((Int32Value)a).Bits.UIntValue / this.ToInt32().Bits.UIntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(((NativeIntNode)a).GetWideValue().Data.ULongValue / this.GetWideValue().Data.ULongValue)
-                        : new NativeIntNode((ulong)(((NativeIntNode)a).GetNativeValue().Bits.UIntValue / this.GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(((NativeIntNode)a).ToInt64().Data.ULongValue / this.ToInt64().Data.ULongValue)
+                        : new NativeIntNode((ulong)(((NativeIntNode)a).ToInt32().Bits.UIntValue / this.ToInt32().Bits.UIntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -93,12 +93,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue % ((Int32Value)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue % ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue % ((Int32Value)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue % ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue % ((NativeIntNode)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue % ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue % ((NativeIntNode)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue % ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -111,12 +111,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(((Int32Value)a).GetWideValue().Data.LongValue % this.GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(((Int32Value)a).Bits.IntValue % this.GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(((Int32Value)a).ToInt64().Data.LongValue % this.ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(((Int32Value)a).Bits.IntValue % this.ToInt32().Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(((NativeIntNode)a).GetWideValue().Data.LongValue % this.GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(((NativeIntNode)a).GetNativeValue().Bits.IntValue % this.GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(((NativeIntNode)a).ToInt64().Data.LongValue % this.ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(((NativeIntNode)a).ToInt32().Bits.IntValue % this.ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -128,12 +128,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.ULongValue % ((Int32Value)a).GetWideValue().Data.ULongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.UIntValue % ((Int32Value)a).Bits.UIntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.ULongValue % ((Int32Value)a).ToInt64().Data.ULongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.UIntValue % ((Int32Value)a).Bits.UIntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.ULongValue % ((NativeIntNode)a).GetWideValue().Data.ULongValue)
-                        : new NativeIntNode((ulong)(this.GetNativeValue().Bits.UIntValue % ((NativeIntNode)a).GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.ULongValue % ((NativeIntNode)a).ToInt64().Data.ULongValue)
+                        : new NativeIntNode((ulong)(this.ToInt32().Bits.UIntValue % ((NativeIntNode)a).ToInt32().Bits.UIntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -145,12 +145,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(((Int32Value)a).GetWideValue().Data.ULongValue % this.GetWideValue().Data.ULongValue)
-                        : new NativeIntNode((long)(((Int32Value)a).Bits.UIntValue % this.GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(((Int32Value)a).ToInt64().Data.ULongValue % this.ToInt64().Data.ULongValue)
+                        : new NativeIntNode((long)(((Int32Value)a).Bits.UIntValue % this.ToInt32().Bits.UIntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(((NativeIntNode)a).GetWideValue().Data.ULongValue % this.GetWideValue().Data.ULongValue)
-                        : new NativeIntNode((ulong)(((NativeIntNode)a).GetNativeValue().Bits.UIntValue % this.GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(((NativeIntNode)a).ToInt64().Data.ULongValue % this.ToInt64().Data.ULongValue)
+                        : new NativeIntNode((ulong)(((NativeIntNode)a).ToInt32().Bits.UIntValue % this.ToInt32().Bits.UIntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -162,12 +162,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue & ((Int32Value)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue & ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue & ((Int32Value)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue & ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue & ((NativeIntNode)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue & ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue & ((NativeIntNode)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue & ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -179,12 +179,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue | ((Int32Value)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue | ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue | ((Int32Value)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue | ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue | ((NativeIntNode)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue | ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue | ((NativeIntNode)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue | ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -194,8 +194,8 @@ namespace DynamicIL
             public override ArgumentValue BitwiseNot()
             {
                 return System.IntPtr.Size == 8
-                    ? new NativeIntNode(~this.GetWideValue().Data.LongValue)
-                    : new NativeIntNode((long)~this.GetNativeValue().Bits.IntValue);
+                    ? new NativeIntNode(~this.ToInt64().Data.LongValue)
+                    : new NativeIntNode((long)~this.ToInt32().Bits.IntValue);
             }
 
             /// <summary>
@@ -206,12 +206,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue ^ ((Int32Value)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue ^ ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue ^ ((Int32Value)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue ^ ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue ^ ((NativeIntNode)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue ^ ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue ^ ((NativeIntNode)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue ^ ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -224,12 +224,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue << ((Int32Value)a).Bits.IntValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue << ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue << ((Int32Value)a).Bits.IntValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue << ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue << ((NativeIntNode)a).GetWideValue().Data.IntValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue << ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue << ((NativeIntNode)a).ToInt64().Data.IntValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue << ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -241,12 +241,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue >> ((Int32Value)a).Bits.IntValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue >> ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue >> ((Int32Value)a).Bits.IntValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue >> ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue >> ((NativeIntNode)a).GetWideValue().Data.IntValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue >> ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue >> ((NativeIntNode)a).ToInt64().Data.IntValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue >> ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -259,12 +259,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.ULongValue >> ((Int32Value)a).Bits.IntValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.UIntValue >> ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.ULongValue >> ((Int32Value)a).Bits.IntValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.UIntValue >> ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.ULongValue >> ((NativeIntNode)a).GetWideValue().Data.IntValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.UIntValue >> ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.ULongValue >> ((NativeIntNode)a).ToInt64().Data.IntValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.UIntValue >> ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -274,7 +274,7 @@ namespace DynamicIL
             /// </summary>
             public ArgumentValue ShiftRightUnsignedFrom(Int32Value a)
             {
-                return new NativeIntNode((long)(a.Bits.UIntValue >> this.GetNativeValue().Bits.IntValue));
+                return new NativeIntNode((long)(a.Bits.UIntValue >> this.ToInt32().Bits.IntValue));
             }
 
             /// <summary>
@@ -283,7 +283,7 @@ namespace DynamicIL
             /// </summary>
             public ArgumentValue ShiftRightFrom(Int32Value a)
             {
-                return new NativeIntNode((long)(a.Bits.IntValue >> this.GetWideValue().Data.IntValue));
+                return new NativeIntNode((long)(a.Bits.IntValue >> this.ToInt64().Data.IntValue));
             }
 
             /// <summary>
@@ -292,7 +292,7 @@ namespace DynamicIL
             /// </summary>
             public ArgumentValue ShiftLeftFrom(Int32Value a)
             {
-                return new NativeIntNode((long)(a.Bits.IntValue << this.GetWideValue().Data.IntValue));
+                return new NativeIntNode((long)(a.Bits.IntValue << this.ToInt64().Data.IntValue));
             }
 
             public override string ToString()

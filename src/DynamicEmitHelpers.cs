@@ -578,25 +578,25 @@ namespace DynamicIL {
                 switch (a)
                 {
                     case DynamicEmitHelpers.ElementKind.Int64:
-                        return this.GetWideValue();
+                        return this.ToInt64();
                     case DynamicEmitHelpers.ElementKind.UInt64:
-                        return this.GetWideHigh();
+                        return this.ToUInt64();
                     case DynamicEmitHelpers.ElementKind.Boolean:
-                        return this.GetLowValue();
+                        return this.ToBoolean();
                     case DynamicEmitHelpers.ElementKind.Char:
-                        return this.CreateSByteKind15();
+                        return this.ToSByteAsBoolean();
                     case DynamicEmitHelpers.ElementKind.SByte:
-                        return this.GetHighValue();
+                        return this.ToSByte();
                     case DynamicEmitHelpers.ElementKind.Byte:
-                        return this.GetLowBits();
+                        return this.ToByte();
                     case DynamicEmitHelpers.ElementKind.Int16:
-                        return this.GetHighBits();
+                        return this.ToInt16();
                     case DynamicEmitHelpers.ElementKind.UInt16:
-                        return this.GetHighBitsUnsigned();
+                        return this.ToUInt16();
                     case DynamicEmitHelpers.ElementKind.Int32:
-                        return this.GetNativeValue();
+                        return this.ToInt32();
                     case DynamicEmitHelpers.ElementKind.UInt32:
-                        return this.GetNativeHigh();
+                        return this.ToUInt32();
                     case DynamicEmitHelpers.ElementKind.Pointer:
                         return this.Clone();
                     default:

@@ -157,7 +157,7 @@ namespace DynamicIL
 				return Enum.ToObject(a, Bits.IntValue);
 			}
 
-			public override Int32Value GetLowValue()
+			public override Int32Value ToBoolean()
 			{
 				// Normalises to 0 or 1, so 2 and -5 both become 1.
 				return new Int32Value(IsZero() ? 0 : 1);
@@ -168,7 +168,7 @@ namespace DynamicIL
 				return IsNonZero();
 			}
 
-			public override Int32Value GetHighValue()
+			public override Int32Value ToSByte()
 			{
 				return new Int32Value((int)Bits.SByteValue, ElementKind.SByte);
 			}
@@ -178,79 +178,79 @@ namespace DynamicIL
 				return new Int32Value(Bits.IntValue, ElementKind.Char);
 			}
 
-			public override Int32Value GetLowBits()
+			public override Int32Value ToByte()
 			{
 				return new Int32Value((uint)Bits.ByteValue, ElementKind.Byte);
 			}
 
-			public override Int32Value GetHighBits()
+			public override Int32Value ToInt16()
 			{
 				return new Int32Value((int)Bits.ShortValue, ElementKind.Int16);
 			}
 
-			public override Int32Value GetHighBitsUnsigned()
+			public override Int32Value ToUInt16()
 			{
 				return new Int32Value((uint)Bits.UShortValue, ElementKind.UInt16);
 			}
 
-			public override Int32Value GetNativeValue()
+			public override Int32Value ToInt32()
 			{
 				return new Int32Value(Bits.IntValue, ElementKind.Int32);
 			}
 
-			public override Int32Value GetNativeHigh()
+			public override Int32Value ToUInt32()
 			{
 				return new Int32Value(Bits.UIntValue, ElementKind.UInt32);
 			}
 
-			public override Int64Value GetWideValue()
+			public override Int64Value ToInt64()
 			{
 				return new Int64Value((long)Bits.IntValue, ElementKind.Int64);
 			}
 
-			public override Int64Value GetWideHigh()
+			public override Int64Value ToUInt64()
 			{
 				return new Int64Value((ulong)Bits.UIntValue, ElementKind.UInt64);
 			}
 
 			public override Int32Value GetSignedValue()
 			{
-				return GetHighValue();
+				return ToSByte();
 			}
 
 			public override Int32Value GetUnsignedValue()
 			{
-				return GetHighBits();
+				return ToInt16();
 			}
 
 			public override Int32Value GetSignedHigh()
 			{
-				return GetNativeValue();
+				return ToInt32();
 			}
 
 			public override Int64Value GetWideAlt()
 			{
-				return GetWideValue();
+				return ToInt64();
 			}
 
 			public override Int32Value GetUnsignedLowBits()
 			{
-				return GetLowBits();
+				return ToByte();
 			}
 
 			public override Int32Value GetAltHigh()
 			{
-				return GetHighBitsUnsigned();
+				return ToUInt16();
 			}
 
 			public override Int32Value GetUnsignedNative()
 			{
-				return GetNativeHigh();
+				return ToUInt32();
 			}
 
 			public override Int64Value GetAltWide()
 			{
-				return GetWideHigh();
+				return ToUInt64();
 			}
 
 			/// <summary>
@@ -258,12 +258,12 @@ namespace DynamicIL
 			/// throws because sbyte stops at 127. The next method reads the unsigned view, so bits
 			/// of -1 (4294967295) throw there.
 			/// </summary>
-			public override Int32Value GetAltUnsigned()
+			public override Int32Value ToSByteChecked()
 			{
 				return new Int32Value((int)checked((sbyte)Bits.IntValue), ElementKind.SByte);
 			}
 
-			public override Int32Value GetAltCount()
+			public override Int32Value ToSByteCheckedUnsigned()
 			{
 				return new Int32Value((int)checked((sbyte)Bits.UIntValue), ElementKind.SByte);
 			}
@@ -272,110 +272,110 @@ namespace DynamicIL
 			/// The short range is -32768..32767. For example, 40000 throws, and so does -1 read
 			/// unsigned.
 			/// </summary>
-			public override Int32Value GetCount()
+			public override Int32Value ToInt16Checked()
 			{
 				return new Int32Value((int)checked((short)Bits.IntValue), ElementKind.Int16);
 			}
 
-			public override Int32Value GetOffset()
+			public override Int32Value ToInt16CheckedUnsigned()
 			{
 				return new Int32Value((int)checked((short)Bits.UIntValue), ElementKind.Int16);
 			}
 
-			public override Int32Value GetLength()
+			public override Int32Value ToInt32Checked()
 			{
 				return new Int32Value(Bits.IntValue, ElementKind.Int32);
 			}
 
 			/// <summary>
 			/// Unsigned values above int.MaxValue, which are the negative bit patterns, throw here.
-			/// GetLength above copies the bits without a check.
+			/// ToInt32Checked above copies the bits without a check.
 			/// </summary>
-			public override Int32Value GetStride()
+			public override Int32Value ToInt32CheckedUnsigned()
 			{
 				return new Int32Value(checked((int)Bits.UIntValue), ElementKind.Int32);
 			}
 
-			public override Int64Value GetWideSecond()
+			public override Int64Value ToInt64Checked()
 			{
 				return new Int64Value((long)Bits.IntValue, ElementKind.Int64);
 			}
 
-			public override Int64Value GetWideThird()
+			public override Int64Value ToInt64CheckedUnsigned()
 			{
 				// Zero-extends, so bits of -1 become 4294967295 rather than -1.
 				return new Int64Value((long)Bits.UIntValue, ElementKind.Int64);
 			}
 
-			public override Int32Value GetIndex()
+			public override Int32Value ToByteChecked()
 			{
 				return new Int32Value((int)checked((byte)Bits.IntValue), ElementKind.Byte);
 			}
 
-			public override Int32Value GetIndexUnsigned()
+			public override Int32Value ToByteCheckedUnsigned()
 			{
 				return new Int32Value((int)checked((byte)Bits.UIntValue), ElementKind.Byte);
 			}
 
-			public override Int32Value GetShift()
+			public override Int32Value ToUInt16Checked()
 			{
 				return new Int32Value((int)checked((ushort)Bits.IntValue), ElementKind.UInt16);
 			}
 
-			public override Int32Value GetFlags()
+			public override Int32Value ToUInt16CheckedUnsigned()
 			{
 				return new Int32Value((int)checked((ushort)Bits.UIntValue), ElementKind.UInt16);
 			}
 
 			/// <summary>
-			/// Negative values throw because uint has no sign. GetKind below reinterprets the same
-			/// bits without a check.
+			/// Negative values throw because uint has no sign. ToUInt32CheckedUnsigned below
+			/// reinterprets the same bits without a check.
 			/// </summary>
-			public override Int32Value GetTag()
+			public override Int32Value ToUInt32Checked()
 			{
 				return new Int32Value(checked((uint)Bits.IntValue), ElementKind.UInt32);
 			}
 
-			public override Int32Value GetKind()
+			public override Int32Value ToUInt32CheckedUnsigned()
 			{
 				return new Int32Value(Bits.UIntValue, ElementKind.UInt32);
 			}
 
 			/// <summary>
-			/// A negative value throws here as well. GetWideMask below zero-extends the unsigned
-			/// view instead.
+			/// A negative value throws here as well. ToUInt64CheckedUnsigned below zero-extends the
+			/// unsigned view instead.
 			/// </summary>
-			public override Int64Value GetWideUnsigned()
+			public override Int64Value ToUInt64Checked()
 			{
 				return new Int64Value(checked((ulong)Bits.IntValue), ElementKind.UInt64);
 			}
 
-			public override Int64Value GetWideMask()
+			public override Int64Value ToUInt64CheckedUnsigned()
 			{
 				return new Int64Value((ulong)Bits.UIntValue, ElementKind.UInt64);
 			}
 
-			public override DoubleArgument GetNodeKind()
+			public override DoubleArgument ToSingle()
 			{
 				return new DoubleArgument((float)Bits.IntValue);
 			}
 
-			public override DoubleArgument GetNodeKindAlt()
+			public override DoubleArgument ToDouble()
 			{
 				return new DoubleArgument((double)Bits.IntValue);
 			}
 
-			public override DoubleArgument GetNodeKindThird()
+			public override DoubleArgument ToDoubleUnsigned()
 			{
 				return new DoubleArgument((double)Bits.UIntValue);
 			}
 
 			/// <summary>
 			/// A 64-bit process widens through Int64Value to fill the native size. A 32-bit process
-			/// uses the 32 bits as they are. Each GetTerm variant keeps the sign or zero extension
+			/// uses the 32 bits as they are. Each ToNativeInt variant keeps the sign or zero extension
 			/// of the conversion it calls.
 			/// </summary>
-			public override NativeIntNode GetTerm()
+			public override NativeIntNode ToNativeInt()
 			{
 				if (IntPtr.Size == 8)
 				{
@@ -384,7 +384,7 @@ namespace DynamicIL
 				return new NativeIntNode((long)GetSignedHigh().Bits.IntValue);
 			}
 
-			public override NativeIntNode GetTermAlt()
+			public override NativeIntNode ToNativeUInt()
 			{
 				if (IntPtr.Size == 8)
 				{
@@ -393,40 +393,40 @@ namespace DynamicIL
 				return new NativeIntNode((ulong)GetUnsignedNative().Bits.UIntValue);
 			}
 
-			public override NativeIntNode GetTermSecond()
+			public override NativeIntNode ToNativeIntChecked()
 			{
 				if (IntPtr.Size == 8)
 				{
-					return new NativeIntNode(GetWideSecond().Data.LongValue);
+					return new NativeIntNode(ToInt64Checked().Data.LongValue);
 				}
-				return new NativeIntNode((long)GetLength().Bits.IntValue);
+				return new NativeIntNode((long)ToInt32Checked().Bits.IntValue);
 			}
 
-			public override NativeIntNode GetTermThird()
+			public override NativeIntNode ToNativeUIntChecked()
 			{
 				if (IntPtr.Size == 8)
 				{
-					return new NativeIntNode(GetWideUnsigned().Data.ULongValue);
+					return new NativeIntNode(ToUInt64Checked().Data.ULongValue);
 				}
-				return new NativeIntNode((ulong)GetTag().Bits.UIntValue);
+				return new NativeIntNode((ulong)ToUInt32Checked().Bits.UIntValue);
 			}
 
-			public override NativeIntNode GetTermFourth()
+			public override NativeIntNode ToNativeIntCheckedUnsigned()
 			{
 				if (IntPtr.Size == 8)
 				{
-					return new NativeIntNode(GetWideThird().Data.LongValue);
+					return new NativeIntNode(ToInt64CheckedUnsigned().Data.LongValue);
 				}
-				return new NativeIntNode((long)GetStride().Bits.IntValue);
+				return new NativeIntNode((long)ToInt32CheckedUnsigned().Bits.IntValue);
 			}
 
-			public override NativeIntNode GetTermUnsigned()
+			public override NativeIntNode ToNativeUIntCheckedUnsigned()
 			{
 				if (IntPtr.Size == 8)
 				{
-					return new NativeIntNode(GetWideMask().Data.ULongValue);
+					return new NativeIntNode(ToUInt64CheckedUnsigned().Data.ULongValue);
 				}
-				return new NativeIntNode((ulong)GetKind().Bits.UIntValue);
+				return new NativeIntNode((ulong)ToUInt32CheckedUnsigned().Bits.UIntValue);
 			}
 
 			/// <summary>

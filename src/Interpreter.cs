@@ -144,7 +144,7 @@ namespace DynamicIL
 
             static int Index(ArgumentValue value)
             {
-                return checked((int)Number(value).GetWideValue().Data.LongValue);
+                return checked((int)Number(value).ToInt64().Data.LongValue);
             }
 
             static Array ArrayOf(ArgumentValue value)
@@ -566,39 +566,39 @@ namespace DynamicIL
                     case OpCode.Conv_I:
                     case OpCode.Conv_U:
                         a = Pop();
-                        Push(a is DeferredNode ? a : frame.Kind == OpCode.Conv_I ? (ArgumentValue)Number(a).GetTerm() : Number(a).GetTermAlt());
+                        Push(a is DeferredNode ? a : frame.Kind == OpCode.Conv_I ? (ArgumentValue)Number(a).ToNativeInt() : Number(a).ToNativeUInt());
                         break;
-                    case OpCode.Conv_I1: Push(Number(Pop()).GetHighValue()); break;
-                    case OpCode.Conv_U1: Push(Number(Pop()).GetLowBits()); break;
-                    case OpCode.Conv_I2: Push(Number(Pop()).GetHighBits()); break;
-                    case OpCode.Conv_U2: Push(Number(Pop()).GetHighBitsUnsigned()); break;
-                    case OpCode.Conv_I4: Push(Number(Pop()).GetNativeValue()); break;
-                    case OpCode.Conv_U4: Push(Number(Pop()).GetNativeHigh()); break;
-                    case OpCode.Conv_I8: Push(Number(Pop()).GetWideValue()); break;
-                    case OpCode.Conv_U8: Push(Number(Pop()).GetWideHigh()); break;
-                    case OpCode.Conv_R4: Push(Number(Pop()).GetNodeKind()); break;
-                    case OpCode.Conv_R8: Push(Number(Pop()).GetNodeKindAlt()); break;
-                    case OpCode.Conv_R_Un: Push(Number(Pop()).GetNodeKindThird()); break;
-                    case OpCode.Conv_Ovf_I1: Push(Number(Pop()).GetAltUnsigned()); break;
-                    case OpCode.Conv_Ovf_I1_Un: Push(Number(Pop()).GetAltCount()); break;
-                    case OpCode.Conv_Ovf_I2: Push(Number(Pop()).GetCount()); break;
-                    case OpCode.Conv_Ovf_I2_Un: Push(Number(Pop()).GetOffset()); break;
-                    case OpCode.Conv_Ovf_I4: Push(Number(Pop()).GetLength()); break;
-                    case OpCode.Conv_Ovf_I4_Un: Push(Number(Pop()).GetStride()); break;
-                    case OpCode.Conv_Ovf_I8: Push(Number(Pop()).GetWideSecond()); break;
-                    case OpCode.Conv_Ovf_I8_Un: Push(Number(Pop()).GetWideThird()); break;
-                    case OpCode.Conv_Ovf_U1: Push(Number(Pop()).GetIndex()); break;
-                    case OpCode.Conv_Ovf_U1_Un: Push(Number(Pop()).GetIndexUnsigned()); break;
-                    case OpCode.Conv_Ovf_U2: Push(Number(Pop()).GetShift()); break;
-                    case OpCode.Conv_Ovf_U2_Un: Push(Number(Pop()).GetFlags()); break;
-                    case OpCode.Conv_Ovf_U4: Push(Number(Pop()).GetTag()); break;
-                    case OpCode.Conv_Ovf_U4_Un: Push(Number(Pop()).GetKind()); break;
-                    case OpCode.Conv_Ovf_U8: Push(Number(Pop()).GetWideUnsigned()); break;
-                    case OpCode.Conv_Ovf_U8_Un: Push(Number(Pop()).GetWideMask()); break;
-                    case OpCode.Conv_Ovf_I: Push(Number(Pop()).GetTermSecond()); break;
-                    case OpCode.Conv_Ovf_U: Push(Number(Pop()).GetTermThird()); break;
-                    case OpCode.Conv_Ovf_I_Un: Push(Number(Pop()).GetTermFourth()); break;
-                    case OpCode.Conv_Ovf_U_Un: Push(Number(Pop()).GetTermUnsigned()); break;
+                    case OpCode.Conv_I1: Push(Number(Pop()).ToSByte()); break;
+                    case OpCode.Conv_U1: Push(Number(Pop()).ToByte()); break;
+                    case OpCode.Conv_I2: Push(Number(Pop()).ToInt16()); break;
+                    case OpCode.Conv_U2: Push(Number(Pop()).ToUInt16()); break;
+                    case OpCode.Conv_I4: Push(Number(Pop()).ToInt32()); break;
+                    case OpCode.Conv_U4: Push(Number(Pop()).ToUInt32()); break;
+                    case OpCode.Conv_I8: Push(Number(Pop()).ToInt64()); break;
+                    case OpCode.Conv_U8: Push(Number(Pop()).ToUInt64()); break;
+                    case OpCode.Conv_R4: Push(Number(Pop()).ToSingle()); break;
+                    case OpCode.Conv_R8: Push(Number(Pop()).ToDouble()); break;
+                    case OpCode.Conv_R_Un: Push(Number(Pop()).ToDoubleUnsigned()); break;
+                    case OpCode.Conv_Ovf_I1: Push(Number(Pop()).ToSByteChecked()); break;
+                    case OpCode.Conv_Ovf_I1_Un: Push(Number(Pop()).ToSByteCheckedUnsigned()); break;
+                    case OpCode.Conv_Ovf_I2: Push(Number(Pop()).ToInt16Checked()); break;
+                    case OpCode.Conv_Ovf_I2_Un: Push(Number(Pop()).ToInt16CheckedUnsigned()); break;
+                    case OpCode.Conv_Ovf_I4: Push(Number(Pop()).ToInt32Checked()); break;
+                    case OpCode.Conv_Ovf_I4_Un: Push(Number(Pop()).ToInt32CheckedUnsigned()); break;
+                    case OpCode.Conv_Ovf_I8: Push(Number(Pop()).ToInt64Checked()); break;
+                    case OpCode.Conv_Ovf_I8_Un: Push(Number(Pop()).ToInt64CheckedUnsigned()); break;
+                    case OpCode.Conv_Ovf_U1: Push(Number(Pop()).ToByteChecked()); break;
+                    case OpCode.Conv_Ovf_U1_Un: Push(Number(Pop()).ToByteCheckedUnsigned()); break;
+                    case OpCode.Conv_Ovf_U2: Push(Number(Pop()).ToUInt16Checked()); break;
+                    case OpCode.Conv_Ovf_U2_Un: Push(Number(Pop()).ToUInt16CheckedUnsigned()); break;
+                    case OpCode.Conv_Ovf_U4: Push(Number(Pop()).ToUInt32Checked()); break;
+                    case OpCode.Conv_Ovf_U4_Un: Push(Number(Pop()).ToUInt32CheckedUnsigned()); break;
+                    case OpCode.Conv_Ovf_U8: Push(Number(Pop()).ToUInt64Checked()); break;
+                    case OpCode.Conv_Ovf_U8_Un: Push(Number(Pop()).ToUInt64CheckedUnsigned()); break;
+                    case OpCode.Conv_Ovf_I: Push(Number(Pop()).ToNativeIntChecked()); break;
+                    case OpCode.Conv_Ovf_U: Push(Number(Pop()).ToNativeUIntChecked()); break;
+                    case OpCode.Conv_Ovf_I_Un: Push(Number(Pop()).ToNativeIntCheckedUnsigned()); break;
+                    case OpCode.Conv_Ovf_U_Un: Push(Number(Pop()).ToNativeUIntCheckedUnsigned()); break;
 
                     case OpCode.Ceq:
                         b = Pop();
@@ -644,7 +644,7 @@ namespace DynamicIL
                     case OpCode.Switch:
                         {
                             int[] targets = (int[])currentTarget;
-                            uint index = Number(Pop()).GetNativeValue().Bits.UIntValue;
+                            uint index = Number(Pop()).ToInt32().Bits.UIntValue;
                             if (index < targets.Length)
                             {
                                 position = targets[index] - 1;
@@ -940,7 +940,7 @@ namespace DynamicIL
                     case OpCode.Initblk:
                         {
                             int count = Index(Pop());
-                            byte value = (byte)Number(Pop()).GetNativeValue().Bits.IntValue;
+                            byte value = (byte)Number(Pop()).ToInt32().Bits.IntValue;
                             Fill(((NativeIntNode)Number(Pop())).ToIntPtr(), value, count);
                         }
                         break;

@@ -8,7 +8,7 @@ namespace DynamicIL
         {
             /// <summary>
             /// Addition without an overflow check. The operand rules are those of Divide: a
-            /// wrapper is resolved, an Int32Value is widened through GetWideValue on a 64-bit host,
+            /// wrapper is resolved, an Int32Value is widened through ToInt64 on a 64-bit host,
             /// another NativeIntNode is read at the native width, and any other operand throws.
             /// </summary>
             public override ArgumentValue Add(ArgumentValue a)
@@ -16,12 +16,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue + ((Int32Value)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue + ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue + ((Int32Value)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue + ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue + ((NativeIntNode)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue + ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue + ((NativeIntNode)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue + ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -34,12 +34,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.LongValue + ((Int32Value)a).GetWideValue().Data.LongValue))
-                        : new NativeIntNode((long)checked(this.GetNativeValue().Bits.IntValue + ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.LongValue + ((Int32Value)a).ToInt64().Data.LongValue))
+                        : new NativeIntNode((long)checked(this.ToInt32().Bits.IntValue + ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.LongValue + ((NativeIntNode)a).GetWideValue().Data.LongValue))
-                        : new NativeIntNode((long)checked(this.GetNativeValue().Bits.IntValue + ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.LongValue + ((NativeIntNode)a).ToInt64().Data.LongValue))
+                        : new NativeIntNode((long)checked(this.ToInt32().Bits.IntValue + ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -51,12 +51,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.ULongValue + ((Int32Value)a).GetWideValue().Data.ULongValue))
-                        : new NativeIntNode((ulong)checked(this.GetNativeValue().Bits.UIntValue + ((Int32Value)a).Bits.UIntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.ULongValue + ((Int32Value)a).ToInt64().Data.ULongValue))
+                        : new NativeIntNode((ulong)checked(this.ToInt32().Bits.UIntValue + ((Int32Value)a).Bits.UIntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.ULongValue + ((NativeIntNode)a).GetWideValue().Data.ULongValue))
-                        : new NativeIntNode((ulong)checked(this.GetNativeValue().Bits.UIntValue + ((NativeIntNode)a).GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.ULongValue + ((NativeIntNode)a).ToInt64().Data.ULongValue))
+                        : new NativeIntNode((ulong)checked(this.ToInt32().Bits.UIntValue + ((NativeIntNode)a).ToInt32().Bits.UIntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -65,12 +65,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue - ((Int32Value)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue - ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue - ((Int32Value)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue - ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue - ((NativeIntNode)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue - ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue - ((NativeIntNode)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue - ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -79,12 +79,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.LongValue - ((Int32Value)a).GetWideValue().Data.LongValue))
-                        : new NativeIntNode((long)checked(this.GetNativeValue().Bits.IntValue - ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.LongValue - ((Int32Value)a).ToInt64().Data.LongValue))
+                        : new NativeIntNode((long)checked(this.ToInt32().Bits.IntValue - ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.LongValue - ((NativeIntNode)a).GetWideValue().Data.LongValue))
-                        : new NativeIntNode((long)checked(this.GetNativeValue().Bits.IntValue - ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.LongValue - ((NativeIntNode)a).ToInt64().Data.LongValue))
+                        : new NativeIntNode((long)checked(this.ToInt32().Bits.IntValue - ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -96,12 +96,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.ULongValue - ((Int32Value)a).GetWideValue().Data.ULongValue))
-                        : new NativeIntNode((ulong)checked(this.GetNativeValue().Bits.UIntValue - ((Int32Value)a).Bits.UIntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.ULongValue - ((Int32Value)a).ToInt64().Data.ULongValue))
+                        : new NativeIntNode((ulong)checked(this.ToInt32().Bits.UIntValue - ((Int32Value)a).Bits.UIntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.ULongValue - ((NativeIntNode)a).GetWideValue().Data.ULongValue))
-                        : new NativeIntNode((ulong)checked(this.GetNativeValue().Bits.UIntValue - ((NativeIntNode)a).GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.ULongValue - ((NativeIntNode)a).ToInt64().Data.ULongValue))
+                        : new NativeIntNode((ulong)checked(this.ToInt32().Bits.UIntValue - ((NativeIntNode)a).ToInt32().Bits.UIntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -110,12 +110,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue * ((Int32Value)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue * ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue * ((Int32Value)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue * ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(this.GetWideValue().Data.LongValue * ((NativeIntNode)a).GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(this.GetNativeValue().Bits.IntValue * ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(this.ToInt64().Data.LongValue * ((NativeIntNode)a).ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(this.ToInt32().Bits.IntValue * ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -124,12 +124,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.LongValue * ((Int32Value)a).GetWideValue().Data.LongValue))
-                        : new NativeIntNode((long)checked(this.GetNativeValue().Bits.IntValue * ((Int32Value)a).Bits.IntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.LongValue * ((Int32Value)a).ToInt64().Data.LongValue))
+                        : new NativeIntNode((long)checked(this.ToInt32().Bits.IntValue * ((Int32Value)a).Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.LongValue * ((NativeIntNode)a).GetWideValue().Data.LongValue))
-                        : new NativeIntNode((long)checked(this.GetNativeValue().Bits.IntValue * ((NativeIntNode)a).GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.LongValue * ((NativeIntNode)a).ToInt64().Data.LongValue))
+                        : new NativeIntNode((long)checked(this.ToInt32().Bits.IntValue * ((NativeIntNode)a).ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -138,12 +138,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.ULongValue * ((Int32Value)a).GetWideValue().Data.ULongValue))
-                        : new NativeIntNode((ulong)checked(this.GetNativeValue().Bits.UIntValue * ((Int32Value)a).Bits.UIntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.ULongValue * ((Int32Value)a).ToInt64().Data.ULongValue))
+                        : new NativeIntNode((ulong)checked(this.ToInt32().Bits.UIntValue * ((Int32Value)a).Bits.UIntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(this.GetWideValue().Data.ULongValue * ((NativeIntNode)a).GetWideValue().Data.ULongValue))
-                        : new NativeIntNode((ulong)checked(this.GetNativeValue().Bits.UIntValue * ((NativeIntNode)a).GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(checked(this.ToInt64().Data.ULongValue * ((NativeIntNode)a).ToInt64().Data.ULongValue))
+                        : new NativeIntNode((ulong)checked(this.ToInt32().Bits.UIntValue * ((NativeIntNode)a).ToInt32().Bits.UIntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -155,12 +155,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(((Int32Value)a).GetWideValue().Data.LongValue - this.GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(((Int32Value)a).Bits.IntValue - this.GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(((Int32Value)a).ToInt64().Data.LongValue - this.ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(((Int32Value)a).Bits.IntValue - this.ToInt32().Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(((NativeIntNode)a).GetWideValue().Data.LongValue - this.GetWideValue().Data.LongValue)
-                        : new NativeIntNode((long)(((NativeIntNode)a).GetNativeValue().Bits.IntValue - this.GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(((NativeIntNode)a).ToInt64().Data.LongValue - this.ToInt64().Data.LongValue)
+                        : new NativeIntNode((long)(((NativeIntNode)a).ToInt32().Bits.IntValue - this.ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -172,12 +172,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(((Int32Value)a).GetWideValue().Data.LongValue - this.GetWideValue().Data.LongValue))
-                        : new NativeIntNode((long)checked(((Int32Value)a).Bits.IntValue - this.GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(checked(((Int32Value)a).ToInt64().Data.LongValue - this.ToInt64().Data.LongValue))
+                        : new NativeIntNode((long)checked(((Int32Value)a).Bits.IntValue - this.ToInt32().Bits.IntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(((NativeIntNode)a).GetWideValue().Data.LongValue - this.GetWideValue().Data.LongValue))
-                        : new NativeIntNode((long)checked(((NativeIntNode)a).GetNativeValue().Bits.IntValue - this.GetNativeValue().Bits.IntValue));
+                        ? new NativeIntNode(checked(((NativeIntNode)a).ToInt64().Data.LongValue - this.ToInt64().Data.LongValue))
+                        : new NativeIntNode((long)checked(((NativeIntNode)a).ToInt32().Bits.IntValue - this.ToInt32().Bits.IntValue));
                 throw new InvalidStackStateException();
             }
 
@@ -189,20 +189,20 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(((Int32Value)a).GetWideValue().Data.ULongValue - this.GetWideValue().Data.ULongValue))
-                        : new NativeIntNode((ulong)checked(((Int32Value)a).Bits.UIntValue - this.GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(checked(((Int32Value)a).ToInt64().Data.ULongValue - this.ToInt64().Data.ULongValue))
+                        : new NativeIntNode((ulong)checked(((Int32Value)a).Bits.UIntValue - this.ToInt32().Bits.UIntValue));
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? new NativeIntNode(checked(((NativeIntNode)a).GetWideValue().Data.ULongValue - this.GetWideValue().Data.ULongValue))
-                        : new NativeIntNode((ulong)checked(((NativeIntNode)a).GetNativeValue().Bits.UIntValue - this.GetNativeValue().Bits.UIntValue));
+                        ? new NativeIntNode(checked(((NativeIntNode)a).ToInt64().Data.ULongValue - this.ToInt64().Data.ULongValue))
+                        : new NativeIntNode((ulong)checked(((NativeIntNode)a).ToInt32().Bits.UIntValue - this.ToInt32().Bits.UIntValue));
                 throw new InvalidStackStateException();
             }
 
             public override ArgumentValue Negate()
             {
                 return System.IntPtr.Size == 8
-                    ? new NativeIntNode(-this.GetWideValue().Data.LongValue)
-                    : new NativeIntNode((long)-this.GetNativeValue().Bits.IntValue);
+                    ? new NativeIntNode(-this.ToInt64().Data.LongValue)
+                    : new NativeIntNode((long)-this.ToInt32().Bits.IntValue);
             }
 
             /// <summary>
@@ -214,12 +214,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.LongValue >= ((Int32Value)a).GetWideValue().Data.LongValue
-                        : this.GetNativeValue().Bits.IntValue >= ((Int32Value)a).Bits.IntValue;
+                        ? this.ToInt64().Data.LongValue >= ((Int32Value)a).ToInt64().Data.LongValue
+                        : this.ToInt32().Bits.IntValue >= ((Int32Value)a).Bits.IntValue;
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.LongValue >= ((NativeIntNode)a).GetWideValue().Data.LongValue
-                        : this.GetNativeValue().Bits.IntValue >= ((NativeIntNode)a).GetNativeValue().Bits.IntValue;
+                        ? this.ToInt64().Data.LongValue >= ((NativeIntNode)a).ToInt64().Data.LongValue
+                        : this.ToInt32().Bits.IntValue >= ((NativeIntNode)a).ToInt32().Bits.IntValue;
                 throw new InvalidStackStateException();
             }
 
@@ -228,12 +228,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.ULongValue >= ((Int32Value)a).GetWideValue().Data.ULongValue
-                        : this.GetNativeValue().Bits.UIntValue >= ((Int32Value)a).Bits.UIntValue;
+                        ? this.ToInt64().Data.ULongValue >= ((Int32Value)a).ToInt64().Data.ULongValue
+                        : this.ToInt32().Bits.UIntValue >= ((Int32Value)a).Bits.UIntValue;
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.ULongValue >= ((NativeIntNode)a).GetWideValue().Data.ULongValue
-                        : this.GetNativeValue().Bits.UIntValue >= ((NativeIntNode)a).GetNativeValue().Bits.UIntValue;
+                        ? this.ToInt64().Data.ULongValue >= ((NativeIntNode)a).ToInt64().Data.ULongValue
+                        : this.ToInt32().Bits.UIntValue >= ((NativeIntNode)a).ToInt32().Bits.UIntValue;
                 throw new InvalidStackStateException();
             }
 
@@ -242,12 +242,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.LongValue > ((Int32Value)a).GetWideValue().Data.LongValue
-                        : this.GetNativeValue().Bits.IntValue > ((Int32Value)a).Bits.IntValue;
+                        ? this.ToInt64().Data.LongValue > ((Int32Value)a).ToInt64().Data.LongValue
+                        : this.ToInt32().Bits.IntValue > ((Int32Value)a).Bits.IntValue;
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.LongValue > ((NativeIntNode)a).GetWideValue().Data.LongValue
-                        : this.GetNativeValue().Bits.IntValue > ((NativeIntNode)a).GetNativeValue().Bits.IntValue;
+                        ? this.ToInt64().Data.LongValue > ((NativeIntNode)a).ToInt64().Data.LongValue
+                        : this.ToInt32().Bits.IntValue > ((NativeIntNode)a).ToInt32().Bits.IntValue;
                 throw new InvalidStackStateException();
             }
 
@@ -256,12 +256,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.ULongValue > ((Int32Value)a).GetWideValue().Data.ULongValue
-                        : this.GetNativeValue().Bits.UIntValue > ((Int32Value)a).Bits.UIntValue;
+                        ? this.ToInt64().Data.ULongValue > ((Int32Value)a).ToInt64().Data.ULongValue
+                        : this.ToInt32().Bits.UIntValue > ((Int32Value)a).Bits.UIntValue;
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.ULongValue > ((NativeIntNode)a).GetWideValue().Data.ULongValue
-                        : this.GetNativeValue().Bits.UIntValue > ((NativeIntNode)a).GetNativeValue().Bits.UIntValue;
+                        ? this.ToInt64().Data.ULongValue > ((NativeIntNode)a).ToInt64().Data.ULongValue
+                        : this.ToInt32().Bits.UIntValue > ((NativeIntNode)a).ToInt32().Bits.UIntValue;
                 throw new InvalidStackStateException();
             }
 
@@ -270,12 +270,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.LongValue <= ((Int32Value)a).GetWideValue().Data.LongValue
-                        : this.GetNativeValue().Bits.IntValue <= ((Int32Value)a).Bits.IntValue;
+                        ? this.ToInt64().Data.LongValue <= ((Int32Value)a).ToInt64().Data.LongValue
+                        : this.ToInt32().Bits.IntValue <= ((Int32Value)a).Bits.IntValue;
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.LongValue <= ((NativeIntNode)a).GetWideValue().Data.LongValue
-                        : this.GetNativeValue().Bits.IntValue <= ((NativeIntNode)a).GetNativeValue().Bits.IntValue;
+                        ? this.ToInt64().Data.LongValue <= ((NativeIntNode)a).ToInt64().Data.LongValue
+                        : this.ToInt32().Bits.IntValue <= ((NativeIntNode)a).ToInt32().Bits.IntValue;
                 throw new InvalidStackStateException();
             }
 
@@ -284,12 +284,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.ULongValue <= ((Int32Value)a).GetWideValue().Data.ULongValue
-                        : this.GetNativeValue().Bits.UIntValue <= ((Int32Value)a).Bits.UIntValue;
+                        ? this.ToInt64().Data.ULongValue <= ((Int32Value)a).ToInt64().Data.ULongValue
+                        : this.ToInt32().Bits.UIntValue <= ((Int32Value)a).Bits.UIntValue;
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.ULongValue <= ((NativeIntNode)a).GetWideValue().Data.ULongValue
-                        : this.GetNativeValue().Bits.UIntValue <= ((NativeIntNode)a).GetNativeValue().Bits.UIntValue;
+                        ? this.ToInt64().Data.ULongValue <= ((NativeIntNode)a).ToInt64().Data.ULongValue
+                        : this.ToInt32().Bits.UIntValue <= ((NativeIntNode)a).ToInt32().Bits.UIntValue;
                 throw new InvalidStackStateException();
             }
 
@@ -298,12 +298,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.LongValue < ((Int32Value)a).GetWideValue().Data.LongValue
-                        : this.GetNativeValue().Bits.IntValue < ((Int32Value)a).Bits.IntValue;
+                        ? this.ToInt64().Data.LongValue < ((Int32Value)a).ToInt64().Data.LongValue
+                        : this.ToInt32().Bits.IntValue < ((Int32Value)a).Bits.IntValue;
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.LongValue < ((NativeIntNode)a).GetWideValue().Data.LongValue
-                        : this.GetNativeValue().Bits.IntValue < ((NativeIntNode)a).GetNativeValue().Bits.IntValue;
+                        ? this.ToInt64().Data.LongValue < ((NativeIntNode)a).ToInt64().Data.LongValue
+                        : this.ToInt32().Bits.IntValue < ((NativeIntNode)a).ToInt32().Bits.IntValue;
                 throw new InvalidStackStateException();
             }
 
@@ -312,12 +312,12 @@ namespace DynamicIL
                 a = a.IsWrapper() ? a.Resolve() : a;
                 if (a.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.ULongValue < ((Int32Value)a).GetWideValue().Data.ULongValue
-                        : this.GetNativeValue().Bits.UIntValue < ((Int32Value)a).Bits.UIntValue;
+                        ? this.ToInt64().Data.ULongValue < ((Int32Value)a).ToInt64().Data.ULongValue
+                        : this.ToInt32().Bits.UIntValue < ((Int32Value)a).Bits.UIntValue;
                 if (a.IsReference())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.ULongValue < ((NativeIntNode)a).GetWideValue().Data.ULongValue
-                        : this.GetNativeValue().Bits.UIntValue < ((NativeIntNode)a).GetNativeValue().Bits.UIntValue;
+                        ? this.ToInt64().Data.ULongValue < ((NativeIntNode)a).ToInt64().Data.ULongValue
+                        : this.ToInt32().Bits.UIntValue < ((NativeIntNode)a).ToInt32().Bits.UIntValue;
                 throw new InvalidStackStateException();
             }
 
@@ -335,12 +335,12 @@ namespace DynamicIL
                 ArgumentValue b = a.Resolve();
                 if (b.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.LongValue == ((Int32Value)a).GetWideValue().Data.LongValue
-                        : this.GetNativeValue().Bits.IntValue == ((Int32Value)a).Bits.IntValue;
+                        ? this.ToInt64().Data.LongValue == ((Int32Value)a).ToInt64().Data.LongValue
+                        : this.ToInt32().Bits.IntValue == ((Int32Value)a).Bits.IntValue;
                 if (b.IsReference())
                     return System.IntPtr.Size == 8
-                        ? this.GetWideValue().Data.LongValue == ((NativeIntNode)a).GetWideValue().Data.LongValue
-                        : this.GetNativeValue().Bits.IntValue == ((NativeIntNode)a).GetNativeValue().Bits.IntValue;
+                        ? this.ToInt64().Data.LongValue == ((NativeIntNode)a).ToInt64().Data.LongValue
+                        : this.ToInt32().Bits.IntValue == ((NativeIntNode)a).ToInt32().Bits.IntValue;
                 return false;
             }
 
@@ -358,113 +358,113 @@ namespace DynamicIL
                 ArgumentValue b = a.Resolve();
                 if (b.IsConstant())
                     return System.IntPtr.Size == 8
-                        ? !(this.GetWideValue().Data.ULongValue == ((Int32Value)a).GetWideValue().Data.ULongValue)
-                        : !(this.GetNativeValue().Bits.UIntValue == ((Int32Value)a).Bits.UIntValue);
+                        ? !(this.ToInt64().Data.ULongValue == ((Int32Value)a).ToInt64().Data.ULongValue)
+                        : !(this.ToInt32().Bits.UIntValue == ((Int32Value)a).Bits.UIntValue);
                 if (b.IsReference())
                     return System.IntPtr.Size == 8
-                        ? !(this.GetWideValue().Data.ULongValue == ((NativeIntNode)a).GetWideValue().Data.ULongValue)
-                        : !(this.GetNativeValue().Bits.UIntValue == ((NativeIntNode)a).GetNativeValue().Bits.UIntValue);
+                        ? !(this.ToInt64().Data.ULongValue == ((NativeIntNode)a).ToInt64().Data.ULongValue)
+                        : !(this.ToInt32().Bits.UIntValue == ((NativeIntNode)a).ToInt32().Bits.UIntValue);
                 return false;
             }
 
-            public override Int32Value GetStride()
+            public override Int32Value ToInt32CheckedUnsigned()
             {
-                return Inner.GetStride();
+                return Inner.ToInt32CheckedUnsigned();
             }
 
-            public override Int64Value GetWideSecond()
+            public override Int64Value ToInt64Checked()
             {
-                return Inner.GetWideSecond();
+                return Inner.ToInt64Checked();
             }
 
-            public override Int64Value GetWideThird()
+            public override Int64Value ToInt64CheckedUnsigned()
             {
-                return Inner.GetWideThird();
+                return Inner.ToInt64CheckedUnsigned();
             }
 
-            public override Int32Value GetIndex()
+            public override Int32Value ToByteChecked()
             {
-                return Inner.GetIndex();
+                return Inner.ToByteChecked();
             }
 
-            public override Int32Value GetIndexUnsigned()
+            public override Int32Value ToByteCheckedUnsigned()
             {
-                return Inner.GetIndexUnsigned();
+                return Inner.ToByteCheckedUnsigned();
             }
 
-            public override Int32Value GetShift()
+            public override Int32Value ToUInt16Checked()
             {
-                return Inner.GetShift();
+                return Inner.ToUInt16Checked();
             }
 
-            public override Int32Value GetFlags()
+            public override Int32Value ToUInt16CheckedUnsigned()
             {
-                return Inner.GetFlags();
+                return Inner.ToUInt16CheckedUnsigned();
             }
 
-            public override Int32Value GetTag()
+            public override Int32Value ToUInt32Checked()
             {
-                return Inner.GetTag();
+                return Inner.ToUInt32Checked();
             }
 
-            public override Int32Value GetKind()
+            public override Int32Value ToUInt32CheckedUnsigned()
             {
-                return Inner.GetKind();
+                return Inner.ToUInt32CheckedUnsigned();
             }
 
-            public override Int64Value GetWideUnsigned()
+            public override Int64Value ToUInt64Checked()
             {
-                return Inner.GetWideUnsigned();
+                return Inner.ToUInt64Checked();
             }
 
-            public override Int64Value GetWideMask()
+            public override Int64Value ToUInt64CheckedUnsigned()
             {
-                return Inner.GetWideMask();
+                return Inner.ToUInt64CheckedUnsigned();
             }
 
-            public override DoubleArgument GetNodeKind()
+            public override DoubleArgument ToSingle()
             {
-                return Inner.GetNodeKind();
+                return Inner.ToSingle();
             }
 
-            public override DoubleArgument GetNodeKindAlt()
+            public override DoubleArgument ToDouble()
             {
-                return Inner.GetNodeKindAlt();
+                return Inner.ToDouble();
             }
 
-            public override DoubleArgument GetNodeKindThird()
+            public override DoubleArgument ToDoubleUnsigned()
             {
-                return Inner.GetNodeKindThird();
+                return Inner.ToDoubleUnsigned();
             }
 
-            public override NativeIntNode GetTerm()
+            public override NativeIntNode ToNativeInt()
             {
-                return Inner.GetTerm();
+                return Inner.ToNativeInt();
             }
 
-            public override NativeIntNode GetTermAlt()
+            public override NativeIntNode ToNativeUInt()
             {
-                return Inner.GetTermAlt();
+                return Inner.ToNativeUInt();
             }
 
-            public override NativeIntNode GetTermSecond()
+            public override NativeIntNode ToNativeIntChecked()
             {
-                return Inner.GetTermSecond();
+                return Inner.ToNativeIntChecked();
             }
 
-            public override NativeIntNode GetTermThird()
+            public override NativeIntNode ToNativeUIntChecked()
             {
-                return Inner.GetTermThird();
+                return Inner.ToNativeUIntChecked();
             }
 
-            public override NativeIntNode GetTermFourth()
+            public override NativeIntNode ToNativeIntCheckedUnsigned()
             {
-                return Inner.GetTermFourth();
+                return Inner.ToNativeIntCheckedUnsigned();
             }
 
-            public override NativeIntNode GetTermUnsigned()
+            public override NativeIntNode ToNativeUIntCheckedUnsigned()
             {
-                return Inner.GetTermUnsigned();
+                return Inner.ToNativeUIntCheckedUnsigned();
             }
         }
     }
