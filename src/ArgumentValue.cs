@@ -134,7 +134,7 @@ namespace DynamicIL
             /// <summary>
             /// A DoubleArgument.
             /// </summary>
-            internal bool IsField()
+            internal bool IsDouble()
             {
                 return Kind == ValueKind.Double;
             }
@@ -142,7 +142,7 @@ namespace DynamicIL
             /// <summary>
             /// An ObjectArgument.
             /// </summary>
-            internal bool IsNull()
+            internal bool IsObject()
             {
                 return Kind == ValueKind.Object;
             }

@@ -109,7 +109,7 @@ namespace DynamicIL
 			/// </summary>
 			internal override bool Matches(ArgumentValue a)
 			{
-				if (a.IsNull())
+				if (a.IsObject())
 				{
 					return ((ObjectArgument)a).Matches(this);
 				}
@@ -118,7 +118,7 @@ namespace DynamicIL
 					return ((DeferredNode)a).Matches(this);
 				}
 				ArgumentValue b = a.Resolve();
-				if (!b.IsField())
+				if (!b.IsDouble())
 				{
 					return false;
 				}
@@ -131,7 +131,7 @@ namespace DynamicIL
 			/// </summary>
 			internal override bool IsCompatibleWith(ArgumentValue a)
 			{
-				if (a.IsNull())
+				if (a.IsObject())
 				{
 					return false;
 				}
@@ -140,7 +140,7 @@ namespace DynamicIL
 					return ((DeferredNode)a).IsCompatibleWith(this);
 				}
 				ArgumentValue b = a.Resolve();
-				if (!b.IsField())
+				if (!b.IsDouble())
 				{
 					return false;
 				}
@@ -157,7 +157,7 @@ namespace DynamicIL
 				{
 					a = a.Resolve();
 				}
-				if (a.IsField())
+				if (a.IsDouble())
 				{
 					DoubleArgument other = (DoubleArgument)a;
 					if (IsSingle && other.IsSingle)
@@ -175,7 +175,7 @@ namespace DynamicIL
 				{
 					a = a.Resolve();
 				}
-				if (a.IsField())
+				if (a.IsDouble())
 				{
 					DoubleArgument other = (DoubleArgument)a;
 					if (IsSingle && other.IsSingle)
@@ -193,7 +193,7 @@ namespace DynamicIL
 				{
 					a = a.Resolve();
 				}
-				if (a.IsField())
+				if (a.IsDouble())
 				{
 					DoubleArgument other = (DoubleArgument)a;
 					if (IsSingle && other.IsSingle)
@@ -214,7 +214,7 @@ namespace DynamicIL
 				{
 					a = a.Resolve();
 				}
-				if (a.IsField())
+				if (a.IsDouble())
 				{
 					DoubleArgument other = (DoubleArgument)a;
 					if (IsSingle && other.IsSingle)
@@ -235,7 +235,7 @@ namespace DynamicIL
 				{
 					a = a.Resolve();
 				}
-				if (a.IsField())
+				if (a.IsDouble())
 				{
 					DoubleArgument other = (DoubleArgument)a;
 					if (IsSingle && other.IsSingle)

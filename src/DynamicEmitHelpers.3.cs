@@ -71,7 +71,7 @@ namespace DynamicIL {
             /// with the same 64 bits.
             /// </summary>
             internal override bool Matches(ArgumentValue a) {
-                if (a.IsNull()) {
+                if (a.IsObject()) {
                     return ((ObjectArgument)a).Matches(this);
                 }
                 if (a.IsWrapper()) {
@@ -99,7 +99,7 @@ namespace DynamicIL {
             /// two 64-bit values the result is true exactly when their unsigned bits differ.
             /// </summary>
             internal override bool IsCompatibleWith(ArgumentValue a) {
-                if (a.IsNull()) {
+                if (a.IsObject()) {
                     return false;
                 }
                 if (a.IsWrapper()) {

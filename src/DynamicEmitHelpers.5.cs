@@ -16,7 +16,7 @@ namespace DynamicIL
 				{
 					other = other.Resolve();
 				}
-				if (other.IsField())
+				if (other.IsDouble())
 				{
 					return this.Value >= ((DoubleArgument)other).Value;
 				}
@@ -33,7 +33,7 @@ namespace DynamicIL
 				{
 					other = other.Resolve();
 				}
-				if (other.IsField())
+				if (other.IsDouble())
 				{
 					return !(this.Value < ((DoubleArgument)other).Value);
 				}
@@ -46,7 +46,7 @@ namespace DynamicIL
 				{
 					other = other.Resolve();
 				}
-				if (other.IsField())
+				if (other.IsDouble())
 				{
 					return this.Value > ((DoubleArgument)other).Value;
 				}
@@ -59,7 +59,7 @@ namespace DynamicIL
 				{
 					other = other.Resolve();
 				}
-				if (other.IsField())
+				if (other.IsDouble())
 				{
 					return !(this.Value <= ((DoubleArgument)other).Value);
 				}
@@ -72,7 +72,7 @@ namespace DynamicIL
 				{
 					other = other.Resolve();
 				}
-				if (other.IsField())
+				if (other.IsDouble())
 				{
 					return this.Value <= ((DoubleArgument)other).Value;
 				}
@@ -85,7 +85,7 @@ namespace DynamicIL
 				{
 					other = other.Resolve();
 				}
-				if (other.IsField())
+				if (other.IsDouble())
 				{
 					return !(this.Value > ((DoubleArgument)other).Value);
 				}
@@ -98,7 +98,7 @@ namespace DynamicIL
 				{
 					other = other.Resolve();
 				}
-				if (other.IsField())
+				if (other.IsDouble())
 				{
 					return this.Value < ((DoubleArgument)other).Value;
 				}
@@ -111,7 +111,7 @@ namespace DynamicIL
 				{
 					other = other.Resolve();
 				}
-				if (other.IsField())
+				if (other.IsDouble())
 				{
 					return !(this.Value >= ((DoubleArgument)other).Value);
 				}

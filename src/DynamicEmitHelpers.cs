@@ -264,7 +264,7 @@ namespace DynamicIL {
             /// </summary>
             internal override bool Matches(DynamicEmitHelpers.ArgumentValue a)
             {
-                if (a.IsNull()) {
+                if (a.IsObject()) {
                     return ((DynamicEmitHelpers.ObjectArgument)a).Matches(this);
                 }
                 if (a.IsWrapper()) {
@@ -306,7 +306,7 @@ namespace DynamicIL {
             /// </summary>
             internal override bool IsCompatibleWith(DynamicEmitHelpers.ArgumentValue a)
             {
-                if (a.IsNull()) {
+                if (a.IsObject()) {
                     return false;
                 }
                 if (a.IsWrapper()) {

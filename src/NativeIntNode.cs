@@ -328,7 +328,7 @@ namespace DynamicIL
             /// </summary>
             internal override bool Matches(ArgumentValue a)
             {
-                if (a.IsNull())
+                if (a.IsObject())
                     return ((ObjectArgument)a).Matches(this);
                 if (a.IsWrapper())
                     return ((DeferredNode)a).Matches(this);
@@ -351,7 +351,7 @@ namespace DynamicIL
             /// </summary>
             internal override bool IsCompatibleWith(ArgumentValue a)
             {
-                if (a.IsNull())
+                if (a.IsObject())
                     return false;
                 if (a.IsWrapper())
                     return ((DeferredNode)a).IsCompatibleWith(this);
