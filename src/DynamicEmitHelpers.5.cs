@@ -157,16 +157,16 @@ namespace DynamicIL
 			{
 				object kind = this.Kind;
 				// When a detail is present, it follows the kind after an 'H' separator.
-				if (this.Detail != null)
+				if (this.Operand != null)
 				{
-					return kind.ToString() + 'H'.ToString() + this.Detail.ToString();
+					return kind.ToString() + 'H'.ToString() + this.Operand.ToString();
 				}
 				return kind.ToString();
 			}
 
 			internal OpCode Kind;
 
-			internal object Detail;
+			internal object Operand;
 		}
 
 		/// <summary>
@@ -241,14 +241,14 @@ namespace DynamicIL
 
 			internal override void Store(ArgumentValue value)
 			{
-				this.frame.ExtraNodes[this.Index] = value;
+				this.frame.Locals[this.Index] = value;
 			}
 
 			internal override object ReadValue(Type type)
 			{
 				// An empty slot reads as null, and Resolve turns it into a null object argument,
 				// so callers never get a null ArgumentValue.
-				if (this.frame.ExtraNodes[this.Index] == null)
+				if (this.frame.Locals[this.Index] == null)
 				{
 					return null;
 				}
@@ -257,11 +257,11 @@ namespace DynamicIL
 
 			internal override ArgumentValue Resolve()
 			{
-				if (this.frame.ExtraNodes[this.Index] == null)
+				if (this.frame.Locals[this.Index] == null)
 				{
 					return new ObjectArgument(null);
 				}
-				return this.frame.ExtraNodes[this.Index].Resolve();
+				return this.frame.Locals[this.Index].Resolve();
 			}
 
 			internal override bool IsComposite()
@@ -539,12 +539,12 @@ namespace DynamicIL
 			{
 				// The slot is replaced, not updated in place. Every reference to the same index
 				// sees the new value.
-				this.frame.ChildNodes[this.Index] = value;
+				this.frame.Arguments[this.Index] = value;
 			}
 
 			internal override object ReadValue(Type type)
 			{
-				if (this.frame.ChildNodes[this.Index] == null)
+				if (this.frame.Arguments[this.Index] == null)
 				{
 					return null;
 				}
@@ -553,11 +553,11 @@ namespace DynamicIL
 
 			internal override ArgumentValue Resolve()
 			{
-				if (this.frame.ChildNodes[this.Index] == null)
+				if (this.frame.Arguments[this.Index] == null)
 				{
 					return new ObjectArgument(null);
 				}
-				return this.frame.ChildNodes[this.Index].Resolve();
+				return this.frame.Arguments[this.Index].Resolve();
 			}
 
 			internal override bool IsComposite()
@@ -746,9 +746,9 @@ namespace DynamicIL
 				TrialGuard.CheckTrialExpiry();
 			}
 
-			public int StartOffset;
+			public int TryStart;
 
-			public int EndOffset;
+			public int TryEnd;
 
 			public HandlerTarget Clause;
 		}
@@ -760,17 +760,17 @@ namespace DynamicIL
 				TrialGuard.CheckTrialExpiry();
 			}
 
-			public int TryOffset;
+			public int HandlerStart;
 
-			public int TryLength;
+			public int HandlerEnd;
 
 			public byte Kind;
 
 			public Type CatchType;
 
-			public int HandlerOffset;
+			public int FilterStart;
 
-			public int HandlerLength;
+			public System.Reflection.ExceptionHandlingClauseOptions Flags;
 		}
 
 		internal class CachedCall
@@ -786,9 +786,9 @@ namespace DynamicIL
 			/// </summary>
 			internal System.Reflection.MethodBase Method;
 
-			internal List<ExecutionFrame> Stack;
+			internal List<ExecutionFrame> Instructions;
 
-			internal ParameterDescriptor[] Labels;
+			internal ParameterDescriptor[] Parameters;
 
 			internal List<LocalDescriptor> Locals;
 

@@ -106,10 +106,10 @@ namespace DynamicIL
         internal partial class Interpreter
         {
             internal CachedCall Body;
-            internal ArgumentValue[] ChildNodes;
-            internal ArgumentValue[] ExtraNodes;
-            internal EvalStack Context;
-            internal ArgumentValue CurrentFrame;
+            internal ArgumentValue[] Arguments;
+            internal ArgumentValue[] Locals;
+            internal EvalStack Stack;
+            internal ArgumentValue ReturnValue;
             internal Exception PendingException;
             internal List<IntPtr> AllocatedPointers;
             int position;
@@ -147,8 +147,8 @@ namespace DynamicIL
             /// </summary>
             internal void Release()
             {
-                Context.Clear();
-                ExtraNodes = null;
+                Stack.Clear();
+                Locals = null;
                 if (AllocatedPointers != null)
                 {
                     foreach (IntPtr pointer in AllocatedPointers)
@@ -203,8 +203,8 @@ namespace DynamicIL
                     // savedPosition keeps the start of the current instruction, so a fault is
                     // located there even if ExecuteInstruction moved position.
                     savedPosition = position;
-                    ExecutionFrame frame = Body.Stack[position];
-                    currentTarget = frame.Detail;
+                    ExecutionFrame frame = Body.Instructions[position];
+                    currentTarget = frame.Operand;
                     try
                     {
                         ExecuteInstruction(frame);
@@ -226,7 +226,7 @@ namespace DynamicIL
                         faulted = true;
                         // The evaluation stack is emptied before any handler runs, and the
                         // exception is then pushed as that handler's only entry.
-                        Context.Clear();
+                        Stack.Clear();
                         int faultingPosition = savedPosition;
                         ExceptionHandlerInfo catchHandler = FindCatchHandler(faultingPosition, exception);
                         List<ExceptionHandlerInfo> enclosing = FindEnclosingClauses(faultingPosition, false);
@@ -249,16 +249,16 @@ namespace DynamicIL
                         ExceptionHandlerInfo selected = null;
                         foreach (ExceptionHandlerInfo candidate in candidates)
                         {
-                            // An entry with HandlerLength 0 is taken without running code. The
-                            // others run from HandlerOffset, and they are accepted only if that
-                            // run sets handlerAccepted.
-                            if (candidate.Clause.HandlerLength == 0)
+                            // A catch is taken without running code. A filter runs from
+                            // FilterStart, and it is accepted only if that run sets
+                            // handlerAccepted.
+                            if (candidate.Clause.Flags == ExceptionHandlingClauseOptions.Clause)
                             {
                                 selected = candidate;
                                 break;
                             }
-                            Context.Push(new ObjectArgument(exception));
-                            savedPosition = candidate.Clause.HandlerOffset;
+                            Stack.Push(new ObjectArgument(exception));
+                            savedPosition = candidate.Clause.FilterStart;
                             position = savedPosition;
                             ResumeExecution();
                             if (handlerAccepted)
@@ -283,15 +283,15 @@ namespace DynamicIL
                             throw exception;
                         }
                         caughtExceptions[selected] = exception;
-                        RunFaultOrFinallyHandlers(faultingPosition, selected.Clause.TryOffset);
+                        RunFaultOrFinallyHandlers(faultingPosition, selected.Clause.HandlerStart);
                         // Execution resumes at the handler, in this same loop so that a catch taken
                         // many times does not nest, unless a finally whose exception a catch
                         // outside it took has run the method to its end. A catch inside a finally
                         // leaves that finally running on, so it does not stop the resume.
                         if (position > -2)
                         {
-                            Context.Push(new ObjectArgument(exception));
-                            savedPosition = selected.Clause.TryOffset;
+                            Stack.Push(new ObjectArgument(exception));
+                            savedPosition = selected.Clause.HandlerStart;
                             position = savedPosition;
                             continue;
                         }
@@ -299,7 +299,7 @@ namespace DynamicIL
                     }
                     position++;
                 }
-                Context.Clear();
+                Stack.Clear();
             }
             internal void RunFaultOrFinallyHandlers(int from, int to)
             {
@@ -307,13 +307,13 @@ namespace DynamicIL
                 {
                     foreach (ExceptionHandlerInfo handler in Body.Regions)
                     {
-                        // Only regions whose HandlerLength is 2 or 4 run here, and only those whose
-                        // try holds the fault at from. RunFinallyHandlers runs only those with 2.
-                        if (handler.Clause.HandlerLength == 4 || handler.Clause.HandlerLength == 2)
+                        // Only fault and finally regions run here, and only those whose try
+                        // holds the fault at from. RunFinallyHandlers runs only finally regions.
+                        if (handler.Clause.Flags == ExceptionHandlingClauseOptions.Fault || handler.Clause.Flags == ExceptionHandlingClauseOptions.Finally)
                         {
-                            if (from >= handler.StartOffset && from <= handler.EndOffset && handler.Clause.TryLength <= to)
+                            if (from >= handler.TryStart && from <= handler.TryEnd && handler.Clause.HandlerEnd <= to)
                             {
-                                savedPosition = handler.Clause.TryOffset;
+                                savedPosition = handler.Clause.HandlerStart;
                                 position = savedPosition;
                                 bool faulted = false;
                                 Execute(ref faulted);
@@ -336,9 +336,9 @@ namespace DynamicIL
                     {
                         // The finally blocks the leave at from exits: their try holds from but not
                         // the target to.
-                        if (handler.Clause.HandlerLength == 2 && from >= handler.StartOffset && from <= handler.EndOffset && (to < handler.StartOffset || to > handler.EndOffset))
+                        if (handler.Clause.Flags == ExceptionHandlingClauseOptions.Finally && from >= handler.TryStart && from <= handler.TryEnd && (to < handler.TryStart || to > handler.TryEnd))
                         {
-                            savedPosition = handler.Clause.TryOffset;
+                            savedPosition = handler.Clause.HandlerStart;
                             position = savedPosition;
                             bool faulted = false;
                             Execute(ref faulted);
@@ -357,20 +357,20 @@ namespace DynamicIL
                 {
                     foreach (ExceptionHandlerInfo handler in Body.Regions)
                     {
-                        if (handler.Clause != null && handler.Clause.HandlerLength == 0)
+                        if (handler.Clause != null && handler.Clause.Flags == ExceptionHandlingClauseOptions.Clause)
                         {
                             // A clause takes every exception its type is assignable from, as the
                             // runtime does, and a null CatchType never matches.
                             if (handler.Clause.CatchType != null && handler.Clause.CatchType.IsAssignableFrom(exception.GetType()))
                             {
-                                // The range check includes both StartOffset and EndOffset.
-                                if (offset >= handler.StartOffset && offset <= handler.EndOffset)
+                                // The range check includes both TryStart and TryEnd.
+                                if (offset >= handler.TryStart && offset <= handler.TryEnd)
                                 {
                                     if (best == null)
                                     {
                                         best = handler;
                                     }
-                                    else if (handler.Clause.TryOffset < best.Clause.TryOffset)
+                                    else if (handler.Clause.HandlerStart < best.Clause.HandlerStart)
                                     {
                                         best = handler;
                                     }
@@ -390,9 +390,9 @@ namespace DynamicIL
                 List<ExceptionHandlerInfo> found = new List<ExceptionHandlerInfo>();
                 foreach (ExceptionHandlerInfo handler in Body.Regions)
                 {
-                    // Only regions with an odd HandlerLength are collected. An empty result is
-                    // returned as null, not as an empty list.
-                    if ((handler.Clause.HandlerLength & 1) == 1 && offset >= handler.StartOffset && offset <= handler.EndOffset)
+                    // Only filter regions are collected. An empty result is returned as
+                    // null, not as an empty list.
+                    if ((handler.Clause.Flags & ExceptionHandlingClauseOptions.Filter) != 0 && offset >= handler.TryStart && offset <= handler.TryEnd)
                     {
                         found.Add(handler);
                     }

@@ -97,7 +97,7 @@ namespace DynamicIL
             {
                 // Orders handlers by ascending key, so it fits the
                 // Comparison<ExceptionHandlerInfo> shape held in SortComparison.
-                return x.Clause.HandlerLength.CompareTo(y.Clause.HandlerLength);
+                return x.Clause.Flags.CompareTo(y.Clause.Flags);
             }
         }
         private delegate object InvokeDelegate(object target, object[] paramters);

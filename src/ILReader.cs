@@ -44,7 +44,7 @@ namespace DynamicIL
 
                 CachedCall call = new CachedCall();
                 call.Method = method;
-                call.Stack = new List<ExecutionFrame>();
+                call.Instructions = new List<ExecutionFrame>();
                 List<int> offsets = new List<int>();
                 Dictionary<int, int> indexOf = new Dictionary<int, int>();
                 int position = 0;
@@ -60,50 +60,50 @@ namespace DynamicIL
                     Emit.OpCode code = Codes[value];
                     ExecutionFrame frame = new ExecutionFrame();
                     string name = code.Name.Replace('.', '_');
-                    object detail = null;
+                    object operand = null;
                     switch (code.OperandType)
                     {
                         case Emit.OperandType.InlineNone:
                             break;
                         case Emit.OperandType.ShortInlineI:
-                            detail = name == "unaligned_" ? il[position] : (int)(sbyte)il[position];
+                            operand = name == "unaligned_" ? il[position] : (int)(sbyte)il[position];
                             position += 1;
                             break;
                         case Emit.OperandType.ShortInlineVar:
-                            detail = (int)il[position];
+                            operand = (int)il[position];
                             position += 1;
                             break;
                         case Emit.OperandType.InlineVar:
-                            detail = (int)BitConverter.ToUInt16(il, position);
+                            operand = (int)BitConverter.ToUInt16(il, position);
                             position += 2;
                             break;
                         case Emit.OperandType.ShortInlineBrTarget:
-                            detail = position + 1 + (sbyte)il[position];
+                            operand = position + 1 + (sbyte)il[position];
                             position += 1;
                             break;
                         case Emit.OperandType.InlineBrTarget:
-                            detail = position + 4 + BitConverter.ToInt32(il, position);
+                            operand = position + 4 + BitConverter.ToInt32(il, position);
                             position += 4;
                             break;
                         case Emit.OperandType.InlineI:
                         case Emit.OperandType.InlineSig:
-                            detail = BitConverter.ToInt32(il, position);
+                            operand = BitConverter.ToInt32(il, position);
                             position += 4;
                             break;
                         case Emit.OperandType.InlineI8:
-                            detail = BitConverter.ToInt64(il, position);
+                            operand = BitConverter.ToInt64(il, position);
                             position += 8;
                             break;
                         case Emit.OperandType.ShortInlineR:
-                            detail = BitConverter.ToSingle(il, position);
+                            operand = BitConverter.ToSingle(il, position);
                             position += 4;
                             break;
                         case Emit.OperandType.InlineR:
-                            detail = BitConverter.ToDouble(il, position);
+                            operand = BitConverter.ToDouble(il, position);
                             position += 8;
                             break;
                         case Emit.OperandType.InlineString:
-                            detail = module.ResolveString(BitConverter.ToInt32(il, position));
+                            operand = module.ResolveString(BitConverter.ToInt32(il, position));
                             position += 4;
                             break;
                         case Emit.OperandType.InlineSwitch:
@@ -115,25 +115,25 @@ namespace DynamicIL
                             {
                                 targets[i] = end + BitConverter.ToInt32(il, position + 4 * i);
                             }
-                            detail = targets;
+                            operand = targets;
                             position = end;
                             break;
                         default:
-                            detail = module.ResolveMember(BitConverter.ToInt32(il, position), typeArguments, methodArguments);
+                            operand = module.ResolveMember(BitConverter.ToInt32(il, position), typeArguments, methodArguments);
                             position += 4;
                             break;
                     }
-                    frame.Kind = ReadKind(name, ref detail);
-                    frame.Detail = detail;
-                    call.Stack.Add(frame);
+                    frame.Kind = ReadKind(name, ref operand);
+                    frame.Operand = operand;
+                    call.Instructions.Add(frame);
                 }
                 indexOf[il.Length] = offsets.Count;
 
-                foreach (ExecutionFrame frame in call.Stack)
+                foreach (ExecutionFrame frame in call.Instructions)
                 {
-                    if (frame.Detail is int[])
+                    if (frame.Operand is int[])
                     {
-                        int[] targets = (int[])frame.Detail;
+                        int[] targets = (int[])frame.Operand;
                         for (int i = 0; i < targets.Length; i++)
                         {
                             targets[i] = indexOf[targets[i]];
@@ -141,11 +141,11 @@ namespace DynamicIL
                     }
                     else if (IsBranch(frame.Kind))
                     {
-                        frame.Detail = indexOf[(int)frame.Detail];
+                        frame.Operand = indexOf[(int)frame.Operand];
                     }
                 }
 
-                call.Labels = ReadParameters(method);
+                call.Parameters = ReadParameters(method);
                 call.Locals = new List<LocalDescriptor>();
                 foreach (LocalVariableInfo variable in body.LocalVariables)
                 {
@@ -160,20 +160,20 @@ namespace DynamicIL
                 foreach (ExceptionHandlingClause clause in body.ExceptionHandlingClauses)
                 {
                     ExceptionHandlerInfo region = new ExceptionHandlerInfo();
-                    region.StartOffset = indexOf[clause.TryOffset];
-                    region.EndOffset = indexOf[clause.TryOffset + clause.TryLength] - 1;
+                    region.TryStart = indexOf[clause.TryOffset];
+                    region.TryEnd = indexOf[clause.TryOffset + clause.TryLength] - 1;
                     region.Clause = new HandlerTarget();
                     region.Clause.Kind = (byte)clause.Flags;
-                    region.Clause.HandlerLength = (int)clause.Flags;
-                    region.Clause.TryOffset = indexOf[clause.HandlerOffset];
-                    region.Clause.TryLength = indexOf[clause.HandlerOffset + clause.HandlerLength] - 1;
+                    region.Clause.Flags = clause.Flags;
+                    region.Clause.HandlerStart = indexOf[clause.HandlerOffset];
+                    region.Clause.HandlerEnd = indexOf[clause.HandlerOffset + clause.HandlerLength] - 1;
                     if (clause.Flags == ExceptionHandlingClauseOptions.Clause)
                     {
                         region.Clause.CatchType = clause.CatchType;
                     }
                     if (clause.Flags == ExceptionHandlingClauseOptions.Filter)
                     {
-                        region.Clause.HandlerOffset = indexOf[clause.FilterOffset];
+                        region.Clause.FilterStart = indexOf[clause.FilterOffset];
                     }
                     call.Regions.Add(region);
                 }
@@ -184,7 +184,7 @@ namespace DynamicIL
             /// The short and constant forms become their long form: ldarg.1 is Ldarg with 1,
             /// ldc.i4.m1 is Ldc_I4 with -1, br.s is Br.
             /// </summary>
-            static OpCode ReadKind(string name, ref object detail)
+            static OpCode ReadKind(string name, ref object operand)
             {
                 name = name.TrimEnd('_');
                 if (name.EndsWith("_s"))
@@ -195,7 +195,7 @@ namespace DynamicIL
                 if (last > 0 && (name.StartsWith("ldarg_") || name.StartsWith("ldloc_") || name.StartsWith("stloc_") || name.StartsWith("ldc_i4_")))
                 {
                     string suffix = name.Substring(last + 1);
-                    detail = suffix == "m1" ? -1 : int.Parse(suffix);
+                    operand = suffix == "m1" ? -1 : int.Parse(suffix);
                     name = name.Substring(0, last);
                 }
                 if (name == "endfault")
@@ -221,14 +221,14 @@ namespace DynamicIL
             static ParameterDescriptor[] ReadParameters(MethodBase method)
             {
                 Type[] types = ArgumentTypes(method);
-                ParameterDescriptor[] labels = new ParameterDescriptor[types.Length];
-                for (int i = 0; i < labels.Length; i++)
+                ParameterDescriptor[] parameters = new ParameterDescriptor[types.Length];
+                for (int i = 0; i < parameters.Length; i++)
                 {
-                    labels[i] = new ParameterDescriptor();
-                    labels[i].Position = i;
-                    labels[i].State = KindOf(types[i]);
+                    parameters[i] = new ParameterDescriptor();
+                    parameters[i].Position = i;
+                    parameters[i].State = KindOf(types[i]);
                 }
-                return labels;
+                return parameters;
             }
 
             /// <summary>

@@ -35,19 +35,19 @@ namespace DynamicIL
             {
                 interpreter.ResumeExecution();
                 Type returnType = method is MethodInfo ? ((MethodInfo)method).ReturnType : typeof(void);
-                if (returnType == typeof(void) || interpreter.CurrentFrame == null)
+                if (returnType == typeof(void) || interpreter.ReturnValue == null)
                 {
                     return null;
                 }
-                return interpreter.CurrentFrame.ReadValue(returnType);
+                return interpreter.ReturnValue.ReadValue(returnType);
             }
             finally
             {
                 for (int i = 0; i < types.Length; i++)
                 {
-                    if (body.Labels[i].State == ElementKind.Pointer && types[i].IsByRef)
+                    if (body.Parameters[i].State == ElementKind.Pointer && types[i].IsByRef)
                     {
-                        arguments[i] = interpreter.ChildNodes[i].ReadValue(types[i]);
+                        arguments[i] = interpreter.Arguments[i].ReadValue(types[i]);
                     }
                 }
                 interpreter.Release();
@@ -74,13 +74,13 @@ namespace DynamicIL
             {
                 TrialGuard.CheckTrialExpiry();
                 Body = body;
-                ChildNodes = arguments;
-                ExtraNodes = new ArgumentValue[body.Locals.Count];
+                Arguments = arguments;
+                Locals = new ArgumentValue[body.Locals.Count];
                 foreach (LocalDescriptor local in body.Locals)
                 {
-                    ExtraNodes[local.Index] = ZeroValue(local.LocalType);
+                    Locals[local.Index] = ZeroValue(local.LocalType);
                 }
-                Context = new EvalStack();
+                Stack = new EvalStack();
             }
 
             /// <summary>
@@ -102,12 +102,12 @@ namespace DynamicIL
 
             ArgumentValue Pop()
             {
-                return Context.Pop();
+                return Stack.Pop();
             }
 
             void Push(ArgumentValue value)
             {
-                Context.Push(value);
+                Stack.Push(value);
             }
 
             static ConstantNode Number(ArgumentValue value)
@@ -499,19 +499,19 @@ namespace DynamicIL
                         constrainedType = (Type)currentTarget;
                         break;
                     case OpCode.Ldarg:
-                        Push(ChildNodes[(int)currentTarget]);
+                        Push(Arguments[(int)currentTarget]);
                         break;
                     case OpCode.Starg:
-                        ChildNodes[(int)currentTarget] = Pop();
+                        Arguments[(int)currentTarget] = Pop();
                         break;
                     case OpCode.Ldarga:
                         Push(new LocalReference((int)currentTarget, this));
                         break;
                     case OpCode.Ldloc:
-                        Push(ExtraNodes[(int)currentTarget] ?? new ObjectArgument(null));
+                        Push(Locals[(int)currentTarget] ?? new ObjectArgument(null));
                         break;
                     case OpCode.Stloc:
-                        ExtraNodes[(int)currentTarget] = Pop();
+                        Locals[(int)currentTarget] = Pop();
                         break;
                     case OpCode.Ldloca:
                         Push(new ArgumentReference((int)currentTarget, this));
@@ -535,7 +535,7 @@ namespace DynamicIL
                         Push(new StringLeafNode((string)currentTarget));
                         break;
                     case OpCode.Dup:
-                        Push(Context.Peek());
+                        Push(Stack.Peek());
                         break;
                     case OpCode.Pop:
                         Pop();
@@ -669,7 +669,7 @@ namespace DynamicIL
                     case OpCode.Ret:
                         if (Body.Method is MethodInfo && ((MethodInfo)Body.Method).ReturnType != typeof(void))
                         {
-                            CurrentFrame = Pop();
+                            ReturnValue = Pop();
                         }
                         position = -3;
                         break;
@@ -875,7 +875,7 @@ namespace DynamicIL
                             ExceptionHandlerInfo handler = null;
                             foreach (ExceptionHandlerInfo region in caughtExceptions.Keys)
                             {
-                                if (savedPosition >= region.Clause.TryOffset && savedPosition <= region.Clause.TryLength && (handler == null || region.Clause.TryOffset > handler.Clause.TryOffset))
+                                if (savedPosition >= region.Clause.HandlerStart && savedPosition <= region.Clause.HandlerEnd && (handler == null || region.Clause.HandlerStart > handler.Clause.HandlerStart))
                                 {
                                     handler = region;
                                 }
@@ -883,7 +883,7 @@ namespace DynamicIL
                             throw handler != null ? caughtExceptions[handler] : PendingException;
                         }
                     case OpCode.Leave:
-                        Context.Clear();
+                        Stack.Clear();
                         Branch(true);
                         reExecuteRequested = true;
                         break;

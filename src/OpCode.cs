@@ -5,7 +5,7 @@ namespace DynamicIL
         /// <summary>
         /// The IL instructions, named as System.Reflection.Emit.OpCodes names them. Short and
         /// constant forms (br.s, ldarg.0, ldc.i4.m1) are read into their long form with the operand
-        /// in ExecutionFrame.Detail.
+        /// in ExecutionFrame.Operand.
         /// </summary>
         internal enum OpCode
         {
