@@ -114,7 +114,7 @@ namespace DynamicIL
             internal List<IntPtr> AllocatedPointers;
             int position;
             int savedPosition;
-            object currentTarget;
+            object operand;
             bool reExecuteRequested;
             bool stopRequested;
             bool breakRequested;
@@ -204,7 +204,7 @@ namespace DynamicIL
                     // located there even if ExecuteInstruction moved position.
                     savedPosition = position;
                     ExecutionFrame frame = Body.Instructions[position];
-                    currentTarget = frame.Operand;
+                    operand = frame.Operand;
                     try
                     {
                         ExecuteInstruction(frame);

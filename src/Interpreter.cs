@@ -284,7 +284,7 @@ namespace DynamicIL
             {
                 if (taken)
                 {
-                    position = (int)currentTarget - 1;
+                    position = (int)operand - 1;
                 }
             }
 
@@ -496,43 +496,43 @@ namespace DynamicIL
                     case OpCode.Readonly:
                         break;
                     case OpCode.Constrained:
-                        constrainedType = (Type)currentTarget;
+                        constrainedType = (Type)operand;
                         break;
                     case OpCode.Ldarg:
-                        Push(Arguments[(int)currentTarget]);
+                        Push(Arguments[(int)operand]);
                         break;
                     case OpCode.Starg:
-                        Arguments[(int)currentTarget] = Pop();
+                        Arguments[(int)operand] = Pop();
                         break;
                     case OpCode.Ldarga:
-                        Push(new LocalReference((int)currentTarget, this));
+                        Push(new LocalReference((int)operand, this));
                         break;
                     case OpCode.Ldloc:
-                        Push(Locals[(int)currentTarget] ?? new ObjectArgument(null));
+                        Push(Locals[(int)operand] ?? new ObjectArgument(null));
                         break;
                     case OpCode.Stloc:
-                        Locals[(int)currentTarget] = Pop();
+                        Locals[(int)operand] = Pop();
                         break;
                     case OpCode.Ldloca:
-                        Push(new ArgumentReference((int)currentTarget, this));
+                        Push(new ArgumentReference((int)operand, this));
                         break;
                     case OpCode.Ldc_I4:
-                        Push(new Int32Value((int)currentTarget));
+                        Push(new Int32Value((int)operand));
                         break;
                     case OpCode.Ldc_I8:
-                        Push(new Int64Value((long)currentTarget));
+                        Push(new Int64Value((long)operand));
                         break;
                     case OpCode.Ldc_R4:
-                        Push(new DoubleArgument((float)currentTarget));
+                        Push(new DoubleArgument((float)operand));
                         break;
                     case OpCode.Ldc_R8:
-                        Push(new DoubleArgument((double)currentTarget));
+                        Push(new DoubleArgument((double)operand));
                         break;
                     case OpCode.Ldnull:
                         Push(new ObjectArgument(null));
                         break;
                     case OpCode.Ldstr:
-                        Push(new StringLeafNode((string)currentTarget));
+                        Push(new StringLeafNode((string)operand));
                         break;
                     case OpCode.Dup:
                         Push(Stack.Peek());
@@ -643,7 +643,7 @@ namespace DynamicIL
                     case OpCode.Blt_Un: b = Pop(); Branch(Number(Pop()).IsLessThanUnsigned(b)); break;
                     case OpCode.Switch:
                         {
-                            int[] targets = (int[])currentTarget;
+                            int[] targets = (int[])operand;
                             uint index = Number(Pop()).ToInt32().Bits.UIntValue;
                             if (index < targets.Length)
                             {
@@ -654,16 +654,16 @@ namespace DynamicIL
 
                     case OpCode.Call:
                     case OpCode.Callvirt:
-                        Call((MethodBase)currentTarget, false, frame.Kind == OpCode.Call && ((MethodBase)currentTarget).IsVirtual);
+                        Call((MethodBase)operand, false, frame.Kind == OpCode.Call && ((MethodBase)operand).IsVirtual);
                         break;
                     case OpCode.Newobj:
-                        if (typeof(Delegate).IsAssignableFrom(((ConstructorInfo)currentTarget).DeclaringType))
+                        if (typeof(Delegate).IsAssignableFrom(((ConstructorInfo)operand).DeclaringType))
                         {
-                            NewDelegate((ConstructorInfo)currentTarget);
+                            NewDelegate((ConstructorInfo)operand);
                         }
                         else
                         {
-                            Call((MethodBase)currentTarget, true, false);
+                            Call((MethodBase)operand, true, false);
                         }
                         break;
                     case OpCode.Ret:
@@ -676,7 +676,7 @@ namespace DynamicIL
 
                     case OpCode.Ldfld:
                         {
-                            FieldInfo field = (FieldInfo)currentTarget;
+                            FieldInfo field = (FieldInfo)operand;
                             a = Pop();
                             object target = ReadThrough(a, field.DeclaringType);
                             if (target == null)
@@ -688,7 +688,7 @@ namespace DynamicIL
                         break;
                     case OpCode.Stfld:
                         {
-                            FieldInfo field = (FieldInfo)currentTarget;
+                            FieldInfo field = (FieldInfo)operand;
                             b = Pop();
                             a = Pop();
                             object target = ReadThrough(a, field.DeclaringType);
@@ -712,23 +712,23 @@ namespace DynamicIL
                         a = Pop();
                         if (a.IsReference())
                         {
-                            Push(new NativeIntNode(((NativeIntNode)Number(a)).ToIntPtr() + Marshal.OffsetOf(((FieldInfo)currentTarget).DeclaringType, ((FieldInfo)currentTarget).Name)));
+                            Push(new NativeIntNode(((NativeIntNode)Number(a)).ToIntPtr() + Marshal.OffsetOf(((FieldInfo)operand).DeclaringType, ((FieldInfo)operand).Name)));
                             break;
                         }
-                        Push(new FieldReference((FieldInfo)currentTarget, a is DeferredNode ? a : a.ReadValue(null)));
+                        Push(new FieldReference((FieldInfo)operand, a is DeferredNode ? a : a.ReadValue(null)));
                         break;
                     case OpCode.Ldsfld:
-                        Push(Load(((FieldInfo)currentTarget).FieldType, ((FieldInfo)currentTarget).GetValue(null)));
+                        Push(Load(((FieldInfo)operand).FieldType, ((FieldInfo)operand).GetValue(null)));
                         break;
                     case OpCode.Stsfld:
-                        ((FieldInfo)currentTarget).SetValue(null, ReadArgument(Pop(), ((FieldInfo)currentTarget).FieldType));
+                        ((FieldInfo)operand).SetValue(null, ReadArgument(Pop(), ((FieldInfo)operand).FieldType));
                         break;
                     case OpCode.Ldsflda:
-                        Push(new FieldReference((FieldInfo)currentTarget, null));
+                        Push(new FieldReference((FieldInfo)operand, null));
                         break;
 
                     case OpCode.Newarr:
-                        Push(new ObjectArgument(Array.CreateInstance((Type)currentTarget, Index(Pop()))));
+                        Push(new ObjectArgument(Array.CreateInstance((Type)operand, Index(Pop()))));
                         break;
                     case OpCode.Ldlen:
                         Push(new NativeIntNode((long)ArrayOf(Pop()).Length));
@@ -789,7 +789,7 @@ namespace DynamicIL
 
                     case OpCode.Box:
                         {
-                            Type type = (Type)currentTarget;
+                            Type type = (Type)operand;
                             a = Pop();
                             Push(type.IsValueType ? new ObjectArgument(RuntimeHelpers.GetObjectValue(a.ReadValue(type))) : a);
                         }
@@ -799,7 +799,7 @@ namespace DynamicIL
                     case OpCode.Castclass:
                     case OpCode.Isinst:
                         {
-                            Type type = (Type)currentTarget;
+                            Type type = (Type)operand;
                             a = Pop();
                             object value = a.ReadValue(null);
                             Type underlying = Nullable.GetUnderlyingType(type) ?? type;
@@ -828,34 +828,34 @@ namespace DynamicIL
                         }
                         break;
                     case OpCode.Initobj:
-                        StoreThrough(Pop(), ZeroValue((Type)currentTarget), (Type)currentTarget);
+                        StoreThrough(Pop(), ZeroValue((Type)operand), (Type)operand);
                         break;
                     case OpCode.Ldobj:
                         a = Pop();
-                        Push(a is DeferredNode ? Copy(a) : Load((Type)currentTarget, ReadThrough(a, (Type)currentTarget)));
+                        Push(a is DeferredNode ? Copy(a) : Load((Type)operand, ReadThrough(a, (Type)operand)));
                         break;
                     case OpCode.Stobj:
                         b = Pop();
-                        StoreThrough(Pop(), b, (Type)currentTarget);
+                        StoreThrough(Pop(), b, (Type)operand);
                         break;
                     case OpCode.Cpobj:
                         b = Pop();
-                        StoreThrough(Pop(), Copy(b), (Type)currentTarget);
+                        StoreThrough(Pop(), Copy(b), (Type)operand);
                         break;
                     case OpCode.Ldtoken:
-                        Push(new ObjectArgument(currentTarget));
+                        Push(new ObjectArgument(operand));
                         break;
                     case OpCode.Sizeof:
                         {
                             DynamicMethod method = new DynamicMethod("sizeof", typeof(int), Type.EmptyTypes, typeof(DynamicEmitHelpers).Module, true);
                             ILGenerator il = method.GetILGenerator();
-                            il.Emit(OpCodes.Sizeof, (Type)currentTarget);
+                            il.Emit(OpCodes.Sizeof, (Type)operand);
                             il.Emit(OpCodes.Ret);
                             Push(new Int32Value((int)method.Invoke(null, null)));
                         }
                         break;
                     case OpCode.Ldftn:
-                        Push(new ObjectArgument(currentTarget));
+                        Push(new ObjectArgument(operand));
                         break;
                     case OpCode.Ldvirtftn:
                         {
@@ -864,7 +864,7 @@ namespace DynamicIL
                             {
                                 throw new NullReferenceException();
                             }
-                            Push(new ObjectArgument(ResolveVirtual((MethodInfo)currentTarget, target.GetType())));
+                            Push(new ObjectArgument(ResolveVirtual((MethodInfo)operand, target.GetType())));
                         }
                         break;
 
