@@ -155,13 +155,12 @@ namespace DynamicIL
 
 			public override string ToString()
 			{
-				object kind = this.Kind;
-				// When a detail is present, it follows the kind after an 'H' separator.
+				// When an operand is present, it follows the kind after an 'H' separator.
 				if (this.Operand != null)
 				{
-					return kind.ToString() + 'H'.ToString() + this.Operand.ToString();
+					return this.Kind.ToString() + 'H'.ToString() + this.Operand.ToString();
 				}
-				return kind.ToString();
+				return this.Kind.ToString();
 			}
 
 			internal OpCode Kind;

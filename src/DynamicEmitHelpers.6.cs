@@ -18,7 +18,6 @@ namespace DynamicIL
             public ByRefArgumentSet(MethodBase method, List<ByRefWriteback> writebacks)
             {
                 App.Licensing.TrialGuard.CheckTrialExpiry();
-                clauses = new List<ByRefWriteback>();
                 // Keeps the caller's list itself, not a copy, so changing that list later changes
                 // this key's equality and hash. A null list is stored as is and fails on the first
                 // Count or foreach.

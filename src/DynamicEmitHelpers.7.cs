@@ -407,7 +407,7 @@ namespace DynamicIL
                         ConstantNode intEnc = AsPrimitive(enc);
                         if (intEnc != null)
                         {
-                            return intEnc as ConstantNode;
+                            return intEnc;
                         }
                     }
                 }
@@ -615,7 +615,7 @@ namespace DynamicIL
                 }
                 else
                 {
-                    return (v.Resolve());
+                    return v.Resolve();
                 }
             }
 

@@ -234,8 +234,7 @@ namespace DynamicIL {
             /// </summary>
             public override string ToString()
             {
-                DynamicEmitHelpers.ElementKind a = Kind;
-                switch (a)
+                switch (Kind)
                 {
                     case DynamicEmitHelpers.ElementKind.SByte:
                     case DynamicEmitHelpers.ElementKind.Int16:
@@ -673,7 +672,7 @@ namespace DynamicIL {
                 }
                 if (a == typeof(bool))
                 {
-                    return (this.IsZero() ? false : true);
+                    return !this.IsZero();
                 }
                 if (a == typeof(long))
                 {
