@@ -126,7 +126,7 @@ namespace DynamicIL
             /// <summary>
             /// An operand read through its 32-bit view: an Int32Value or a NativeIntNode.
             /// </summary>
-            internal bool IsLocal()
+            internal bool IsInt32OrNativeInt()
             {
                 return IsConstant() || IsReference();
             }

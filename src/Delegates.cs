@@ -4,7 +4,7 @@ namespace DynamicIL
 {
     internal partial class DynamicEmitHelpers
     {
-        private delegate object InvokeDelegate(object target, object[] paramters);
+        private delegate object InvokeDelegate(object target, object[] parameters);
 
         private delegate void InitBlockAction(IntPtr address, byte value, int count);
 

@@ -444,7 +444,7 @@ namespace DynamicIL
                     return new Int64Value(Data.LongValue << ((Int64Value)a).Data.IntValue);
                 // A Local operand supplies the count through its 32-bit view. The same 6-bit
                 // masking applies.
-                if (a.IsLocal())
+                if (a.IsInt32OrNativeInt())
                     return new Int64Value(Data.LongValue << (int)((ConstantNode)a).ToInt32().Bits.IntValue);
                 throw new InvalidStackStateException();
             }

@@ -22,7 +22,7 @@ namespace DynamicIL {
                     return new Int64Value(Data.LongValue >> ((Int64Value)a).Data.IntValue);
                 }
                 // Any other constant operand supplies the count through its 32-bit view.
-                if (a.IsLocal()) {
+                if (a.IsInt32OrNativeInt()) {
                     return new Int64Value(Data.LongValue >> ((ConstantNode)a).ToInt32().Bits.IntValue);
                 }
                 // Any other operand kind is treated as a malformed evaluation stack.
@@ -40,7 +40,7 @@ namespace DynamicIL {
                 if (a.IsParameter()) {
                     return new Int64Value(Data.ULongValue >> ((Int64Value)a).Data.IntValue);
                 }
-                if (a.IsLocal()) {
+                if (a.IsInt32OrNativeInt()) {
                     return new Int64Value(Data.ULongValue >> ((ConstantNode)a).ToInt32().Bits.IntValue);
                 }
                 throw new InvalidStackStateException();

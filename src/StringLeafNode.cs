@@ -74,10 +74,10 @@ namespace DynamicIL
             {
                 if (!other.IsWrapper())
                 {
-                    // A wrapper operand is handed its own check with this leaf as the argument, so
-                    // the wrapper side decides the result.
                     return (object)Text != other.ReadValue(null);
                 }
+                // A wrapper operand is handed its own check with this leaf as the argument, so
+                // the wrapper side decides the result.
                 return ((DeferredNode)other).IsCompatibleWith(this);
             }
             internal override ArgumentValue Resolve()
