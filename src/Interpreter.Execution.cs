@@ -296,7 +296,7 @@ namespace DynamicIL
                 {
                     // Only filter regions are collected. An empty result is returned as
                     // null, not as an empty list.
-                    if ((handler.Clause.Flags & ExceptionHandlingClauseOptions.Filter) != 0 && offset >= handler.TryStart && offset <= handler.TryEnd)
+                    if (handler.Clause.Flags == ExceptionHandlingClauseOptions.Filter && offset >= handler.TryStart && offset <= handler.TryEnd)
                     {
                         found.Add(handler);
                     }
